@@ -1,0 +1,59 @@
+using phoneApp.Navigation;
+using phoneApp.Services;
+using Plugin.RegisterPushNotifications;
+using Prism;
+using Prism.Ioc;
+using Prism.Unity;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace phoneApp
+{
+    public partial class App : PrismApplication
+    {
+        public App(IPlatformInitializer initializer) : base(initializer)
+        {
+        }
+
+        /// <summary>
+        /// Being async void, an exception escaping here would surface on the UI thread, so
+        /// navigation failures are caught and only logged.
+        /// </summary>
+        protected override async void OnInitialized()
+        {
+            InitializeComponent();
+            try
+            {
+                // The leading slash makes this absolute navigation, so the login page replaces the
+                // whole stack.
+                await NavigationService.NavigateAsync("/LoginView");
+            }
+            catch (System.Exception ex)
+            {
+                System.Console.WriteLine(ex.Message);
+            }          
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+        }
+
+
+
+        protected override void OnStart()
+        {
+            // Handle when your app starts
+            InactivityHandler.Start();
+        }
+
+        protected override void OnSleep()
+        {
+            // Handle when your app sleeps
+        }
+
+        protected override void OnResume()
+        {
+            // Handle when your app resumes
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+namespace phoneApp.Services
+{
+    public static class LoginService
+    {
+        public static String StoreURL = "";
+    }
+}
