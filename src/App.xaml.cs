@@ -1,6 +1,4 @@
-using phoneApp.Navigation;
 using phoneApp.Services;
-using Plugin.RegisterPushNotifications;
 using Prism;
 using Prism.Ioc;
 using Prism.Unity;
@@ -11,6 +9,11 @@ namespace phoneApp
 {
     public partial class App : PrismApplication
     {
+        /// <summary>
+        /// The login page's "Save login information?" choice, kept for the whole run.
+        /// </summary>
+        public static bool _saveLoginInfo;
+
         public App(IPlatformInitializer initializer) : base(initializer)
         {
         }

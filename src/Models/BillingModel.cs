@@ -1,4 +1,3 @@
-using phoneApp.Interfaces;
 using phoneApp.Services;
 using phoneApp.ViewModels;
 

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using phoneApp.Business_Entities;
 using phoneApp.Services;
-using phoneApp.Validation;
 using phoneApp.ViewModels;
 
 namespace phoneApp.Models

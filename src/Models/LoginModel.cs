@@ -4,11 +4,8 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using phoneApp.Business_Entities;
-using phoneApp.Extensions;
 using phoneApp.Services;
-using phoneApp.Validation;
 using phoneApp.ViewModels;
-using Prism.Services.Dialogs;
 using Newtonsoft.Json;
 
 namespace phoneApp.Models

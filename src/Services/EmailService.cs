@@ -6,7 +6,7 @@ namespace phoneApp.Services
 {
     public static class EmailService
     {
-        public static async Task<bool> SendErrorLog(string errorLogMessage, bool isHTML)
+        public static async Task<bool> SendErrorLog(string errorLogMessage, bool isHTML = false)
         {
             try
             {

@@ -585,7 +585,7 @@ namespace phoneApp.ViewModels
         {
             try
             {
-                await Application.Current.MainPage.Navigation.PushAsync(new Views.PaymentView());
+                await Application.Current.MainPage.Navigation.PushAsync(new phoneApp.Views.PaymentView());
                 Messenger.Default.Send<LoginModel, PaymentViewModel>(_loginModel);
             }
             catch (Exception e)
@@ -606,12 +606,12 @@ namespace phoneApp.ViewModels
         /// </summary>
         public void ManagePayment()
         {
-            Application.Current.MainPage.Navigation.PushAsync(new Views.BillingInformationView());
+            Application.Current.MainPage.Navigation.PushAsync(new phoneApp.Views.BillingInformationView());
             Messenger.Default.Send<LoginModel, BillingInformationViewModel>(_loginModel);
         }
         public void TransactionHistory()
         {
-            Application.Current.MainPage.Navigation.PushAsync(new Views.TransactionHistoryView());
+            Application.Current.MainPage.Navigation.PushAsync(new phoneApp.Views.TransactionHistoryView());
             Messenger.Default.Send<LoginModel, TransactionHistoryViewModel>(_loginModel);
         }
 

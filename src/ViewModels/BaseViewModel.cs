@@ -6,9 +6,9 @@ using Xamarin.Forms;
 using phoneApp.Models;
 using GalaSoft.MvvmLight.Messaging;
 using phoneApp.Services;
-using Prism.Services;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
+using phoneApp.CustomRenderer;
 
 namespace phoneApp.ViewModels
 {
@@ -131,7 +131,7 @@ namespace phoneApp.ViewModels
         /// Raises the PropertyChanged event declared in this class; with no subscribers, nothing
         /// happens.
         /// </summary>
-        protected void InvokePropertyChanged(string name)
+        protected void InvokePropertyChanged([CallerMemberName] string name = "")
         {
             if (PropertyChanged != null)
                 PropertyChanged(this, new PropertyChangedEventArgs(name));
@@ -140,31 +140,31 @@ namespace phoneApp.ViewModels
         #region NavigationAnimation
         public void Fade(string message)
         {
-            return;
+            MessagingCenter.Send<BaseViewModel, TransitionType>(this, message, TransitionType.Fade);
         }
         public void Flip(string message)
         {
-            return;
+            MessagingCenter.Send<BaseViewModel, TransitionType>(this, message, TransitionType.Flip);
         }
         public void Scale(string message)
         {
-            return;
+            MessagingCenter.Send<BaseViewModel, TransitionType>(this, message, TransitionType.Scale);
         }
         public void SlideFromLeft(string message)
         {
-            return;
+            MessagingCenter.Send<BaseViewModel, TransitionType>(this, message, TransitionType.SlideFromLeft);
         }
         public void SlideFromRight(string message)
         {
-            return;
+            MessagingCenter.Send<BaseViewModel, TransitionType>(this, message, TransitionType.SlideFromRight);
         }
         public void SlideFromTop(string message)
         {
-            return;
+            MessagingCenter.Send<BaseViewModel, TransitionType>(this, message, TransitionType.SlideFromTop);
         }
         public void SlideFromBottom(string message)
         {
-            return;
+            MessagingCenter.Send<BaseViewModel, TransitionType>(this, message, TransitionType.SlideFromBottom);
         }
         #endregion
         #region CheckValue

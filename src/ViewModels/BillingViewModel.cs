@@ -1,4 +1,3 @@
-using Ignite.Common.Models.API;
 using phoneApp.Models;
 using phoneApp.Services;
 using phoneApp.Views;

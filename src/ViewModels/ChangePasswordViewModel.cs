@@ -9,7 +9,6 @@ using Microsoft.AppCenter.Crashes;
 using phoneApp.Models;
 using Ignite.Common.PasswordRestricionsWeb;
 using Ignite.Common.Models.PasswordRestrictionsWeb;
-using Ignite.Common.Models.API;
 using phoneApp.Views;
 using GalaSoft.MvvmLight.Messaging;
 

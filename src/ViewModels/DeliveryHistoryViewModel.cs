@@ -1,4 +1,3 @@
-using Ignite.Common.Models.API;
 using phoneApp.Business_Entities.WebEntities;
 using phoneApp.Models;
 using phoneApp.Services;

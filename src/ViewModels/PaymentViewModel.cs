@@ -16,7 +16,6 @@ using Xamarin.Forms;
 using XamForms.Controls;
 using Prism.Commands;
 using Microsoft.AppCenter.Crashes;
-using Microsoft.AppCenter.Analytics;
 namespace phoneApp.ViewModels
 {
     public class PaymentViewModel : BaseViewModel

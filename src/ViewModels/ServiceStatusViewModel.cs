@@ -12,19 +12,16 @@ using Prism.Commands;
 using XamForms.Controls;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
-using Microsoft.AppCenter.Analytics;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using Microsoft.AppCenter;
-using Prism.Logging;
 using System.Diagnostics;
 using GalaSoft.MvvmLight;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
 using Debug = System.Diagnostics.Debug;
 using Prism.Navigation;
-using Prism.AppModel;
 
 namespace phoneApp.ViewModels
 {

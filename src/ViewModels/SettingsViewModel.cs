@@ -10,7 +10,6 @@ using phoneApp.Models;
 using phoneApp.Services;
 using phoneApp.Singletons;
 using phoneApp.Views;
-using Plugin.RegisterPushNotifications;
 using Prism.Commands;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -5,6 +5,40 @@ namespace phoneApp.Views
 {
 	public partial class CustomerSearchView : ContentPage
 	{
+		private ScrollView scroll;
+		private Frame info;
+		private Frame frame;
+		private Frame frame2;
+		private ListView pickCustSearchHistory;
+
+		public CustomerSearchView()
+		{
+			InitializeComponent();
+		}
+
+		void ToolbarItem_Clicked(object sender, System.EventArgs e)
+		{
+			if (((ToolbarItem)sender).Text == "Logout")
+			{
+				LoginView.Logout();
+			}
+		}
+
+		void scroll_Scrolled(object sender, ScrolledEventArgs e)
+		{
+			phoneApp.Services.InactivityHandler.Reset();
+		}
+
+		void pickCustSearchHistory_ItemAppearing(object sender, ItemVisibilityEventArgs e)
+		{
+			phoneApp.Services.InactivityHandler.Reset();
+		}
+
+		void pickCustSearchHistory_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+		{
+			phoneApp.Services.InactivityHandler.Reset();
+		}
+
 		/// <summary>
 		/// Builds the whole page in code. Every string binding below resolves against the view
 		/// model that Prism attaches, so each path must match a property name on that view model.
@@ -447,32 +481,32 @@ namespace phoneApp.Views
 
                 // The label's font size is resolved from the platform's Small named size rather
                 // than a fixed value.
-                var customerNumberLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                var customerNumberLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 customerNumberLabel.SetValue(Grid.ColumnProperty, 0);
                 customerNumberLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
                 grid.Children.Add(customerNumberLabel);
 
-                var rowSiteNumberLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                var rowSiteNumberLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowSiteNumberLabel.SetValue(Grid.ColumnProperty, 1);
                 rowSiteNumberLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
                 grid.Children.Add(rowSiteNumberLabel);
 
-                var rowFirstNameLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                var rowFirstNameLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowFirstNameLabel.SetValue(Grid.ColumnProperty, 2);
                 rowFirstNameLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
                 grid.Children.Add(rowFirstNameLabel);
 
-                var rowLastNameLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                var rowLastNameLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowLastNameLabel.SetValue(Grid.ColumnProperty, 3);
                 rowLastNameLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
                 grid.Children.Add(rowLastNameLabel);
 
-                var rowAddressLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                var rowAddressLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowAddressLabel.SetValue(Grid.ColumnProperty, 4);
                 rowAddressLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
                 grid.Children.Add(rowAddressLabel);
 
-                var rowCityLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+                var rowCityLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowCityLabel.SetValue(Grid.ColumnProperty, 5);
                 rowCityLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
                 grid.Children.Add(rowCityLabel);

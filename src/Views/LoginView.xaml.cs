@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.AppCenter;
-using Microsoft.AppCenter.Analytics;
 using phoneApp.CustomRenderer;
 using phoneApp.Services;
 using phoneApp.ViewModels;

@@ -19,6 +19,8 @@ namespace phoneApp.Views
         public OrderFuelView()
         {
             InitializeComponent();
+            pickAdditionalCharges.ItemTemplate = new DataTemplate(new ac().LoadDataTemplate);
+            pickAvailableAdditionalCharges.ItemTemplate = new DataTemplate(new ac().LoadDataTemplate);
             // With WhenFinished, the iOS picker only commits its selection when the picker closes,
             // not while the user scrolls it.
             pickDeliveryStatus.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
@@ -193,6 +195,141 @@ namespace phoneApp.Views
             // "Entered".
             AmountEntry.Text = "";
             Messenger.Default.Send<string, OrderFuelViewModel>("Entered");
+        }
+
+        private sealed partial class ac {
+            /// <summary>
+            /// Builds one order-list row: a ViewCell holding a four-column Grid with one Label per
+            /// column. Each call returns a new cell, so rows never share controls or bindings.
+            /// </summary>
+            internal object LoadDataTemplate() {
+                Xamarin.Forms.ColumnDefinition _ColumnDefinition1;
+                // Each element is registered with its XAML source position so visual diagnostics
+                // can map the live control back to the markup. Removing these calls changes
+                // nothing at runtime beyond that mapping.
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_ColumnDefinition1 = new global::Xamarin.Forms.ColumnDefinition(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 267, 70);
+                Xamarin.Forms.ColumnDefinition _ColumnDefinition2;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_ColumnDefinition2 = new global::Xamarin.Forms.ColumnDefinition(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 268, 70);
+                Xamarin.Forms.ColumnDefinition _ColumnDefinition3;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_ColumnDefinition3 = new global::Xamarin.Forms.ColumnDefinition(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 269, 70);
+                Xamarin.Forms.ColumnDefinition _ColumnDefinition4;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_ColumnDefinition4 = new global::Xamarin.Forms.ColumnDefinition(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 270, 70);
+                Xamarin.Forms.Xaml.BindingExtension _BindingExtension1;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_BindingExtension1 = new global::Xamarin.Forms.Xaml.BindingExtension(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 273, 72);
+                Xamarin.Forms.Xaml.BindingExtension _BindingExtension2;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_BindingExtension2 = new global::Xamarin.Forms.Xaml.BindingExtension(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 274, 72);
+                Xamarin.Forms.Label _Label1;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_Label1 = new global::Xamarin.Forms.Label(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 272, 66);
+                Xamarin.Forms.Xaml.BindingExtension _BindingExtension3;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_BindingExtension3 = new global::Xamarin.Forms.Xaml.BindingExtension(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 279, 72);
+                Xamarin.Forms.Xaml.BindingExtension _BindingExtension4;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_BindingExtension4 = new global::Xamarin.Forms.Xaml.BindingExtension(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 280, 72);
+                Xamarin.Forms.Label _Label2;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_Label2 = new global::Xamarin.Forms.Label(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 278, 66);
+                Xamarin.Forms.Xaml.BindingExtension _BindingExtension5;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_BindingExtension5 = new global::Xamarin.Forms.Xaml.BindingExtension(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 285, 72);
+                Xamarin.Forms.Xaml.BindingExtension _BindingExtension6;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_BindingExtension6 = new global::Xamarin.Forms.Xaml.BindingExtension(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 286, 72);
+                Xamarin.Forms.Label _Label3;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_Label3 = new global::Xamarin.Forms.Label(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 284, 66);
+                Xamarin.Forms.Xaml.BindingExtension _BindingExtension7;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_BindingExtension7 = new global::Xamarin.Forms.Xaml.BindingExtension(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 291, 72);
+                Xamarin.Forms.Xaml.BindingExtension _BindingExtension8;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_BindingExtension8 = new global::Xamarin.Forms.Xaml.BindingExtension(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 292, 72);
+                Xamarin.Forms.Label _Label4;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_Label4 = new global::Xamarin.Forms.Label(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 290, 66);
+                Xamarin.Forms.Grid _Grid1;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_Grid1 = new global::Xamarin.Forms.Grid(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 265, 62);
+                Xamarin.Forms.ViewCell _ViewCell1;
+                Xamarin.Forms.Xaml.Diagnostics.VisualDiagnostics.RegisterSourceInfo(_ViewCell1 = new global::Xamarin.Forms.ViewCell(), new global::System.Uri("ViewModels/Views/OrderFuelView.xaml;assembly=phoneApp", global::System.UriKind.Relative), 263, 54);
+                // The cell gets its own name scope, so names resolved inside one row never collide
+                // with the same names in another row or on the page.
+                global::Xamarin.Forms.Internals.NameScope __nameScope = new global::Xamarin.Forms.Internals.NameScope();
+                global::Xamarin.Forms.Internals.NameScope.SetNameScope(_ViewCell1, __nameScope);
+                // "*" gives each column one equal share of the row width. With four star columns
+                // on a 360-unit row, each column is 90 units wide. Changing one weight, say to
+                // "2*", makes that column 2/5 of the width.
+                _ColumnDefinition1.SetValue(global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter().ConvertFromInvariantString("*"));
+                // Columns are added in order, so the index a Label sets with Grid.ColumnProperty
+                // refers to this order: 0 name, 1 amount, 2 tax, 3 total.
+                _Grid1.ColumnDefinitions.Add(_ColumnDefinition1);
+                _ColumnDefinition2.SetValue(global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter().ConvertFromInvariantString("*"));
+                _Grid1.ColumnDefinitions.Add(_ColumnDefinition2);
+                _ColumnDefinition3.SetValue(global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter().ConvertFromInvariantString("*"));
+                _Grid1.ColumnDefinitions.Add(_ColumnDefinition3);
+                _ColumnDefinition4.SetValue(global::Xamarin.Forms.ColumnDefinition.WidthProperty, new global::Xamarin.Forms.GridLengthTypeConverter().ConvertFromInvariantString("*"));
+                _Grid1.ColumnDefinitions.Add(_ColumnDefinition4);
+                // The column index must stay within 0 to 3. A higher index is not rejected; the
+                // grid adds an implicit column, which breaks the equal four-way split.
+                _Label1.SetValue(global::Xamarin.Forms.Grid.ColumnProperty, 0);
+                // Binding paths are resolved against the row's binding context, which is the list
+                // item. If the item has no property by this name, the label stays empty and no
+                // exception is raised.
+                _BindingExtension1.Path = "Name";
+                // ProvideValue is given no service provider, so the binding must not rely on
+                // anything a provider would supply, such as a relative source or a named element
+                // reference.
+                global::Xamarin.Forms.BindingBase _BindingBase1 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)_BindingExtension1).ProvideValue(null);
+                _Label1.SetBinding(global::Xamarin.Forms.Label.TextProperty, _BindingBase1);
+                // Every label binds its colour to the same ForegroundColor property, so one value
+                // on the item recolours the whole row. The value must convert to a Color for the
+                // binding to apply.
+                _BindingExtension2.Path = "ForegroundColor";
+                global::Xamarin.Forms.BindingBase _BindingBase2 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)_BindingExtension2).ProvideValue(null);
+                _Label1.SetBinding(global::Xamarin.Forms.Label.TextColorProperty, _BindingBase2);
+                // The font size is fixed at 14 here rather than bound, so rows do not follow a
+                // size set on the item. The same value is repeated for all four labels and must be
+                // changed in each place to keep the columns matching.
+                _Label1.SetValue(global::Xamarin.Forms.Label.FontSizeProperty, new global::Xamarin.Forms.FontSizeConverter().ConvertFromInvariantString("14"));
+                // Centring both horizontally and vertically keeps values lined up down the list,
+                // whatever the text length in each column.
+                _Label1.SetValue(global::Xamarin.Forms.Label.HorizontalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                _Label1.SetValue(global::Xamarin.Forms.Label.VerticalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                _Grid1.Children.Add(_Label1);
+                _Label2.SetValue(global::Xamarin.Forms.Grid.ColumnProperty, 1);
+                // The amount value is shown as it converts to text, with no format string, so its
+                // formatting depends on the bound value's own string conversion.
+                _BindingExtension3.Path = "Amount";
+                global::Xamarin.Forms.BindingBase _BindingBase3 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)_BindingExtension3).ProvideValue(null);
+                _Label2.SetBinding(global::Xamarin.Forms.Label.TextProperty, _BindingBase3);
+                _BindingExtension4.Path = "ForegroundColor";
+                global::Xamarin.Forms.BindingBase _BindingBase4 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)_BindingExtension4).ProvideValue(null);
+                _Label2.SetBinding(global::Xamarin.Forms.Label.TextColorProperty, _BindingBase4);
+                _Label2.SetValue(global::Xamarin.Forms.Label.FontSizeProperty, new global::Xamarin.Forms.FontSizeConverter().ConvertFromInvariantString("14"));
+                _Label2.SetValue(global::Xamarin.Forms.Label.HorizontalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                _Label2.SetValue(global::Xamarin.Forms.Label.VerticalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                _Grid1.Children.Add(_Label2);
+                _Label3.SetValue(global::Xamarin.Forms.Grid.ColumnProperty, 2);
+                // Tax is bound without a converter, so any rounding or currency formatting must
+                // already be present in the item's value.
+                _BindingExtension5.Path = "Tax";
+                global::Xamarin.Forms.BindingBase _BindingBase5 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)_BindingExtension5).ProvideValue(null);
+                _Label3.SetBinding(global::Xamarin.Forms.Label.TextProperty, _BindingBase5);
+                _BindingExtension6.Path = "ForegroundColor";
+                global::Xamarin.Forms.BindingBase _BindingBase6 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)_BindingExtension6).ProvideValue(null);
+                _Label3.SetBinding(global::Xamarin.Forms.Label.TextColorProperty, _BindingBase6);
+                _Label3.SetValue(global::Xamarin.Forms.Label.FontSizeProperty, new global::Xamarin.Forms.FontSizeConverter().ConvertFromInvariantString("14"));
+                _Label3.SetValue(global::Xamarin.Forms.Label.HorizontalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                _Label3.SetValue(global::Xamarin.Forms.Label.VerticalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                _Grid1.Children.Add(_Label3);
+                _Label4.SetValue(global::Xamarin.Forms.Grid.ColumnProperty, 3);
+                // Total is bound separately rather than computed here, so it is never checked
+                // against amount and tax in this cell.
+                _BindingExtension7.Path = "Total";
+                global::Xamarin.Forms.BindingBase _BindingBase7 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)_BindingExtension7).ProvideValue(null);
+                _Label4.SetBinding(global::Xamarin.Forms.Label.TextProperty, _BindingBase7);
+                _BindingExtension8.Path = "ForegroundColor";
+                global::Xamarin.Forms.BindingBase _BindingBase8 = ((global::Xamarin.Forms.Xaml.IMarkupExtension<global::Xamarin.Forms.BindingBase>)_BindingExtension8).ProvideValue(null);
+                _Label4.SetBinding(global::Xamarin.Forms.Label.TextColorProperty, _BindingBase8);
+                _Label4.SetValue(global::Xamarin.Forms.Label.FontSizeProperty, new global::Xamarin.Forms.FontSizeConverter().ConvertFromInvariantString("14"));
+                _Label4.SetValue(global::Xamarin.Forms.Label.HorizontalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                _Label4.SetValue(global::Xamarin.Forms.Label.VerticalTextAlignmentProperty, new global::Xamarin.Forms.TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                _Grid1.Children.Add(_Label4);
+                // The grid becomes the cell's only view. It is assigned after all four labels are
+                // added, so the row has its full layout when it is returned.
+                _ViewCell1.View = _Grid1;
+                return _ViewCell1;
+            }
         }
     }
 }

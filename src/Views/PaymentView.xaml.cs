@@ -5,7 +5,6 @@ namespace phoneApp.Views
     using GalaSoft.MvvmLight.Messaging;
 
     using phoneApp.ListviewTemplates;
-    using phoneApp.ModelResponses;
     using phoneApp.Services;
     using phoneApp.StaticProperties;
     using phoneApp.ViewModels;

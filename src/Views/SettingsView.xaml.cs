@@ -14,6 +14,8 @@ namespace phoneApp.Views
         public SettingsView()
         {
             InitializeComponent();
+            pickInvoiceFormat.ItemTemplate = CreateInvoiceFormatTemplate();
+            pickStatementFormat.ItemTemplate = CreateStatementFormatTemplate();
         }
 
         public void LoadServicePage()
@@ -216,5 +218,52 @@ namespace phoneApp.Views
 
         }
 
+
+        private DataTemplate CreateInvoiceFormatTemplate()
+        {
+            // The factory runs once per created cell, so each row gets its own label and layout.
+            return new DataTemplate(() =>
+            {
+                var nameLabel = new Label
+                {
+                    FontSize = 20,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                // The binding paths are resolved by name against each item, so an item without
+                // Name, ForegroundColor or BackgroundColor shows defaults with no error.
+                nameLabel.SetBinding(Label.TextProperty, "Name");
+                nameLabel.SetBinding(Label.TextColorProperty, "ForegroundColor");
+
+                var layout = new StackLayout { Orientation = StackOrientation.Vertical };
+                // The colour is bound on the layout, not the label, so it fills the whole row
+                // behind the centred text.
+                layout.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
+                layout.Children.Add(nameLabel);
+
+                return new ViewCell { View = layout };
+            });
+        }
+
+        private DataTemplate CreateStatementFormatTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var nameLabel = new Label
+                {
+                    FontSize = 20,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center
+                };
+                nameLabel.SetBinding(Label.TextProperty, "Name");
+                nameLabel.SetBinding(Label.TextColorProperty, "ForegroundColor");
+
+                var layout = new StackLayout { Orientation = StackOrientation.Vertical };
+                layout.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
+                layout.Children.Add(nameLabel);
+
+                return new ViewCell { View = layout };
+            });
+        }
     }
 }

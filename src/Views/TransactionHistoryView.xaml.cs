@@ -9,6 +9,7 @@ namespace phoneApp.Views
 		public TransactionHistoryView ()
 		{
 			InitializeComponent ();
+			transactionList.ItemTemplate = new DataTemplate (CreateTransactionCell);
 		}
 
 		/// <summary>

@@ -1,9 +1,30 @@
+using System.Threading.Tasks;
+using phoneApp.Models;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace phoneApp.ViewModels.Views
 {
+	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DeliveryHistoryView : global::Xamarin.Forms.ContentPage
 	{
+		/// <summary>
+		/// The page's namespace gives no view model by convention, so it sets its own and loads the
+		/// tank's history; the yearly totals LoadData returns fill the totals panel.
+		/// </summary>
+		public DeliveryHistoryView(int custFuelId, LoginModel loginModel)
+		{
+			InitializeComponent();
+			deliveryList.ItemTemplate = new DataTemplate(new DeliveryItemTemplate().LoadDataTemplate);
+			BindingContext = new DeliveryHistoryViewModel();
+			_ = LoadData(custFuelId, loginModel);
+		}
+
+		private async Task LoadData(int custFuelId, LoginModel loginModel)
+		{
+			yearlyTotals.BindingContext = await ((DeliveryHistoryViewModel)BindingContext).LoadData(custFuelId, loginModel);
+		}
+
 		private sealed class DeliveryItemTemplate
 		{
 			/// <summary>
