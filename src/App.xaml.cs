@@ -1,4 +1,6 @@
+using phoneApp.CustomRenderer;
 using phoneApp.Services;
+using phoneApp.Views;
 using Prism;
 using Prism.Ioc;
 using Prism.Unity;
@@ -29,7 +31,7 @@ namespace phoneApp
             {
                 // The leading slash makes this absolute navigation, so the login page replaces the
                 // whole stack.
-                await NavigationService.NavigateAsync("/LoginView");
+                await NavigationService.NavigateAsync("/NavigationPage/LoginView");
             }
             catch (System.Exception ex)
             {
@@ -39,6 +41,8 @@ namespace phoneApp
 
         protected override void RegisterTypes(IContainerRegistry containerRegistry)
         {
+            containerRegistry.RegisterForNavigation<TransitionNavigationPage>("NavigationPage");
+            containerRegistry.RegisterForNavigation<LoginView>();
         }
 
 

@@ -533,7 +533,7 @@ namespace phoneApp.ViewModels
                         await _model.InsertIntoLoginTable(_model.CustBillingQuickLookupList[0].FIDLoginUser);
                         HomeView home = new HomeView(_model);
                         await home.LoadData();
-                        Application.Current.MainPage = new NavigationPage(home);
+                        Application.Current.MainPage = new CustomRenderer.TransitionNavigationPage(home);
                         
                         IsBusy = false;
                         TimeoutService.lm = _model;
@@ -779,6 +779,7 @@ namespace phoneApp.ViewModels
         public void PopAll()
         {
             Messenger.Default.Send<string, LoginView>("PopAll");
+            Messenger.Default.Send<string, HomeView>("PopAll");
             Application.Current.MainPage.DisplayAlert(_logoutText, _logoutInactivityText, _okText);
         }
 

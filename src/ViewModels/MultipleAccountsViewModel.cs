@@ -149,7 +149,7 @@ namespace phoneApp.ViewModels
             {
                 HomeView home = new HomeView(_loginModel);
                 await home.LoadData();
-                Application.Current.MainPage = new NavigationPage(home);
+                Application.Current.MainPage = new CustomRenderer.TransitionNavigationPage(home);
                 Messenger.Default.Send<LoginModel, HomeViewModel>(_loginModel);
             }
             catch (Exception ex)

@@ -84,6 +84,7 @@ namespace phoneApp.Views
 
         async private void PopAll()
         {
+            LoginView.Logout();
         }
         private void LogoutButton_Clicked(object sender, EventArgs e)
         {

@@ -37,7 +37,7 @@ namespace phoneApp.Views
         {
             // Replaces the whole root with a fresh login page, so the old navigation stack and its
             // pages drop out of the app.
-            Application.Current.MainPage = new NavigationPage(new LoginView());
+            Application.Current.MainPage = new TransitionNavigationPage(new LoginView());
         }
 
         public void ShowPasswordToggle(object sender, EventArgs args)
