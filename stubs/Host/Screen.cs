@@ -36,6 +36,7 @@ namespace Host
             app.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) { HookNavigation(app.MainPage); PageChanged(); } };
             HookNavigation(app.MainPage);
             PageChanged();
+            Device.StartTimer(TimeSpan.FromMilliseconds(300), () => { RenderIfChanged(); return true; });
         }
 
         void HookNavigation(Page page)
@@ -64,7 +65,14 @@ namespace Host
             Render();
         }
 
-        public void Render()
+        string printed;
+
+        /// <summary>Prints the screen again when what it shows has changed, as a phone redraws.</summary>
+        void RenderIfChanged() => Render(false);
+
+        public void Render() => Render(true);
+
+        void Render(bool always)
         {
             var page = Current;
             var text = new StringBuilder();
@@ -84,7 +92,9 @@ namespace Host
                 else if (item is ActionSheetArguments sheet)
                     text.AppendLine("ACTION SHEET " + sheet.Title + ": [" + string.Join(" | ", sheet.Buttons.Concat(new[] { sheet.Destruction, sheet.Cancel }).Where(b => b != null)) + "]");
             }
-            Console.Write(text.ToString());
+            if (!always && text.ToString() == printed) return;
+            printed = text.ToString();
+            Console.Write(printed);
             Console.Out.Flush();
         }
 
