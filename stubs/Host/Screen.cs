@@ -22,6 +22,8 @@ namespace Host
         static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement)
             .GetField("IsFocusedPropertyKey", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
 
+        static readonly PropertyInfo PlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+
         readonly MainThread main;
         readonly List<object> pending = new List<object>();
         List<object> elements = new List<object>();
@@ -60,6 +62,9 @@ namespace Host
             shown?.SendDisappearing();
             shown = page;
             if (page == null) return;
+            // A phone's renderers enable the pages they draw; alerts raised before then wait.
+            PlatformEnabled.SetValue(Application.Current.MainPage, true);
+            PlatformEnabled.SetValue(page, true);
             page.SetValue(RendererProperty, new object());
             page.SendAppearing();
             Render();
