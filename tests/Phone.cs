@@ -151,7 +151,7 @@ namespace phoneApp.Tests
         public int Number(string line, int nth = 1)
         {
             var found = Regex.Matches(Screen, @"^\[(\d+)\] " + Regex.Escape(line), RegexOptions.Multiline);
-            if (found.Count < nth) throw new InvalidOperationException("No \"" + line + "\" on the screen:\n" + Screen);
+            if (found.Count < nth) throw new InvalidOperationException("No \"" + line + "\" on the screen:\n" + Screen + "\nprinted:\n" + Output);
             return int.Parse(found[nth - 1].Groups[1].Value);
         }
 

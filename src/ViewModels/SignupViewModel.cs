@@ -432,7 +432,7 @@ namespace phoneApp.ViewModels
 
         void GoToNewCustomer()
         {
-
+            Application.Current.MainPage.Navigation.PushAsync(new NewCustomerView());
         }
 
         /// <summary>

@@ -79,8 +79,61 @@ public class State
                 return Accounts((q["custNum"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries), 0);
             case "GET phoneapptools":
                 return PhoneAppToolsGet(q);
+            case "POST phoneapptools":
+                if (q.Has("accountNumber")) return SignUp(q);
+                break;
+            case "PUT phoneapptools":
+                if (q.Has("newPassword")) return SetLogin(q["loginID"], "Password", q["newPassword"]);
+                if (q.Only("loginID")) return SetLogin(q["loginID"], "ChangePasswordAtNextLogin", false);
+                break;
+            case "GET resetpassword":
+                if (Login(q["useremail"]) == null) return JsonValue.Create(false);
+                Console.WriteLine($"[e-mail] to {q["useremail"]}: password reset link");
+                return JsonValue.Create(true);
         }
         return null;
+    }
+
+    JsonNode SetLogin(string loginId, string key, JsonNode value)
+    {
+        var login = Login(loginId);
+        if (login == null) return JsonValue.Create(false);
+        login[key] = value;
+        return JsonValue.Create(true);
+    }
+
+    static string Digits(string text) => new string((text ?? "").Where(char.IsDigit).ToArray());
+
+    JsonArray Tanks(string custNum) => new JsonArray(List("tanks").Where(t => Text(t, "CustNum") == custNum).Select(t => t.DeepClone()).ToArray());
+
+    /// <summary>Creates a login for an account that has none, after checking the customer's details.</summary>
+    JsonNode SignUp(Query q)
+    {
+        var customer = Customer(q["accountNumber"]);
+        JsonNode Refuse(string why) => JsonValue.Create("Error|" + why);
+        if (customer == null) return Refuse("No account was found with that account number.");
+        if (!string.IsNullOrEmpty(q["lastName"]) && !Same(q["lastName"].Trim(), Text(customer, "LastName")))
+            return Refuse("The last name does not match our records for that account.");
+        if (!string.IsNullOrEmpty(q["phoneNumber"]) && !new[] { "Phone1", "Phone2", "Phone3" }.Any(p => Digits(Text(customer, p)) != "" && Digits(Text(customer, p)) == Digits(q["phoneNumber"])))
+            return Refuse("The phone number does not match our records for that account.");
+        var deliveries = Tanks(q["accountNumber"]).Select(t => Text(t, "lastdeliverydate")).Where(d => !string.IsNullOrEmpty(d)).ToList();
+        if (!string.IsNullOrEmpty(q["lastDeliveryDate"]) && deliveries.Count > 0
+            && !deliveries.Any(d => DateTime.TryParse(q["lastDeliveryDate"], out var given) && DateTime.Parse(d).Date == given.Date))
+            return Refuse("The last delivery date does not match our records for that account.");
+        if (List("logins").Any(l => l["Accounts"].AsArray().Any(a => a.ToString() == q["accountNumber"])))
+            return Refuse("That account already has a login.");
+        if (Login(q["emailAddress"]) != null) return Refuse("That e-mail address is already used by a login.");
+        List("logins").Add(new JsonObject
+        {
+            ["PIDLoginUser"] = List("logins").Max(l => l["PIDLoginUser"].GetValue<int>()) + 1,
+            ["LoginID"] = q["emailAddress"],
+            ["Password"] = q["password"],
+            ["AdminRights"] = 0,
+            ["ChangePasswordAtNextLogin"] = false,
+            ["Accounts"] = new JsonArray(q["accountNumber"]),
+        });
+        if (q["SendNewCustEmail"] == "True") Console.WriteLine($"[e-mail] to {q["emailAddress"]}: your login was created");
+        return JsonValue.Create("Success|Your login was created. You can now log in with your e-mail address and password.");
     }
 
     JsonNode PhoneAppToolsGet(Query q)
