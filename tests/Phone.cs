@@ -45,7 +45,8 @@ namespace phoneApp.Tests
             server.Start();
             server.BeginOutputReadLine();
             server.BeginErrorReadLine();
-            Until(() => Text(serverLog).Contains("Now listening on"), "the server to listen");
+            Until(() => Text(serverLog).Contains("Now listening on") || server.HasExited, "the server to listen");
+            if (server.HasExited) throw new InvalidOperationException("The server did not start:\n" + ServerLog);
             if (start) Start();
         }
 

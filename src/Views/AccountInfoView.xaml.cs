@@ -1,4 +1,5 @@
 using System;
+using phoneApp.CustomRenderer;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using GalaSoft.MvvmLight.Messaging;
@@ -33,13 +34,15 @@ namespace phoneApp.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-
+            TransitionNavigationPage.SubscribeSwipe(this, "BillingView", () => new BillingView());
+            TransitionNavigationPage.SubscribeSwipe(this, "DeliveryStatusView", () => new DeliveryStatusView());
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-
+            MessagingCenter.Unsubscribe<BaseViewModel, TransitionType>(this, "BillingView");
+            MessagingCenter.Unsubscribe<BaseViewModel, TransitionType>(this, "DeliveryStatusView");
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using GalaSoft.MvvmLight.Messaging;
 using phoneApp.ViewModels;
 using phoneApp.ViewModels.Views;
 using phoneApp.Services;
+using phoneApp.CustomRenderer;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
@@ -83,11 +84,17 @@ namespace phoneApp.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            TransitionNavigationPage.SubscribeSwipe(this, "AccountInfoView", () => new AccountInfoView());
+            TransitionNavigationPage.SubscribeSwipe(this, "PaymentView", () => new PaymentView());
+            TransitionNavigationPage.SubscribeSwipe(this, "ServiceStatusView", () => new ServiceStatusView());
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            MessagingCenter.Unsubscribe<BaseViewModel, TransitionType>(this, "AccountInfoView");
+            MessagingCenter.Unsubscribe<BaseViewModel, TransitionType>(this, "PaymentView");
+            MessagingCenter.Unsubscribe<BaseViewModel, TransitionType>(this, "ServiceStatusView");
         }
 
         void TapGestureRecognizer_Tapped(object sender, EventArgs e)

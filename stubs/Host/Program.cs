@@ -1,6 +1,7 @@
 // Phone-platform stand-in: the start of the program. Reads the settings, sets up the device
 // services, registers the push stand-in, creates the app and drives it from standard input.
 using System;
+using System.Globalization;
 using System.Threading;
 using phoneApp.Services;
 using Plugin.RegisterPushNotifications.Services;
@@ -19,6 +20,7 @@ namespace Host
             DatabaseService.UserName = Setting("PHONEAPP_API_USER", "phoneapp");
             DatabaseService.Password = Setting("PHONEAPP_API_PASSWORD", "phoneapp-secret");
             FileDeserializer.Path = Setting("PHONEAPP_PROPERTIES", "phoneapp-properties.json");
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo(Setting("PHONEAPP_CULTURE", "en-US"));
 
             var main = new MainThread();
             Device.PlatformServices = new PlatformServices(main);

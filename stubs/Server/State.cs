@@ -53,6 +53,9 @@ public class State
         {
             var copy = customer.DeepClone().AsObject();
             if (loginUserId > 0) copy["FIDLoginUser"] = loginUserId;
+            var since = DateTime.Parse(Text(customer, "CustomerSince"));
+            copy["CustSince"] = since.ToString("MM/dd/yyyy");
+            copy["CustYear"] = (DateTime.Today.Year - since.Year - (DateTime.Today.DayOfYear < since.DayOfYear ? 1 : 0)).ToString();
             list.Add(copy);
         }
         return list;
@@ -86,6 +89,22 @@ public class State
                 if (q.Has("newPassword")) return SetLogin(q["loginID"], "Password", q["newPassword"]);
                 if (q.Only("loginID")) return SetLogin(q["loginID"], "ChangePasswordAtNextLogin", false);
                 break;
+            case "GET customerdeliverystatus":
+                if (q.Has("custNum") && q.Has("custFuelID")) return Detail(Tank(q["custFuelID"]));
+                if (q.Has("custFuelID")) return Tank(q["custFuelID"])?["History"]?.DeepClone() ?? JsonNull;
+                return new JsonArray(Tanks(q["custNum"]).Select(Detail).ToArray());
+            case "GET customerservicestatus":
+                if (q.Has("PIDCustBilling"))
+                    return new JsonArray(List("workOrders").Where(w => Text(w, "FIDCustomerBilling") == q["PIDCustBilling"] && DateTime.Parse(Text(w, "ScheduleStartDateTime")) >= DateTime.Today)
+                        .OrderBy(w => DateTime.Parse(Text(w, "ScheduleStartDateTime"))).Select(w => w.DeepClone()).ToArray());
+                break;
+            case "GET fuelorder":
+                if (q.Has("quantity")) return Price(q);
+                break;
+            case "GET custcreditcardvault":
+                return new JsonArray(List("vault").Where(v => Text(v, "FIDCustomerBilling") == q["custbillingid"] && !(v["Deleted"]?.GetValue<bool>() ?? false)).Select(v => v.DeepClone()).ToArray());
+            case "GET custcreditcardvault/creditcardcompanies":
+                return List("cardCompanies").DeepClone();
             case "GET resetpassword":
                 if (Login(q["useremail"]) == null) return JsonValue.Create(false);
                 Console.WriteLine($"[e-mail] to {q["useremail"]}: password reset link");
@@ -105,6 +124,44 @@ public class State
     static string Digits(string text) => new string((text ?? "").Where(char.IsDigit).ToArray());
 
     JsonArray Tanks(string custNum) => new JsonArray(List("tanks").Where(t => Text(t, "CustNum") == custNum).Select(t => t.DeepClone()).ToArray());
+
+    JsonObject Tank(string custFuelId) => List("tanks").OfType<JsonObject>().FirstOrDefault(t => Text(t, "custfuelID") == custFuelId);
+
+    /// <summary>A tank as the app sees it: without the server's own fields.</summary>
+    static JsonNode Detail(JsonNode tank)
+    {
+        if (tank == null) return JsonNull;
+        var copy = tank.DeepClone().AsObject();
+        foreach (var own in new[] { "CustNum", "TaxRate", "TicketsOut", "History" }) copy.Remove(own);
+        return copy;
+    }
+
+    static decimal Number(string text) => decimal.TryParse(text, out var value) ? value : 0m;
+
+    /// <summary>The price of an order of the tank's fuel: the tank's price per gallon less the
+    /// promotion's per-gallon discount, plus options, less coupon and promotion totals, and the tax.</summary>
+    JsonNode Price(Query q)
+    {
+        var tank = Tank(q["custFuelID"]);
+        if (tank == null) return JsonNull;
+        var quantity = Number(q["quantity"]);
+        var full = Number(Text(tank, "price"));
+        var perGallon = full - Number(q["thePromoDiscountPerGal"]);
+        var subTotal = Math.Round(perGallon * quantity + Number(q["theOptionAmt"]) - Number(q["theCouponTotal"]) - Number(q["thePromoTotal"]), 2);
+        var customer = Customer(Text(tank, "CustNum"));
+        return new JsonObject
+        {
+            ["PricePerGallon"] = perGallon,
+            ["FullPricePerGallon"] = full,
+            ["SubTotal"] = subTotal,
+            ["TaxTotal"] = Math.Round(subTotal * (tank["TaxRate"]?.GetValue<decimal>() ?? 0m), 2),
+            ["tmpTicketsOut"] = tank["TicketsOut"]?.GetValue<int>() ?? 0,
+            ["onHold"] = customer?["IsCreditHoldFuel"]?.GetValue<bool>() ?? false,
+            ["DeliveryDate"] = DateTime.Today.AddDays(tank["Zone"]?["BusinessDaysToAdd"]?.GetValue<int>() ?? 0).ToString("s"),
+            ["TheDeliveryFee"] = 0, ["BelowMinFeeToCharge"] = 0, ["BelowMinQty"] = 0,
+            ["TheMinimumGallons"] = tank["Zone"]?["MinimumDelivery"]?.GetValue<int>() ?? 0,
+        };
+    }
 
     /// <summary>Creates a login for an account that has none, after checking the customer's details.</summary>
     JsonNode SignUp(Query q)
@@ -153,6 +210,8 @@ public class State
                 ["SystemSettingFromIgniteResult"] = List("SystemSettingFromIgnite").DeepClone(),
             };
         }
+        if (q.Only("custNum"))
+            return (data["transactions"]?[q["custNum"]] ?? new JsonArray()).DeepClone();
         if (q.Has("emailFrom"))
         {
             Console.WriteLine($"[e-mail] from {q["emailFrom"]} to {q["emailTo"]}: {q["subject"]}\n{q["message"]}");
