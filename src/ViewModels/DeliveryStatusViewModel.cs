@@ -610,6 +610,8 @@ namespace phoneApp.ViewModels
                 DeliveryLoaded = true;
 
                 CustomerDeliveryStatusEntity statuses = await _model.GetDeliveryStatusDetails(SelectedDelivery.custfuelID, _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum);                
+                statuses.PickerDisplay = SelectedDelivery.PickerDisplay;
+                _selectedDelivery = statuses;
 
                 // The request button is shown only when setting 65 is "1", both the inventory and
                 // collection-code flags allow it, and the forecast type is not AUTOMATIC. When
@@ -741,6 +743,7 @@ namespace phoneApp.ViewModels
                         }
                     }
                 }
+                InvokePropertyChanged("SelectedDelivery");
 
                 // Each early return below hides the monitor and clears IsBusy, because it skips
                 // the final IsBusy reset.

@@ -83,6 +83,7 @@ public class State
             case "GET phoneapptools":
                 return PhoneAppToolsGet(q);
             case "POST phoneapptools":
+                if (q.Has("requestType")) return Request(q);
                 if (q.Has("accountNumber")) return SignUp(q);
                 break;
             case "PUT phoneapptools":
@@ -161,6 +162,19 @@ public class State
             ["TheDeliveryFee"] = 0, ["BelowMinFeeToCharge"] = 0, ["BelowMinQty"] = 0,
             ["TheMinimumGallons"] = tank["Zone"]?["MinimumDelivery"]?.GetValue<int>() ?? 0,
         };
+    }
+
+    /// <summary>Records a customer's request (1 automatic delivery, 2 service contract, 9 service,
+    /// 10 tune-up) and e-mails the confirmation.</summary>
+    JsonNode Request(Query q)
+    {
+        var request = new JsonObject();
+        foreach (var key in new[] { "requestType", "custNum", "FIDCustomerFuel", "FIDCustEquipment", "FIDServiceContract", "description", "description2", "email", "PIDLoginUser" })
+            request[key] = q[key];
+        List("requests").Add(request);
+        Console.WriteLine($"[request] {request.ToJsonString()}");
+        Console.WriteLine($"[e-mail] to {q["email"]}: request {q["requestType"]} received");
+        return JsonValue.Create("Success");
     }
 
     /// <summary>Creates a login for an account that has none, after checking the customer's details.</summary>
