@@ -39,6 +39,11 @@ app.MapPost("/api/Authenticate", (HttpContext context) =>
 
 app.MapMethods("/api/{**table}", new[] { "GET", "POST", "PUT" }, (HttpContext context, string table) =>
 {
+    if (context.Request.Method == "GET" && table.Equals("PhoneAppTools", StringComparison.OrdinalIgnoreCase) && context.Request.Query.ContainsKey("pdf"))
+    {
+        var document = Path.Combine(AppContext.BaseDirectory, "documents", Path.GetFileName(context.Request.Query["pdf"].ToString()));
+        return File.Exists(document) ? Results.File(File.ReadAllBytes(document), "application/pdf") : Results.NotFound();
+    }
     var query = context.Request.Query.ToDictionary(q => q.Key, q => q.Value.ToString(), StringComparer.OrdinalIgnoreCase);
     string body = null;
     if (context.Request.ContentLength > 0)

@@ -98,7 +98,11 @@ public class State
                 if (q.Has("PIDCustBilling"))
                     return new JsonArray(List("workOrders").Where(w => Text(w, "FIDCustomerBilling") == q["PIDCustBilling"] && DateTime.Parse(Text(w, "ScheduleStartDateTime")) >= DateTime.Today)
                         .OrderBy(w => DateTime.Parse(Text(w, "ScheduleStartDateTime"))).Select(w => w.DeepClone()).ToArray());
+                if (q.Has("custNum"))
+                    return new JsonArray(List("equipment").Where(e => Text(e, "CustNum") == q["custNum"]).Select(e => e.DeepClone()).ToArray());
                 break;
+            case "GET servicecontract":
+                return List("serviceContracts").DeepClone();
             case "GET fuelorder":
                 if (q.Has("quantity")) return Price(q);
                 break;
