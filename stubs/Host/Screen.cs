@@ -199,10 +199,9 @@ namespace Host
                 line = line.Trim();
                 if (line == "") continue;
                 if (line == "quit") break;
-                Console.WriteLine("> " + line);
                 using (var done = new ManualResetEventSlim())
                 {
-                    main.Invoke(() => { try { Execute(line); } catch (Exception ex) { Console.WriteLine("! " + ex.Message); } finally { done.Set(); } });
+                    main.Invoke(() => { try { Console.WriteLine("> " + line); Execute(line); } catch (Exception ex) { Console.WriteLine("! " + ex.Message); } finally { done.Set(); } });
                     done.Wait();
                 }
                 Thread.Sleep(Settle);
