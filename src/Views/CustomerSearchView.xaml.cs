@@ -484,31 +484,37 @@ namespace phoneApp.Views
                 var customerNumberLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 customerNumberLabel.SetValue(Grid.ColumnProperty, 0);
                 customerNumberLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
+                customerNumberLabel.SetBinding(Label.TextProperty, "CustomerNumber");
                 grid.Children.Add(customerNumberLabel);
 
                 var rowSiteNumberLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowSiteNumberLabel.SetValue(Grid.ColumnProperty, 1);
                 rowSiteNumberLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
+                rowSiteNumberLabel.SetBinding(Label.TextProperty, "LocationNumber");
                 grid.Children.Add(rowSiteNumberLabel);
 
                 var rowFirstNameLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowFirstNameLabel.SetValue(Grid.ColumnProperty, 2);
                 rowFirstNameLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
+                rowFirstNameLabel.SetBinding(Label.TextProperty, "FirstName");
                 grid.Children.Add(rowFirstNameLabel);
 
                 var rowLastNameLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowLastNameLabel.SetValue(Grid.ColumnProperty, 3);
                 rowLastNameLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
+                rowLastNameLabel.SetBinding(Label.TextProperty, "LastName");
                 grid.Children.Add(rowLastNameLabel);
 
                 var rowAddressLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowAddressLabel.SetValue(Grid.ColumnProperty, 4);
                 rowAddressLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
+                rowAddressLabel.SetBinding(Label.TextProperty, "Address");
                 grid.Children.Add(rowAddressLabel);
 
                 var rowCityLabel = new Label { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(size: NamedSize.Small, targetElementType: typeof(Label)), HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
                 rowCityLabel.SetValue(Grid.ColumnProperty, 5);
                 rowCityLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
+                rowCityLabel.SetBinding(Label.TextProperty, "City");
                 grid.Children.Add(rowCityLabel);
 
                 return new ViewCell { View = grid };

@@ -110,6 +110,8 @@ public class State
                 return new JsonArray(List("vault").Where(v => Text(v, "FIDCustomerBilling") == q["custbillingid"] && !(v["Deleted"]?.GetValue<bool>() ?? false)).Select(v => v.DeepClone()).ToArray());
             case "GET custcreditcardvault/creditcardcompanies":
                 return List("cardCompanies").DeepClone();
+            case "GET customersearch":
+                return Search(q);
             case "GET resetpassword":
                 if (Login(q["useremail"]) == null) return JsonValue.Create(false);
                 Console.WriteLine($"[e-mail] to {q["useremail"]}: password reset link");
@@ -179,6 +181,36 @@ public class State
         Console.WriteLine($"[request] {request.ToJsonString()}");
         Console.WriteLine($"[e-mail] to {q["email"]}: request {q["requestType"]} received");
         return JsonValue.Create("Success");
+    }
+
+    /// <summary>The customers matching every non-empty field, one row a location (a tank's or
+    /// equipment's location number) for a location search, else one row a billing account.</summary>
+    JsonNode Search(Query q)
+    {
+        bool Has(string given, string value) => string.IsNullOrEmpty(given) || (value ?? "").Contains(given.Trim(), StringComparison.OrdinalIgnoreCase);
+        var rows = new JsonArray();
+        foreach (var c in List("customers").OfType<JsonObject>())
+        {
+            var street = Text(c, "StreetNumber") + " " + Text(c, "Street");
+            var phones = string.Join(" ", new[] { "Phone1", "Phone2", "Phone3" }.Select(p => Digits(Text(c, p))));
+            if (!Has(q["lastName"], Text(c, "LastName")) || !Has(q["firstName"], Text(c, "FirstName")) || !Has(q["street"], street)
+                || !Has(q["city"], Text(c, "City")) || !Has(Digits(q["phoneNumber"]), phones)
+                || !(string.IsNullOrEmpty(q["zipCode"]) || q["zipCode"].Trim() == Text(c, "ZipCode"))
+                || !(string.IsNullOrEmpty(q["custNum"]) || q["custNum"].Trim() == Text(c, "CustNum")))
+                continue;
+            var locations = q["isLocSearch"] == "True"
+                ? List("tanks").Concat(List("equipment")).Where(t => Text(t, "CustNum") == Text(c, "CustNum")).Select(t => t["locationnumber"].GetValue<int>()).Distinct().DefaultIfEmpty(1).ToList()
+                : new List<int> { 0 };
+            foreach (var location in locations)
+                rows.Add(new JsonObject
+                {
+                    ["CustomerNumber"] = Text(c, "CustNum"), ["LocationNumber"] = location,
+                    ["LastName"] = Text(c, "LastName"), ["FirstName"] = Text(c, "FirstName"),
+                    ["Address"] = street, ["City"] = Text(c, "City"), ["ZipCode"] = Text(c, "ZipCode"),
+                    ["Phone"] = Text(c, "Phone1"), ["PIDCustLocation"] = location, ["PIDCustBilling"] = c["PIDCustBilling"].GetValue<int>(),
+                });
+        }
+        return rows;
     }
 
     /// <summary>Creates a login for an account that has none, after checking the customer's details.</summary>
