@@ -64,6 +64,7 @@ public class Query
     readonly Dictionary<string, string> values;
     public Query(Dictionary<string, string> values) { this.values = values; }
     public bool Has(string key) => values.ContainsKey(key);
+    public IEnumerable<string> Keys => values.Keys;
     public string this[string key] => values.TryGetValue(key, out var value) ? value : null;
     public bool Only(params string[] keys) => values.Count == keys.Length && keys.All(Has);
 }

@@ -84,6 +84,8 @@ public class State
                 return PhoneAppToolsGet(q);
             case "POST phoneapptools":
                 if (q.Has("requestType")) return Request(q);
+                if (q.Has("LastName") && q.Has("loginID")) return Link(q);
+                if (q.Has("Phone1Type") || q.Has("AccountNum")) return Record("changeRequests", q);
                 if (q.Has("accountNumber")) return SignUp(q);
                 break;
             case "PUT phoneapptools":
@@ -112,6 +114,14 @@ public class State
                 return List("cardCompanies").DeepClone();
             case "GET customersearch":
                 return Search(q);
+            case "PUT phoneapptools/changeemail":
+                return ChangeEmail(q["currentEmail"], q["loginID"]);
+            case "PUT phoneapptools/changeinvstate":
+                var billing = List("customers").FirstOrDefault(c => Text(c, "PIDCustBilling") == q["PIDCustBilling"]);
+                if (billing == null) return JsonValue.Create("No account was found.");
+                billing["FIDzStatementFormat"] = int.Parse(q["FIDzStatementFormat"]);
+                billing["FIDzInvoiceFormat"] = int.Parse(q["FIDzInvoiceFormat"]);
+                return JsonValue.Create("Success");
             case "GET resetpassword":
                 if (Login(q["useremail"]) == null) return JsonValue.Create(false);
                 Console.WriteLine($"[e-mail] to {q["useremail"]}: password reset link");
@@ -213,6 +223,50 @@ public class State
         return rows;
     }
 
+    /// <summary>A given last delivery date must be one of the account's tanks' last deliveries;
+    /// an empty date, or an account with no deliveries, is not checked.</summary>
+    bool DeliveryDateMatches(string custNum, string date)
+    {
+        var deliveries = Tanks(custNum).Select(t => Text(t, "lastdeliverydate")).Where(d => !string.IsNullOrEmpty(d)).ToList();
+        return string.IsNullOrEmpty(date) || deliveries.Count == 0
+            || deliveries.Any(d => DateTime.TryParse(date, out var given) && DateTime.Parse(d).Date == given.Date);
+    }
+
+    /// <summary>Records what the call asks for (the office acts on it) and answers true.</summary>
+    JsonNode Record(string list, Query q)
+    {
+        var record = new JsonObject();
+        foreach (var key in q.Keys) record[key] = q[key];
+        List(list).Add(record);
+        Console.WriteLine($"[{list}] {record.ToJsonString()}");
+        return JsonValue.Create(true);
+    }
+
+    JsonNode ChangeEmail(string current, string wanted)
+    {
+        var login = Login(current);
+        if (login == null) return JsonValue.Create("Your login was not found.");
+        if (!System.Text.RegularExpressions.Regex.IsMatch(wanted ?? "", @"^[^@\s]+@[^@\s]+\.[^@\s]+$")) return JsonValue.Create("That is not a valid e-mail address.");
+        if (Login(wanted) != null) return JsonValue.Create("That e-mail address is already used by a login.");
+        login["LoginID"] = wanted;
+        return JsonValue.Create("Your login e-mail address was changed.");
+    }
+
+    /// <summary>Links another account to the login after checking its last name (and last delivery date when given).</summary>
+    JsonNode Link(Query q)
+    {
+        var login = Login(q["loginID"]);
+        var customer = Customer(q["CustNum"]);
+        if (login == null || customer == null) return JsonValue.Create("No account was found with that account number.");
+        if (!Same(q["LastName"].Trim(), Text(customer, "LastName"))) return JsonValue.Create("The last name does not match our records for that account.");
+        if (!DeliveryDateMatches(q["CustNum"], q["LastDeliveryDate"]))
+            return JsonValue.Create("The last delivery date does not match our records for that account.");
+        var accounts = login["Accounts"].AsArray();
+        if (accounts.Any(a => a.ToString() == q["CustNum"])) return JsonValue.Create("That account is already linked to your login.");
+        accounts.Add(q["CustNum"]);
+        return JsonValue.Create("The account was linked to your login.");
+    }
+
     /// <summary>Creates a login for an account that has none, after checking the customer's details.</summary>
     JsonNode SignUp(Query q)
     {
@@ -223,9 +277,7 @@ public class State
             return Refuse("The last name does not match our records for that account.");
         if (!string.IsNullOrEmpty(q["phoneNumber"]) && !new[] { "Phone1", "Phone2", "Phone3" }.Any(p => Digits(Text(customer, p)) != "" && Digits(Text(customer, p)) == Digits(q["phoneNumber"])))
             return Refuse("The phone number does not match our records for that account.");
-        var deliveries = Tanks(q["accountNumber"]).Select(t => Text(t, "lastdeliverydate")).Where(d => !string.IsNullOrEmpty(d)).ToList();
-        if (!string.IsNullOrEmpty(q["lastDeliveryDate"]) && deliveries.Count > 0
-            && !deliveries.Any(d => DateTime.TryParse(q["lastDeliveryDate"], out var given) && DateTime.Parse(d).Date == given.Date))
+        if (!DeliveryDateMatches(q["accountNumber"], q["lastDeliveryDate"]))
             return Refuse("The last delivery date does not match our records for that account.");
         if (List("logins").Any(l => l["Accounts"].AsArray().Any(a => a.ToString() == q["accountNumber"])))
             return Refuse("That account already has a login.");
