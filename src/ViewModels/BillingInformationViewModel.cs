@@ -647,13 +647,14 @@ namespace phoneApp.ViewModels
                     }
 
                     // These checks can only hide options, never re-show them. A hide from setting
-                    // 20 above therefore holds. Accepted method 9 or 1 hides both families.
-                    if (_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 4 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 7 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1 || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "2")
+                    // 20 above therefore holds. As on the payment page, accepted methods 4, 7, 9 and 1
+                    // allow bank accounts and 5, 6, 9 and 1 cards, so 9 and 1 allow both.
+                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 4 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 7 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1) || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "2")
                     {
                         BankButtonVisible = false;
                         ExistingBankVisible = false;
                     }
-                    if (_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 5 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 6 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1 || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "3")
+                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 5 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 6 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1) || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "3")
                     {
                         CreditCardButtonVisible = false;                   
                         ExistingCCVisible = false;

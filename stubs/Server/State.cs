@@ -86,10 +86,13 @@ public class State
                 if (q.Has("requestType")) return Request(q);
                 if (q.Has("LastName") && q.Has("loginID")) return Link(q);
                 if (q.Has("Phone1Type") || q.Has("AccountNum")) return Record("changeRequests", q);
+                if (q.Has("pidCB") && !q.Has("payAmount")) return JsonValue.Create(SaveMethod(q) == null ? "INVALIDREQUEST" : "Success");
                 if (q.Has("accountNumber")) return SignUp(q);
                 break;
             case "PUT phoneapptools":
                 if (q.Has("newPassword")) return SetLogin(q["loginID"], "Password", q["newPassword"]);
+                if (q.Has("isPrimary")) return EditMethod(q);
+                if (q.Has("vaultID") && q.Has("cardType")) return DeleteMethod(q);
                 if (q.Only("loginID")) return SetLogin(q["loginID"], "ChangePasswordAtNextLogin", false);
                 break;
             case "GET customerdeliverystatus":
@@ -230,6 +233,65 @@ public class State
         var deliveries = Tanks(custNum).Select(t => Text(t, "lastdeliverydate")).Where(d => !string.IsNullOrEmpty(d)).ToList();
         return string.IsNullOrEmpty(date) || deliveries.Count == 0
             || deliveries.Any(d => DateTime.TryParse(date, out var given) && DateTime.Parse(d).Date == given.Date);
+    }
+
+    JsonObject Method(string vaultId) => List("vault").OfType<JsonObject>().FirstOrDefault(v => Text(v, "VaultID") == vaultId && !(v["Deleted"]?.GetValue<bool>() ?? false));
+
+    static string LastDay(string month, string year) =>
+        int.TryParse(month, out var m) && int.TryParse(year, out var y) && m >= 1 && m <= 12
+            ? new DateTime(y < 100 ? 2000 + y : y, m, 1).AddMonths(1).AddDays(-1).ToString("s") : "2099-12-31T00:00:00";
+
+    /// <summary>Makes one of the account's methods primary (OrderToShow 1), the others not.</summary>
+    void MakePrimary(JsonObject method)
+    {
+        foreach (var other in List("vault").Where(v => Text(v, "FIDCustomerBilling") == Text(method, "FIDCustomerBilling")))
+            other["OrderToShow"] = 0;
+        method["OrderToShow"] = 1;
+    }
+
+    /// <summary>Saves a new card or bank account in the vault (masked: last four digits only);
+    /// null when the bank account fails verification.</summary>
+    JsonObject SaveMethod(Query q)
+    {
+        var isCard = q["isCC"] == "true" || q["isCC"] == "True";
+        var number = Digits(q["ccNum"] ?? q["bnkAcctNum"]);
+        if (!isCard && List("unverifiableRoutingNumbers").Any(r => r.ToString() == (q["routingNo"] ?? q["routingNum"]))) return null;
+        var company = List("cardCompanies").FirstOrDefault(c => Text(c, "PIDzPaymentMethod") == q["ccType"]);
+        var pid = List("vault").Select(v => v["PIDCustomerCreditCard"].GetValue<int>()).DefaultIfEmpty(0).Max() + 1;
+        var method = new JsonObject
+        {
+            ["PIDCustomerCreditCard"] = pid, ["FIDCustomerBilling"] = int.Parse(q["pidCB"]),
+            ["FIDInventoryItem"] = isCard ? company?["FIDInventoryItem"]?.GetValue<int>() ?? 0 : 0,
+            ["InventoryItemName"] = isCard ? Text(company, "Name") : (q["bankAcctType"] == "1" ? "Savings" : "Checking"),
+            ["LastFour"] = number.Length >= 4 ? number.Substring(number.Length - 4) : number,
+            ["ExpirationDate"] = isCard ? LastDay(q["expM"] ?? q["expMonth"], q["expY"] ?? q["expYear"]) : "2099-12-31T00:00:00",
+            ["FirstName"] = q["fN"], ["LastName"] = q["lN"], ["StreetNumber"] = q["streetN"], ["Street"] = q["street"],
+            ["City"] = q["city"], ["State"] = q["state"], ["ZipCode"] = q["zipCode"],
+            ["RoutingNumber"] = isCard ? "" : q["routingNo"] ?? q["routingNum"], ["BankName"] = isCard ? "" : q["bankName"],
+            ["FIDzBankAccountType"] = isCard ? 1 : 2, ["VaultID"] = "V" + pid, ["VaultLastUpdated"] = DateTime.Now.ToString("s"),
+            ["OrderToShow"] = 0, ["IsDebit"] = q["isDebit"] == "true" || q["isDebit"] == "True", ["Deleted"] = false,
+        };
+        List("vault").Add(method);
+        if (q["isDefault"] == "True" || q["isDefault"] == "true") MakePrimary(method);
+        return method;
+    }
+
+    JsonNode EditMethod(Query q)
+    {
+        var method = Method(q["vaultID"]);
+        if (method == null) return JsonValue.Create("No such payment method.");
+        if (method["FIDzBankAccountType"].GetValue<int>() == 1 && !string.IsNullOrEmpty(q["expMonth"]))
+            method["ExpirationDate"] = LastDay(q["expMonth"], q["expYear"]);
+        if (q["isPrimary"] == "True" || q["isPrimary"] == "true") MakePrimary(method);
+        return JsonValue.Create("Success");
+    }
+
+    JsonNode DeleteMethod(Query q)
+    {
+        var method = Method(q["vaultID"]);
+        if (method == null) return JsonValue.Create("No such payment method.");
+        method["Deleted"] = true;
+        return JsonValue.Create("Deleted Successfuly!");
     }
 
     /// <summary>Records what the call asks for (the office acts on it) and answers true.</summary>
