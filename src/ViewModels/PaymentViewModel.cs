@@ -1340,10 +1340,8 @@ namespace phoneApp.ViewModels
                         if (entity.PIDCustomerCreditCard == CustBankAccountList[action].PIDCustomerCreditCard)
                         {
                             ccIndex = i;
-                            // Through the CardEnding setter this text gets a second prefix, since
-                            // the setter prepends "Bank account ending in " to the value it
-                            // receives.
-                            CardEnding = "Bank Account # Ending in: " + entity.LastFour;
+                            // The CardEnding setter prepends "Bank account ending in ".
+                            CardEnding = entity.LastFour;
                             ExpiresOn = "Bank Name: " + entity.BankName;
                         }
                         i++;

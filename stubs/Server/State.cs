@@ -86,6 +86,7 @@ public class State
                 if (q.Has("requestType")) return Request(q);
                 if (q.Has("LastName") && q.Has("loginID")) return Link(q);
                 if (q.Has("Phone1Type") || q.Has("AccountNum")) return Record("changeRequests", q);
+                if (q.Has("pidCB") && q.Has("payAmount")) return Pay(q, body);
                 if (q.Has("pidCB") && !q.Has("payAmount")) return JsonValue.Create(SaveMethod(q) == null ? "INVALIDREQUEST" : "Success");
                 if (q.Has("accountNumber")) return SignUp(q);
                 break;
@@ -167,14 +168,14 @@ public class State
         var quantity = Number(q["quantity"]);
         var full = Number(Text(tank, "price"));
         var perGallon = full - Number(q["thePromoDiscountPerGal"]);
-        var subTotal = Math.Round(perGallon * quantity + Number(q["theOptionAmt"]) - Number(q["theCouponTotal"]) - Number(q["thePromoTotal"]), 2);
+        var subTotal = Math.Round(perGallon * quantity + Number(q["theOptionAmt"]) - Number(q["theCouponTotal"]) - Number(q["thePromoTotal"]), 2, MidpointRounding.AwayFromZero);
         var customer = Customer(Text(tank, "CustNum"));
         return new JsonObject
         {
             ["PricePerGallon"] = perGallon,
             ["FullPricePerGallon"] = full,
             ["SubTotal"] = subTotal,
-            ["TaxTotal"] = Math.Round(subTotal * (tank["TaxRate"]?.GetValue<decimal>() ?? 0m), 2),
+            ["TaxTotal"] = Math.Round(subTotal * (tank["TaxRate"]?.GetValue<decimal>() ?? 0m), 2, MidpointRounding.AwayFromZero),
             ["tmpTicketsOut"] = tank["TicketsOut"]?.GetValue<int>() ?? 0,
             ["onHold"] = customer?["IsCreditHoldFuel"]?.GetValue<bool>() ?? false,
             ["DeliveryDate"] = DateTime.Today.AddDays(tank["Zone"]?["BusinessDaysToAdd"]?.GetValue<int>() ?? 0).ToString("s"),
@@ -267,13 +268,58 @@ public class State
             ["ExpirationDate"] = isCard ? LastDay(q["expM"] ?? q["expMonth"], q["expY"] ?? q["expYear"]) : "2099-12-31T00:00:00",
             ["FirstName"] = q["fN"], ["LastName"] = q["lN"], ["StreetNumber"] = q["streetN"], ["Street"] = q["street"],
             ["City"] = q["city"], ["State"] = q["state"], ["ZipCode"] = q["zipCode"],
-            ["RoutingNumber"] = isCard ? "" : q["routingNo"] ?? q["routingNum"], ["BankName"] = isCard ? "" : q["bankName"],
+            ["RoutingNumber"] = isCard ? "" : q["routingNo"] ?? q["routingNum"], ["BankName"] = isCard ? "" : q["bankName"] ?? q["bankN"],
             ["FIDzBankAccountType"] = isCard ? 1 : 2, ["VaultID"] = "V" + pid, ["VaultLastUpdated"] = DateTime.Now.ToString("s"),
             ["OrderToShow"] = 0, ["IsDebit"] = q["isDebit"] == "true" || q["isDebit"] == "True", ["Deleted"] = false,
         };
         List("vault").Add(method);
         if (q["isDefault"] == "True" || q["isDefault"] == "true") MakePrimary(method);
         return method;
+    }
+
+    static JsonObject PaymentAnswer(string status, string reason = "") => new JsonObject
+    {
+        ["Status"] = status, ["ErrorMessage"] = reason, ["ErrorReason"] = reason, ["feeRequired"] = "0", ["feeAmount"] = "0", ["TransactionNum"] = "",
+    };
+
+    /// <summary>The card charge (a plain stand-in): approves, asking first for the fee that the data
+    /// puts on a card company, refuses a bank account that fails verification, lowers the balance
+    /// (oldest aging first), records the payment and saves a new method when asked.</summary>
+    JsonNode Pay(Query q, string body)
+    {
+        var amount = Number(q["payAmount"]);
+        var saved = string.IsNullOrEmpty(q["vaultID"]) ? null : Method(q["vaultID"]);
+        var isCard = saved != null ? saved["FIDzBankAccountType"].GetValue<int>() == 1 : q["isCC"] == "true" || q["isCC"] == "True";
+        if (!isCard && saved == null && List("unverifiableRoutingNumbers").Any(r => r.ToString() == (q["routingNo"] ?? q["routingNum"])))
+            return PaymentAnswer("INVALIDREQUEST", "The bank account could not be verified.");
+        var company = isCard ? List("cardCompanies").FirstOrDefault(c => saved != null ? Text(c, "Name") == Text(saved, "InventoryItemName") : Text(c, "PIDzPaymentMethod") == q["ccType"]) : null;
+        var fee = Math.Round(amount * (company?["FeePercent"]?.GetValue<decimal>() ?? 0m) / 100m, 2, MidpointRounding.AwayFromZero);
+        if (fee > 0 && q["feeAcknowledged"] != "true")
+        {
+            var ask = PaymentAnswer("");
+            ask["feeRequired"] = "1";
+            ask["feeAmount"] = fee.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return ask;
+        }
+        var customer = Customer(q["custNum"]);
+        if (customer == null) return PaymentAnswer("ERROR", "No account was found.");
+        var left = amount;
+        foreach (var bucket in new[] { "Balance120", "Balance90", "Balance60", "Balance30", "Balance0" })
+        {
+            var take = Math.Min(left, customer[bucket].GetValue<decimal>());
+            customer[bucket] = customer[bucket].GetValue<decimal>() - take;
+            left -= take;
+        }
+        foreach (var total in new[] { "Balance", "TotalDue", "DiscountedTotal", "NonBudgetBalanceDue" })
+            customer[total] = customer[total].GetValue<decimal>() - amount;
+        if (saved == null && (q["isDefault"] == "True" || q["isDefault"] == "true")) SaveMethod(q);
+        var payments = List("payments");
+        var transaction = "P" + (payments.Count + 1);
+        payments.Add(new JsonObject { ["TransactionNum"] = transaction, ["custNum"] = q["custNum"], ["amount"] = amount, ["fee"] = fee, ["fromFuelOrder"] = q["fromFuelOrder"], ["lines"] = body == null ? null : JsonNode.Parse(body) });
+        Console.WriteLine($"[payment] {transaction} {q["custNum"]} {amount} fee {fee}");
+        var answer = PaymentAnswer("Success");
+        answer["TransactionNum"] = transaction;
+        return answer;
     }
 
     JsonNode EditMethod(Query q)
