@@ -3454,9 +3454,8 @@ namespace phoneApp.ViewModels
                         }
                         if (_expirationMonth.Length > 0)
                         {
-                            // Zero passes this range test, so "00" is accepted. A non-numeric
-                            // entry throws here, and the catch below returns false.
-                            if (int.Parse(_expirationMonth) < 0 || int.Parse(_expirationMonth) > 12)
+                            // A non-numeric entry throws here, and the catch below returns false.
+                            if (int.Parse(_expirationMonth) < 1 || int.Parse(_expirationMonth) > 12)
                             {
                                 if (_errorMessageVisible == false)
                                     ErrorMessageVisible = true;
@@ -4605,7 +4604,8 @@ namespace phoneApp.ViewModels
             if (GallonsToDeliver == "FILL")
             {
                 parameters.Add("deliveryCharge", decimal.Parse(DeliveryCharge, System.Globalization.NumberStyles.Currency).ToString());
-                parameters.Add("taxesAndFees", decimal.Parse(taxesAndfees, System.Globalization.NumberStyles.Currency).ToString());
+                // A bill-to-account FILL order passes the page's "FILL" text: its taxes are the priced ones.
+                parameters.Add("taxesAndFees", (taxesAndfees == "FILL" ? _model.RealTaxes : decimal.Parse(taxesAndfees, System.Globalization.NumberStyles.Currency)).ToString());
                 parameters.Add("preTaxAmount", (_model.RealTotal - _model.RealTaxes).ToString());
             }
             else

@@ -222,7 +222,7 @@ namespace phoneApp.ViewModels
         private decimal totalFull = 0m;
         public decimal couponTotal = 0m;
         public decimal couponPerTotal = 0m;
-        public CustomerCouponEntity _coupon;
+        public CustomerCouponEntity _coupon = new CustomerCouponEntity();
 
         private string _couponName = "";
         public string CouponName
@@ -1940,7 +1940,7 @@ namespace phoneApp.ViewModels
                         if (double.Parse(GallonsToDeliver) > double.Parse(GetMaxSysGallons()))
                         {
                             App.Current.MainPage.DisplayAlert("Max Gallons", "The max gallons is " + GetMaxSysGallons() + ".", "OK");
-                            GallonsToDeliver = SelectedDelivery.InvItemDetails.UsableSize.ToString();
+                            GallonsToDeliver = GetMaxSysGallons();
                         }
                     }
 
@@ -2085,10 +2085,9 @@ namespace phoneApp.ViewModels
                     _coupon.applyFlag = true;
                 }
             }
-            // The message format depends on the type of the first coupon in the list, not the one
-            // chosen above. Message format: description, then a comma, a negative amount, a comma,
-            // and the row number.
-            if (_couponsList[0].FIDzCouponType == 1)
+            // The message format depends on the type of the coupon chosen above. Message format:
+            // description, then a comma, a negative amount, a comma, and the row number.
+            if (_coupon.FIDzCouponType == 1)
             {
                 // Row number = flat promos + per-gallon promos + 1, which places the coupon after
                 // the promo rows.
@@ -2659,6 +2658,7 @@ namespace phoneApp.ViewModels
             DeliveryLoaded = true;
 
             var temp = await _model.GetDeliveryStatusDetails(SelectedDelivery.custfuelID);
+            temp.PickerDisplay = SelectedDelivery.PickerDisplay;
 
 
             IsBusy = true;

@@ -259,6 +259,13 @@ namespace phoneApp.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // OnDisappearing unregistered the view model, so every appearance after the first
+            // registers it again, as PaymentView does.
+            if (hitConstructor)
+            {
+                ((OrderFuelPaymentViewModel)BindingContext).Register();
+            }
+            hitConstructor = true;
         }
 
         private void Entry_TextChanged_3(object sender, TextChangedEventArgs e)

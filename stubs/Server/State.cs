@@ -111,7 +111,22 @@ public class State
                 return List("serviceContracts").DeepClone();
             case "GET fuelorder":
                 if (q.Has("quantity")) return Price(q);
+                if (q.Has("fidInvItem")) return (data["volumeTiers"]?[q["fidInvItem"]] ?? new JsonArray()).DeepClone();
                 break;
+            case "GET customercoupon":
+                return new JsonArray(List("coupons").Where(c => Text(c, "FIDCustomerBilling") == q["custbillingid"]).Select(c => c.DeepClone()).ToArray());
+            case "POST fuelorder":
+                return Add("fuelOrders", "PIDFuelOrder", body);
+            case "POST fuelorderdetail":
+                return Add("fuelOrderDetails", "PIDFuelOrderDetail", body);
+            case "PUT fuelorder":
+                if (q.Has("couponID"))
+                {
+                    var coupon = List("coupons").FirstOrDefault(c => Text(c, "PIDCustomerCoupon") == q["couponID"]);
+                    if (coupon != null) coupon["RedemptionDate"] = DateTime.Now.ToString("s");
+                    return JsonValue.Create(coupon != null || q["couponID"] == "0");
+                }
+                return Record("promoUses", q);
             case "GET custcreditcardvault":
                 return new JsonArray(List("vault").Where(v => Text(v, "FIDCustomerBilling") == q["custbillingid"] && !(v["Deleted"]?.GetValue<bool>() ?? false)).Select(v => v.DeepClone()).ToArray());
             case "GET custcreditcardvault/creditcardcompanies":
@@ -159,16 +174,22 @@ public class State
 
     static decimal Number(string text) => decimal.TryParse(text, out var value) ? value : 0m;
 
-    /// <summary>The price of an order of the tank's fuel: the tank's price per gallon less the
-    /// promotion's per-gallon discount, plus options, less coupon and promotion totals, and the tax.</summary>
+    /// <summary>The price of an order of the tank's fuel: the tank's (or volume tier's) price per
+    /// gallon less the promotion's per-gallon discount, plus options and the signed promotion
+    /// total, and the tax.</summary>
     JsonNode Price(Query q)
     {
         var tank = Tank(q["custFuelID"]);
         if (tank == null) return JsonNull;
         var quantity = Number(q["quantity"]);
-        var full = Number(Text(tank, "price"));
+        // A volume tier "min|max|x|price|" for the tank's fuel sets the price of quantities in its range.
+        var tier = (data["volumeTiers"]?[Text(tank["InvItemDetails"], "FIDInventoryItem")]?.AsArray() ?? new JsonArray())
+            .Select(t => t.ToString().Split('|')).FirstOrDefault(t => Number(t[0]) <= quantity && quantity <= Number(t[1]));
+        var full = Number(tier?[3] ?? Text(tank, "price"));
         var perGallon = full - Number(q["thePromoDiscountPerGal"]);
-        var subTotal = Math.Round(perGallon * quantity + Number(q["theOptionAmt"]) - Number(q["theCouponTotal"]) - Number(q["thePromoTotal"]), 2, MidpointRounding.AwayFromZero);
+        // thePromoTotal comes signed (the app sends flat promotions and coupon dollars as one negative
+        // amount); theCouponTotal repeats the coupon part of it.
+        var subTotal = Math.Round(perGallon * quantity + Number(q["theOptionAmt"]) + Number(q["thePromoTotal"]), 2, MidpointRounding.AwayFromZero);
         var customer = Customer(Text(tank, "CustNum"));
         return new JsonObject
         {
@@ -340,6 +361,17 @@ public class State
         return JsonValue.Create("Deleted Successfuly!");
     }
 
+    /// <summary>Stores the posted entity under a new id and answers the id.</summary>
+    JsonNode Add(string list, string idKey, string body)
+    {
+        var entity = JsonNode.Parse(body ?? "{}").AsObject();
+        var id = List(list).Count + 1;
+        entity[idKey] = id;
+        List(list).Add(entity);
+        Console.WriteLine($"[{list}] {entity.ToJsonString()}");
+        return JsonValue.Create(id);
+    }
+
     /// <summary>Records what the call asks for (the office acts on it) and answers true.</summary>
     JsonNode Record(string list, Query q)
     {
@@ -419,6 +451,15 @@ public class State
                 ["SystemSettingResult"] = List("SystemSetting").DeepClone(),
                 ["SystemSettingFromIgniteResult"] = List("SystemSettingFromIgnite").DeepClone(),
             };
+        }
+        if (q.Has("promoCode"))
+            return new JsonArray(List("promoCodes").Where(p => Same(Text(p, "promoCode"), q["promoCode"]?.Trim()) && Text(p, "promoInvId") == q["FIDInventoryItem"]
+                && DateTime.Parse(Text(p, "promoStartDate")) <= DateTime.Now && DateTime.Parse(Text(p, "promoEndDate")) >= DateTime.Today
+                && (double)Number(q["qte"]) >= p["promoMinQte"].GetValue<double>()).Select(p => p.DeepClone()).ToArray());
+        if (q.Has("tmpTransactionID"))
+        {
+            Console.WriteLine($"[e-mail] fuel order receipt for {q["CustNum"]}, transaction {q["tmpTransactionID"]}");
+            return JsonValue.Create("SUCCESS");
         }
         if (q.Only("custNum"))
             return (data["transactions"]?[q["custNum"]] ?? new JsonArray()).DeepClone();

@@ -1,0 +1,120 @@
+using System;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace phoneApp.Tests
+{
+    public class OrderFuelTests
+    {
+        /// <summary>Jane's order page with the basement tank chosen at 30% full.</summary>
+        static Phone OrderFuel(Action<JsonObject> change = null)
+        {
+            var phone = new Phone(change);
+            try
+            {
+                phone.Login("jane@example.com", "Heating#Oil2026");
+                phone.WaitFor("==== Home ====");
+                phone.Tap("Button: Order Fuel");
+                phone.WaitFor("Location #2");
+                phone.Do("pick " + phone.Number("Picker (Choose a tank)") + " 0");
+                phone.WaitFor("Picker (Tank level)");
+                phone.Do("pick " + phone.Number("Picker (Tank level)") + " 4");
+                phone.WaitFor("Label: Total:");
+                return phone;
+            }
+            catch
+            {
+                phone.Dispose();
+                throw;
+            }
+        }
+
+        static string Total(Phone phone, string total) => phone.WaitFor("Label: Total:\n[" + (phone.Number("Label: Total:") + 1) + "] Label: " + total);
+
+        [Fact]
+        public void Order_is_priced_by_the_server_and_quantity_limits_and_charges_apply()
+        {
+            using var phone = OrderFuel(data =>
+            {
+                foreach (var setting in data["SystemSetting"].AsArray())
+                    if ((int)setting["PIDSystemSettings"] == 106) setting["SettingValue"] = "0";
+                data["tanks"][0]["InvItemDetails"]["MaxQuantity"] = 220;
+            });
+            Total(phone, "$589.35");
+            phone.Do("type " + (phone.Number("Label: Gallons to deliver") + 1) + " 210");
+            Assert.Contains("Label: $3.799", Total(phone, "$802.29"));
+            phone.Do("type " + (phone.Number("Label: Gallons to deliver") + 1) + " 300");
+            phone.WaitFor("ALERT Max Gallons: The max gallons is 220.");
+            phone.Do("answer OK");
+            Assert.Contains("Entry (): 220\n", Total(phone, "$840.28"));
+            phone.Do("type " + (phone.Number("Label: Gallons to deliver") + 1) + " 90");
+            phone.WaitFor("ALERT Minimum Gallons: The minimum gallons is 100.");
+            phone.Do("answer OK");
+            Assert.Contains("Entry (): 100\n", Total(phone, "$394.40"));
+            phone.Do("select " + phone.Number("List:", 2) + " 0");
+            Total(phone, "$419.40");
+            phone.Do("select " + phone.Number("List:") + " 1");
+            Total(phone, "$394.40");
+        }
+
+        [Fact]
+        public void A_valid_promo_code_lowers_the_price_and_an_invalid_one_is_refused()
+        {
+            using var phone = OrderFuel();
+            phone.Type("Promo code", "BOGUS");
+            phone.Tap("Button: Apply Promo Code");
+            phone.WaitFor("ALERT Invalid Promo Code");
+            phone.Do("answer OK");
+            phone.Type("Promo code", "winter10");
+            phone.Tap("Button: Apply Promo Code");
+            var screen = Total(phone, "$574.35");
+            Assert.Contains("Label: WINTER10(amount discounted per gallon):", screen);
+            Assert.Contains("Label: $3.799", screen);
+        }
+
+        [Fact]
+        public void The_offered_coupon_shows_its_discount_and_is_redeemed_with_the_order()
+        {
+            using var phone = OrderFuel();
+            phone.Tap("Button: Apply Coupon");
+            var screen = Total(phone, "$564.35");
+            Assert.Contains("$25 off your next fuel order(Coupon)", screen);
+            Assert.Contains("-$25.00", screen);
+            PayWithSavedCard(phone, "$564.35");
+            phone.Tap("Button: Order Fuel");
+            phone.WaitFor("Location #2");
+            phone.Do("pick " + phone.Number("Picker (Choose a tank)") + " 0");
+            phone.Do("pick " + phone.Number("Picker (Tank level)") + " 4");
+            Assert.DoesNotContain("Apply Coupon", phone.WaitFor("Label: Total:"));
+        }
+
+        static void PayWithSavedCard(Phone phone, string total)
+        {
+            phone.Type("Phone number", "7815550100");
+            phone.Tap("Button: Continue");
+            phone.WaitFor("==== Pay for Your Order ====");
+            Assert.Contains("Label: Payment Amount: " + total, phone.Screen);
+            phone.Tap("Button: Saved Methods");
+            phone.WaitFor("Visa ending in 4242*");
+            phone.Do("select " + phone.Number("List:") + " 0");
+            phone.Do("toggle " + (phone.Number("Label: I have read and accept the payment policy") - 1));
+            phone.Do("toggle " + (phone.Number("Label: I confirm this payment") - 1));
+            phone.Tap("Button: Confirm Payment");
+            phone.WaitFor("ALERT Fuel Order Created: Your fuel order was created successfully. [OK]");
+            phone.Do("answer OK");
+            phone.WaitFor("==== Home ====");
+        }
+
+        [Fact]
+        public void Paying_with_a_saved_card_writes_the_order_its_lines_and_the_receipt()
+        {
+            using var phone = OrderFuel();
+            PayWithSavedCard(phone, "$589.35");
+            var log = phone.ServerLog;
+            Assert.Contains("[payment] P1 1001 589.35", log);
+            Assert.Contains("\"FIDCustFuel\":701,\"CustomerNumber\":\"1001\",\"Gallons\":\"150\"", log);
+            Assert.Contains("[fuelOrderDetails]", log);
+            Assert.Contains("fuel order receipt for 1001", log);
+        }
+    }
+}
