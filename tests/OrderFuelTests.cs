@@ -116,5 +116,90 @@ namespace phoneApp.Tests
             Assert.Contains("[fuelOrderDetails]", log);
             Assert.Contains("fuel order receipt for 1001", log);
         }
+    
+        static void Confirm(Phone phone)
+        {
+            phone.Do("toggle " + (phone.Number("Label: I have read and accept the payment policy") - 1));
+            phone.Do("toggle " + (phone.Number("Label: I confirm this payment") - 1));
+            phone.Tap("Button: Confirm Payment");
+        }
+
+        static void Continue(Phone phone)
+        {
+            phone.Type("Phone number", "7815550100");
+            phone.Tap("Button: Continue");
+            phone.WaitFor("==== Pay for Your Order ====");
+        }
+
+        [Fact]
+        public void After_the_policy_page_a_saved_card_can_still_be_chosen()
+        {
+            using var phone = OrderFuel();
+            Continue(phone);
+            phone.Tap("Label: Payment Policy");
+            phone.WaitFor("Payments are applied to your account on the day they are made.");
+            phone.Do("back");
+            phone.Tap("Button: Saved Methods");
+            phone.WaitFor("Visa ending in 4242*");
+            phone.Do("select " + phone.Number("List:") + " 0");
+            phone.WaitFor("Card Ending in 4242\n");
+        }
+
+        [Fact]
+        public void A_new_card_with_a_bad_check_digit_or_month_is_refused_and_a_good_one_pays()
+        {
+            using var phone = OrderFuel();
+            Continue(phone);
+            phone.Tap("Button: New Card");
+            phone.WaitFor("Picker (Card company)");
+            phone.Do("pick " + phone.Number("Picker (Card company)") + " 1");
+            phone.Type("Card number", "5111111111111111");
+            phone.Type("Expiration month (MM)", "00");
+            phone.Type("Expiration year (YY)", "30");
+            Confirm(phone);
+            var screen = phone.WaitFor("Label: Please correct the information marked in red.");
+            Assert.Contains("Label: The card number does not match the card company", screen);
+            Assert.Contains("Label: Invalid expiration month", screen);
+            phone.Type("Card number", "4111111111111111");
+            phone.Type("Expiration month (MM)", "11");
+            Confirm(phone);
+            phone.WaitFor("ALERT Fuel Order Created");
+            Assert.Contains("[payment] P1 1001 589.35", phone.ServerLog);
+        }
+
+        [Fact]
+        public void A_new_bank_account_pays_for_the_order()
+        {
+            using var phone = OrderFuel();
+            Continue(phone);
+            phone.Tap("Button: New Bank Account");
+            phone.WaitFor("Entry (Routing number)");
+            phone.Do("pick " + phone.Number("Picker (Account type)") + " 0");
+            phone.Type("Routing number", "011000138");
+            phone.Type("Account number", "55512345");
+            phone.Type("Bank name", "Harbor Bank");
+            Confirm(phone);
+            phone.WaitFor("ALERT Fuel Order Created");
+            Assert.Contains("[payment] P1 1001 589.35", phone.ServerLog);
+        }
+
+        [Fact]
+        public void A_fill_order_is_billed_to_an_account_that_allows_it()
+        {
+            using var phone = OrderFuel(data =>
+            {
+                foreach (var key in new[] { "Balance", "Balance0", "Balance30", "Balance60" }) data["customers"][0][key] = 0;
+            });
+            phone.Do("toggle " + (phone.Number("Label: Fill") - 1));
+            phone.WaitFor("Label: TBD");
+            Continue(phone);
+            phone.Do("toggle " + (phone.Number("Label: Bill to my account") - 1));
+            Confirm(phone);
+            phone.WaitFor("ALERT Fuel Order Created: Your fuel order was created successfully.");
+            var log = phone.ServerLog;
+            Assert.Contains("\"Gallons\":\"FILL\"", log);
+            Assert.DoesNotContain("[payment]", log);
+            Assert.Contains("fuel order receipt for 1001", log);
+        }
     }
 }
