@@ -6,21 +6,8 @@ namespace phoneApp.Tests
 {
     public class AccountTests
     {
-        static Phone Home(string username = "jane@example.com", string password = "Heating#Oil2026", Action<JsonObject> change = null)
-        {
-            var phone = new Phone(change);
-            try
-            {
-                phone.Login(username, password);
-                phone.WaitFor(username.StartsWith("sam") ? "Account #1003" : "==== Home ====");
-                return phone;
-            }
-            catch
-            {
-                phone.Dispose();
-                throw;
-            }
-        }
+        static Phone Home(string username = "jane@example.com", string password = "Heating#Oil2026", Action<JsonObject> change = null) =>
+            Phone.Open(phone => phone.WaitFor(username.StartsWith("sam") ? "Account #1003" : "==== Home ===="), change, username, password);
 
         static string AccountInformation(Phone phone)
         {

@@ -7,33 +7,22 @@ namespace phoneApp.Tests
     public class BillingInformationTests
     {
         /// <summary>Jane's saved payment methods, listed.</summary>
-        static Phone SavedMethods(Action<JsonObject> change = null)
+        static Phone SavedMethods(Action<JsonObject> change = null) => Phone.Open(phone =>
         {
-            var phone = new Phone(change);
-            try
-            {
-                phone.Login("jane@example.com", "Heating#Oil2026");
-                phone.WaitFor("==== Home ====");
-                phone.Tap("Button: Account Information");
-                phone.WaitFor("Button: Manage Payment Methods");
-                phone.Tap("Button: Manage Payment Methods");
-                phone.WaitFor("Button: New Bank Account");
-                phone.Tap("Button: Saved Methods");
-                phone.WaitFor("Bank account ending in 6789");
-                return phone;
-            }
-            catch
-            {
-                phone.Dispose();
-                throw;
-            }
-        }
+            phone.WaitFor("==== Home ====");
+            phone.Tap("Button: Account Information");
+            phone.WaitFor("Button: Manage Payment Methods");
+            phone.Tap("Button: Manage Payment Methods");
+            phone.WaitFor("Button: New Bank Account");
+            phone.Tap("Button: Saved Methods");
+            phone.WaitFor("Bank account ending in 6789");
+        }, change);
 
         /// <summary>Accepts the policy, confirms and saves.</summary>
         static void Save(Phone phone, string alert)
         {
-            phone.Do("toggle " + (phone.Number("Label: I have read and accept the payment policy") - 1));
-            phone.Do("toggle " + (phone.Number("Label: I confirm these changes") - 1));
+            phone.Toggle("I have read and accept the payment policy");
+            phone.Toggle("I confirm these changes");
             phone.Tap("Button: Save\n");
             phone.WaitFor(alert);
         }
@@ -58,7 +47,7 @@ namespace phoneApp.Tests
             phone.Type("Card number", "5105105105105100");
             phone.Type("Expiration month (MM)", "09");
             phone.Type("Expiration year (YY)", "30");
-            phone.Do("toggle " + (phone.Number("Label: Make this my primary payment method") - 1));
+            phone.Toggle("Make this my primary payment method");
             Save(phone, "Label: The card number does not match the card company");
             Assert.DoesNotContain("ALERT", phone.Screen);
             phone.Type("Card number", "4111111111111111");
@@ -107,7 +96,7 @@ namespace phoneApp.Tests
             phone.WaitFor("Visa ending in 4242* | Expires On 10/31/2031");
             phone.Do("select " + phone.Number("List:", 2) + " 0");
             phone.WaitFor("Label: Bank Account # Ending in: 6789");
-            phone.Do("toggle " + (phone.Number("Label: Primary payment method") - 1));
+            phone.Toggle("Primary payment method");
             Save(phone, "ALERT Success: Your info was saved successfully.");
             phone.Do("answer OK");
             var screen = phone.WaitFor("Bank account ending in 6789*");

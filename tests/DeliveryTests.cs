@@ -7,27 +7,16 @@ namespace phoneApp.Tests
     public class DeliveryTests
     {
         /// <summary>Jane's delivery status page, with the basement tank's monitor read an hour ago.</summary>
-        static Phone DeliveryStatus(Action<JsonObject> change = null)
+        static Phone DeliveryStatus(Action<JsonObject> change = null) => Phone.Open(phone =>
         {
-            var phone = new Phone(data =>
-            {
-                data["tanks"][0]["customerTankMonitor"]["LastReadingDate"] = DateTime.Now.AddHours(-1).ToString("s");
-                change?.Invoke(data);
-            });
-            try
-            {
-                phone.Login("jane@example.com", "Heating#Oil2026");
-                phone.WaitFor("==== Home ====");
-                phone.Tap("Button: Delivery Status");
-                phone.WaitFor("Location #2");
-                return phone;
-            }
-            catch
-            {
-                phone.Dispose();
-                throw;
-            }
-        }
+            phone.WaitFor("==== Home ====");
+            phone.Tap("Button: Delivery Status");
+            phone.WaitFor("Location #2");
+        }, data =>
+        {
+            data["tanks"][0]["customerTankMonitor"]["LastReadingDate"] = DateTime.Now.AddHours(-1).ToString("s");
+            change?.Invoke(data);
+        });
 
         static string Choose(Phone phone, int tank, string shown)
         {

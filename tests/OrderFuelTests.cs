@@ -7,27 +7,16 @@ namespace phoneApp.Tests
     public class OrderFuelTests
     {
         /// <summary>Jane's order page with the basement tank chosen at 30% full.</summary>
-        static Phone OrderFuel(Action<JsonObject> change = null)
+        static Phone OrderFuel(Action<JsonObject> change = null) => Phone.Open(phone =>
         {
-            var phone = new Phone(change);
-            try
-            {
-                phone.Login("jane@example.com", "Heating#Oil2026");
-                phone.WaitFor("==== Home ====");
-                phone.Tap("Button: Order Fuel");
-                phone.WaitFor("Location #2");
-                phone.Do("pick " + phone.Number("Picker (Choose a tank)") + " 0");
-                phone.WaitFor("Picker (Tank level)");
-                phone.Do("pick " + phone.Number("Picker (Tank level)") + " 4");
-                phone.WaitFor("Label: Total:");
-                return phone;
-            }
-            catch
-            {
-                phone.Dispose();
-                throw;
-            }
-        }
+            phone.WaitFor("==== Home ====");
+            phone.Tap("Button: Order Fuel");
+            phone.WaitFor("Location #2");
+            phone.Do("pick " + phone.Number("Picker (Choose a tank)") + " 0");
+            phone.WaitFor("Picker (Tank level)");
+            phone.Do("pick " + phone.Number("Picker (Tank level)") + " 4");
+            phone.WaitFor("Label: Total:");
+        }, change);
 
         static string Total(Phone phone, string total) => phone.WaitFor("Label: Total:\n[" + (phone.Number("Label: Total:") + 1) + "] Label: " + total);
 
@@ -90,16 +79,12 @@ namespace phoneApp.Tests
 
         static void PayWithSavedCard(Phone phone, string total)
         {
-            phone.Type("Phone number", "7815550100");
-            phone.Tap("Button: Continue");
-            phone.WaitFor("==== Pay for Your Order ====");
+            Continue(phone);
             Assert.Contains("Label: Payment Amount: " + total, phone.Screen);
             phone.Tap("Button: Saved Methods");
             phone.WaitFor("Visa ending in 4242*");
             phone.Do("select " + phone.Number("List:") + " 0");
-            phone.Do("toggle " + (phone.Number("Label: I have read and accept the payment policy") - 1));
-            phone.Do("toggle " + (phone.Number("Label: I confirm this payment") - 1));
-            phone.Tap("Button: Confirm Payment");
+            phone.ConfirmPayment();
             phone.WaitFor("ALERT Fuel Order Created: Your fuel order was created successfully. [OK]");
             phone.Do("answer OK");
             phone.WaitFor("==== Home ====");
@@ -117,13 +102,6 @@ namespace phoneApp.Tests
             Assert.Contains("fuel order receipt for 1001", log);
         }
     
-        static void Confirm(Phone phone)
-        {
-            phone.Do("toggle " + (phone.Number("Label: I have read and accept the payment policy") - 1));
-            phone.Do("toggle " + (phone.Number("Label: I confirm this payment") - 1));
-            phone.Tap("Button: Confirm Payment");
-        }
-
         static void Continue(Phone phone)
         {
             phone.Type("Phone number", "7815550100");
@@ -156,13 +134,13 @@ namespace phoneApp.Tests
             phone.Type("Card number", "5111111111111111");
             phone.Type("Expiration month (MM)", "00");
             phone.Type("Expiration year (YY)", "30");
-            Confirm(phone);
+            phone.ConfirmPayment();
             var screen = phone.WaitFor("Label: Please correct the information marked in red.");
             Assert.Contains("Label: The card number does not match the card company", screen);
             Assert.Contains("Label: Invalid expiration month", screen);
             phone.Type("Card number", "4111111111111111");
             phone.Type("Expiration month (MM)", "11");
-            Confirm(phone);
+            phone.ConfirmPayment();
             phone.WaitFor("ALERT Fuel Order Created");
             Assert.Contains("[payment] P1 1001 589.35", phone.ServerLog);
         }
@@ -178,7 +156,7 @@ namespace phoneApp.Tests
             phone.Type("Routing number", "011000138");
             phone.Type("Account number", "55512345");
             phone.Type("Bank name", "Harbor Bank");
-            Confirm(phone);
+            phone.ConfirmPayment();
             phone.WaitFor("ALERT Fuel Order Created");
             Assert.Contains("[payment] P1 1001 589.35", phone.ServerLog);
         }
@@ -190,11 +168,11 @@ namespace phoneApp.Tests
             {
                 foreach (var key in new[] { "Balance", "Balance0", "Balance30", "Balance60" }) data["customers"][0][key] = 0;
             });
-            phone.Do("toggle " + (phone.Number("Label: Fill") - 1));
+            phone.Toggle("Fill");
             phone.WaitFor("Label: TBD");
             Continue(phone);
-            phone.Do("toggle " + (phone.Number("Label: Bill to my account") - 1));
-            Confirm(phone);
+            phone.Toggle("Bill to my account");
+            phone.ConfirmPayment();
             phone.WaitFor("ALERT Fuel Order Created: Your fuel order was created successfully.");
             var log = phone.ServerLog;
             Assert.Contains("\"Gallons\":\"FILL\"", log);

@@ -7,30 +7,17 @@ namespace phoneApp.Tests
     public class PaymentTests
     {
         /// <summary>Jane's payment page, opened from Home.</summary>
-        static Phone MakePayment(Action<JsonObject> change = null)
+        static Phone MakePayment(Action<JsonObject> change = null) => Phone.Open(phone =>
         {
-            var phone = new Phone(change);
-            try
-            {
-                phone.Login("jane@example.com", "Heating#Oil2026");
-                phone.WaitFor("==== Home ====");
-                phone.Tap("Button: Make A Payment");
-                phone.WaitFor("Button: New Bank Account");
-                return phone;
-            }
-            catch
-            {
-                phone.Dispose();
-                throw;
-            }
-        }
+            phone.WaitFor("==== Home ====");
+            phone.Tap("Button: Make A Payment");
+            phone.WaitFor("Button: New Bank Account");
+        }, change);
 
         static void Confirm(Phone phone)
         {
             Assert.Contains("Button: Confirm Payment (disabled)", phone.Screen);
-            phone.Do("toggle " + (phone.Number("Label: I have read and accept the payment policy") - 1));
-            phone.Do("toggle " + (phone.Number("Label: I confirm this payment") - 1));
-            phone.Tap("Button: Confirm Payment");
+            phone.ConfirmPayment();
         }
 
         static void SavedCard(Phone phone, string card)
@@ -79,7 +66,7 @@ namespace phoneApp.Tests
             phone.Type("Card number", "4111111111111111");
             phone.Type("Expiration month (MM)", "12");
             phone.Type("Expiration year (YY)", "20");
-            phone.Do("toggle " + (phone.Number("Label: Save this card as my default") - 1));
+            phone.Toggle("Save this card as my default");
             Confirm(phone);
             phone.WaitFor("Label: Card expired");
             Assert.DoesNotContain("ALERT", phone.Screen);

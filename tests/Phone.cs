@@ -148,9 +148,12 @@ namespace phoneApp.Tests
             Until(() => Regex.IsMatch(Output, "^> " + Regex.Escape(command) + "\n(.*\n)*==== ", RegexOptions.Multiline), "the command " + command);
         }
 
-        /// <summary>The number of the element on the last screen whose line starts with the text.</summary>
+        /// <summary>The number of the element on the last screen whose line starts with the text, once
+        /// the screen has stopped changing (a redraw renumbers the elements).</summary>
         public int Number(string line, int nth = 1)
         {
+            var length = -1;
+            Until(() => { var now = Text(output).Length; var quiet = now == length; length = now; if (!quiet) Thread.Sleep(350); return quiet; }, "the screen to settle");
             var found = Regex.Matches(Screen, @"^\[(\d+)\] " + Regex.Escape(line), RegexOptions.Multiline);
             if (found.Count < nth) throw new InvalidOperationException("No \"" + line + "\" on the screen:\n" + Screen + "\nprinted:\n" + Output);
             return int.Parse(found[nth - 1].Groups[1].Value);
@@ -159,6 +162,35 @@ namespace phoneApp.Tests
         public void Type(string placeholder, string text, int nth = 1) => Do("type " + Number("Entry (" + placeholder + ")", nth) + " " + text);
 
         public void Tap(string line, int nth = 1) => Do("tap " + Number(line, nth));
+
+        /// <summary>Starts everything, logs in (as Jane unless told) and takes the steps that open the
+        /// page under test; the processes are stopped when a step fails.</summary>
+        public static Phone Open(Action<Phone> steps, Action<JsonObject> change = null, string username = "jane@example.com", string password = "Heating#Oil2026")
+        {
+            var phone = new Phone(change);
+            try
+            {
+                phone.Login(username, password);
+                steps(phone);
+                return phone;
+            }
+            catch
+            {
+                phone.Dispose();
+                throw;
+            }
+        }
+
+        /// <summary>Toggles the switch printed just before the label.</summary>
+        public void Toggle(string label) => Do("toggle " + (Number("Label: " + label) - 1));
+
+        /// <summary>On a payment page: accepts the policy, confirms and pays.</summary>
+        public void ConfirmPayment()
+        {
+            Toggle("I have read and accept the payment policy");
+            Toggle("I confirm this payment");
+            Tap("Button: Confirm Payment");
+        }
 
         public void Login(string username, string password)
         {

@@ -4,24 +4,10 @@ namespace phoneApp.Tests
 {
     public class ProfileTests
     {
-        static Phone Profile()
-        {
-            var phone = new Phone();
-            try
-            {
-                Open(phone, "jane@example.com", "Heating#Oil2026");
-                return phone;
-            }
-            catch
-            {
-                phone.Dispose();
-                throw;
-            }
-        }
+        static Phone Profile() => Phone.Open(phone => Open(phone));
 
-        static void Open(Phone phone, string username, string password)
+        static void Open(Phone phone)
         {
-            phone.Login(username, password);
             phone.WaitFor("==== Home ====");
             phone.Tap("Button: My Profile");
             phone.WaitFor("Button: Save E-mail");
@@ -81,9 +67,8 @@ namespace phoneApp.Tests
             Answer(phone, "ALERT Invoice/Statement Saved!");
             phone.Do("back");
             phone.Tap("Button: My Profile");
-            var screen = phone.WaitFor("Button: Save E-mail");
-            Assert.Contains("1: Email  <selected>", screen);
-            Assert.Contains("2: Both  <selected>", screen);
+            phone.WaitFor("1: Email  <selected>");
+            phone.WaitFor("2: Both  <selected>");
         }
 
         [Fact]

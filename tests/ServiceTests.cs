@@ -6,23 +6,12 @@ namespace phoneApp.Tests
 {
     public class ServiceTests
     {
-        static Phone ServiceStatus()
+        static Phone ServiceStatus() => Phone.Open(phone =>
         {
-            var phone = new Phone();
-            try
-            {
-                phone.Login("jane@example.com", "Heating#Oil2026");
-                phone.WaitFor("==== Home ====");
-                phone.Tap("Button: Service Status");
-                phone.WaitFor("Location #2");
-                return phone;
-            }
-            catch
-            {
-                phone.Dispose();
-                throw;
-            }
-        }
+            phone.WaitFor("==== Home ====");
+            phone.Tap("Button: Service Status");
+            phone.WaitFor("Location #2");
+        });
 
         static string Choose(Phone phone, int equipment, string shown)
         {
