@@ -136,8 +136,15 @@ namespace phoneApp.Tests
         {
             try { Until(() => Output.Contains(text) && Screen.Contains(text), "\"" + text + "\"", seconds); }
             catch (TimeoutException) { throw new TimeoutException("Waited for \"" + text + "\"; the Host printed:\n" + Output + "\nServer:\n" + ServerLog); }
-            Thread.Sleep(350);
+            Settle();
             return Screen;
+        }
+
+        /// <summary>Waits until the Host has printed nothing new for a while (a redraw comes within 300 ms).</summary>
+        void Settle()
+        {
+            var length = -1;
+            Until(() => { var now = Text(output).Length; var quiet = now == length; length = now; if (!quiet) Thread.Sleep(350); return quiet; }, "the screen to settle");
         }
 
         /// <summary>Sends one command and waits until the Host has carried it out and printed the screen.</summary>
@@ -152,8 +159,7 @@ namespace phoneApp.Tests
         /// the screen has stopped changing (a redraw renumbers the elements).</summary>
         public int Number(string line, int nth = 1)
         {
-            var length = -1;
-            Until(() => { var now = Text(output).Length; var quiet = now == length; length = now; if (!quiet) Thread.Sleep(350); return quiet; }, "the screen to settle");
+            Settle();
             var found = Regex.Matches(Screen, @"^\[(\d+)\] " + Regex.Escape(line), RegexOptions.Multiline);
             if (found.Count < nth) throw new InvalidOperationException("No \"" + line + "\" on the screen:\n" + Screen + "\nprinted:\n" + Output);
             return int.Parse(found[nth - 1].Groups[1].Value);
