@@ -107,6 +107,7 @@ namespace phoneApp.Tests
             phone.Type("Phone number", "7815550100");
             phone.Tap("Button: Continue");
             phone.WaitFor("==== Pay for Your Order ====");
+            phone.WaitFor("Label: No payment method selected");
         }
 
         [Fact]

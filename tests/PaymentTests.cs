@@ -11,7 +11,7 @@ namespace phoneApp.Tests
         {
             phone.WaitFor("==== Home ====");
             phone.Tap("Button: Make A Payment");
-            phone.WaitFor("Button: New Bank Account");
+            phone.WaitFor("Label: No payment method selected");
         }, change);
 
         static void Confirm(Phone phone)
