@@ -66,5 +66,7 @@ public class Query
     public bool Has(string key) => values.ContainsKey(key);
     public IEnumerable<string> Keys => values.Keys;
     public string this[string key] => values.TryGetValue(key, out var value) ? value : null;
+    /// <summary>A flag the app sends as bool.ToString() or "true".</summary>
+    public bool Flag(string key) => this[key] == "true" || this[key] == "True";
     public bool Only(params string[] keys) => values.Count == keys.Length && keys.All(Has);
 }

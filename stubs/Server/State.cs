@@ -271,13 +271,16 @@ public class State
         method["OrderToShow"] = 1;
     }
 
+    /// <summary>A new bank account whose routing number the data marks as failing verification.</summary>
+    bool Unverifiable(Query q) => List("unverifiableRoutingNumbers").Any(r => r.ToString() == (q["routingNo"] ?? q["routingNum"]));
+
     /// <summary>Saves a new card or bank account in the vault (masked: last four digits only);
     /// null when the bank account fails verification.</summary>
     JsonObject SaveMethod(Query q)
     {
-        var isCard = q["isCC"] == "true" || q["isCC"] == "True";
+        var isCard = q.Flag("isCC");
         var number = Digits(q["ccNum"] ?? q["bnkAcctNum"]);
-        if (!isCard && List("unverifiableRoutingNumbers").Any(r => r.ToString() == (q["routingNo"] ?? q["routingNum"]))) return null;
+        if (!isCard && Unverifiable(q)) return null;
         var company = List("cardCompanies").FirstOrDefault(c => Text(c, "PIDzPaymentMethod") == q["ccType"]);
         var pid = List("vault").Select(v => v["PIDCustomerCreditCard"].GetValue<int>()).DefaultIfEmpty(0).Max() + 1;
         var method = new JsonObject
@@ -291,10 +294,10 @@ public class State
             ["City"] = q["city"], ["State"] = q["state"], ["ZipCode"] = q["zipCode"],
             ["RoutingNumber"] = isCard ? "" : q["routingNo"] ?? q["routingNum"], ["BankName"] = isCard ? "" : q["bankName"] ?? q["bankN"],
             ["FIDzBankAccountType"] = isCard ? 1 : 2, ["VaultID"] = "V" + pid, ["VaultLastUpdated"] = DateTime.Now.ToString("s"),
-            ["OrderToShow"] = 0, ["IsDebit"] = q["isDebit"] == "true" || q["isDebit"] == "True", ["Deleted"] = false,
+            ["OrderToShow"] = 0, ["IsDebit"] = q.Flag("isDebit"), ["Deleted"] = false,
         };
         List("vault").Add(method);
-        if (q["isDefault"] == "True" || q["isDefault"] == "true") MakePrimary(method);
+        if (q.Flag("isDefault")) MakePrimary(method);
         return method;
     }
 
@@ -310,8 +313,8 @@ public class State
     {
         var amount = Number(q["payAmount"]);
         var saved = string.IsNullOrEmpty(q["vaultID"]) ? null : Method(q["vaultID"]);
-        var isCard = saved != null ? saved["FIDzBankAccountType"].GetValue<int>() == 1 : q["isCC"] == "true" || q["isCC"] == "True";
-        if (!isCard && saved == null && List("unverifiableRoutingNumbers").Any(r => r.ToString() == (q["routingNo"] ?? q["routingNum"])))
+        var isCard = saved != null ? saved["FIDzBankAccountType"].GetValue<int>() == 1 : q.Flag("isCC");
+        if (!isCard && saved == null && Unverifiable(q))
             return PaymentAnswer("INVALIDREQUEST", "The bank account could not be verified.");
         var company = isCard ? List("cardCompanies").FirstOrDefault(c => saved != null ? Text(c, "Name") == Text(saved, "InventoryItemName") : Text(c, "PIDzPaymentMethod") == q["ccType"]) : null;
         var fee = Math.Round(amount * (company?["FeePercent"]?.GetValue<decimal>() ?? 0m) / 100m, 2, MidpointRounding.AwayFromZero);
@@ -333,7 +336,7 @@ public class State
         }
         foreach (var total in new[] { "Balance", "TotalDue", "DiscountedTotal", "NonBudgetBalanceDue" })
             customer[total] = customer[total].GetValue<decimal>() - amount;
-        if (saved == null && (q["isDefault"] == "True" || q["isDefault"] == "true")) SaveMethod(q);
+        if (saved == null && q.Flag("isDefault")) SaveMethod(q);
         var payments = List("payments");
         var transaction = "P" + (payments.Count + 1);
         payments.Add(new JsonObject { ["TransactionNum"] = transaction, ["custNum"] = q["custNum"], ["amount"] = amount, ["fee"] = fee, ["fromFuelOrder"] = q["fromFuelOrder"], ["lines"] = body == null ? null : JsonNode.Parse(body) });
@@ -349,7 +352,7 @@ public class State
         if (method == null) return JsonValue.Create("No such payment method.");
         if (method["FIDzBankAccountType"].GetValue<int>() == 1 && !string.IsNullOrEmpty(q["expMonth"]))
             method["ExpirationDate"] = LastDay(q["expMonth"], q["expYear"]);
-        if (q["isPrimary"] == "True" || q["isPrimary"] == "true") MakePrimary(method);
+        if (q.Flag("isPrimary")) MakePrimary(method);
         return JsonValue.Create("Success");
     }
 
