@@ -7,7 +7,7 @@ namespace phoneApp.Tests
     public class LoginTests
     {
         [Fact]
-        public void Login_page_shows_banner_and_version_and_restores_the_saved_username()
+        public void Login_page_shows_banner_and_version_and_restores_the_saved_login_choice()
         {
             using var phone = new Phone();
             var screen = phone.Screen;
@@ -18,6 +18,12 @@ namespace phoneApp.Tests
             phone.WaitFor("==== Home ====");
             phone.Start();
             Assert.Contains("Entry (Username): jane@example.com", phone.Screen);
+            phone.Toggle("Save login information?");
+            phone.Login("jane@example.com", "Heating#Oil2026");
+            phone.WaitFor("==== Home ====");
+            phone.Start();
+            Assert.Contains("Switch: off", phone.Screen);
+            Assert.Contains("Entry (Username): \n", phone.Screen);
         }
 
         [Fact]

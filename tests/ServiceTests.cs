@@ -39,7 +39,7 @@ namespace phoneApp.Tests
             phone.Do("date " + phone.Number("Calendar") + " " + OpenDay());
             phone.Do("pick " + phone.Number("Picker (Time)") + " 1");
             Assert.Contains("Button: Submit (disabled)", phone.Screen);
-            phone.Do("toggle " + phone.Number("Switch: off", 2));
+            phone.Toggle("I confirm this request");
             phone.Tap("Button: Submit");
         }
 
@@ -80,9 +80,12 @@ namespace phoneApp.Tests
             Choose(phone, 0, "Button: Request a Tune-Up");
             phone.Tap("Button: Request a Tune-Up");
             phone.WaitFor("Calendar");
+            phone.Toggle("Send a confirmation e-mail");
+            phone.Type("Email", "other@example.com");
             FillRequest(phone, "Yearly tune-up");
             phone.WaitFor("ALERT Success!: You successfully submitted your tune up request!");
             Assert.Contains("\"requestType\":\"10\"", phone.ServerLog);
+            Assert.Contains("\"email\":\"other@example.com\"", phone.ServerLog);
         }
 
         [Fact]
@@ -104,7 +107,7 @@ namespace phoneApp.Tests
             Assert.EndsWith("water-heater-care.pdf", file);
             Assert.StartsWith("%PDF-", System.IO.File.ReadAllText(file));
             phone.Do("back");
-            phone.Do("toggle " + phone.Number("Switch: off", 2));
+            phone.Toggle("I confirm this request");
             phone.Tap("Button: Submit");
             phone.WaitFor("ALERT Success!");
             Assert.Contains("\"requestType\":\"2\",\"custNum\":\"1001\",\"FIDCustomerFuel\":\"\",\"FIDCustEquipment\":\"602\",\"FIDServiceContract\":\"2\"", phone.ServerLog);

@@ -167,8 +167,7 @@ namespace phoneApp.ViewModels
         }
 
         /// <summary>
-        /// Also copies the value to App._saveLoginInfo. It raises no change notice, so a bound
-        /// control won't refresh when code sets this.
+        /// Also copies the value to App._saveLoginInfo.
         /// </summary>
         public bool SaveLogin
         {
@@ -177,6 +176,7 @@ namespace phoneApp.ViewModels
             {
                 App._saveLoginInfo = value;
                 _saveLogin = value;
+                InvokePropertyChanged("SaveLogin");
             }
         }
 

@@ -228,7 +228,7 @@ namespace phoneApp.ViewModels
             set
             {
                 _confirmEmailTuneup = value;
-                InvokePropertyChanged("COnfirmEmailTuneup");
+                InvokePropertyChanged("ConfirmEmailTuneup");
             }
         }
         public bool RequestTuneupVisible
