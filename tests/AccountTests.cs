@@ -81,7 +81,7 @@ namespace phoneApp.Tests
         }
 
         [Fact]
-        public void Swipes_move_between_account_billing_delivery_and_service_pages()
+        public void Swipes_move_between_account_billing_delivery_service_and_profile_pages()
         {
             using var phone = Home();
             AccountInformation(phone);
@@ -97,6 +97,10 @@ namespace phoneApp.Tests
             phone.WaitFor("==== Billing Informatiom ====");
             phone.Do("swipe LoadServicePage");
             phone.WaitFor("==== Service Status ====");
+            phone.Do("swipe LoadSettingsPage");
+            phone.WaitFor("==== My Profile ====");
+            phone.Do("swipe LoadServicePage");
+            phone.WaitFor("System Name: Boiler");
             phone.Do("back");
             phone.WaitFor("==== Home ====");
         }

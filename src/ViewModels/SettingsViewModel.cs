@@ -158,6 +158,7 @@ namespace phoneApp.ViewModels
             HeightRequest2 = statList.Count * 50;
 
             Messenger.Default.Register<LoginModel>(this, (action) => ReceiveMessage(action));
+            Messenger.Default.Register<string>(this, (action) => ReceiveMessage(action));
 
             _model = new SettingsModel(this);
 
@@ -758,15 +759,15 @@ namespace phoneApp.ViewModels
 
         public  void ReceiveMessage(string action)
         {
-            if(action == "DeliveryStatusView")
+            if(action == "ServiceStatusView")
             {
-                SlideFromBottom("DeliveryStatusView");
-                Messenger.Default.Send<LoginModel, DeliveryStatusViewModel>(_loginModel);
+                SlideFromTop("ServiceStatusView");
+                Messenger.Default.Send<LoginModel, ServiceStatusViewModel>(_loginModel);
             }
-            else if (action == "BillingView")
+            else if (action == "PaymentView")
             {
-                SlideFromRight("BillingView");
-                Messenger.Default.Send<LoginModel, BillingViewModel>(_loginModel);
+                SlideFromRight("PaymentView");
+                Messenger.Default.Send<LoginModel, PaymentViewModel>(_loginModel);
             }
         }
 
