@@ -7,16 +7,19 @@ namespace phoneApp.Tests
     public class OrderFuelTests
     {
         /// <summary>Jane's order page with the basement tank chosen at 30% full.</summary>
-        static Phone OrderFuel(Action<JsonObject> change = null) => Phone.Open(phone =>
+        static Phone OrderFuel(Action<JsonObject> change = null) => Phone.Open(phone => OpenOrder(phone, "Location #2"), change);
+
+        /// <summary>From Home: the order page with the first tank chosen at 30% full.</summary>
+        static string OpenOrder(Phone phone, string tanks)
         {
             phone.WaitFor("==== Home ====");
             phone.Tap("Button: Order Fuel");
-            phone.WaitFor("Location #2");
+            phone.WaitFor(tanks);
             phone.Do("pick " + phone.Number("Picker (Choose a tank)") + " 0");
             phone.WaitFor("Picker (Tank level)");
             phone.Do("pick " + phone.Number("Picker (Tank level)") + " 4");
-            phone.WaitFor("Label: Total:");
-        }, change);
+            return phone.WaitFor("Label: Total:");
+        }
 
         static string Total(Phone phone, string total) => phone.WaitFor("Label: Total:\n[" + (phone.Number("Label: Total:") + 1) + "] Label: " + total);
 
@@ -70,11 +73,29 @@ namespace phoneApp.Tests
             Assert.Contains("$25 off your next fuel order(Coupon)", screen);
             Assert.Contains("-$25.00", screen);
             PayWithSavedCard(phone, "$564.35");
-            phone.Tap("Button: Order Fuel");
-            phone.WaitFor("Location #2");
-            phone.Do("pick " + phone.Number("Picker (Choose a tank)") + " 0");
-            phone.Do("pick " + phone.Number("Picker (Tank level)") + " 4");
-            Assert.DoesNotContain("Apply Coupon", phone.WaitFor("Label: Total:"));
+            Assert.DoesNotContain("Apply Coupon", OpenOrder(phone, "Location #2"));
+        }
+
+        [Fact]
+        public void A_taxed_order_totals_sale_taxes_and_charges_by_dollars_or_gallons()
+        {
+            using var phone = Phone.Open(phone =>
+            {
+                phone.WaitFor("Account #1003");
+                phone.Do("select " + phone.Number("List:") + " 1");
+                phone.Tap("Button: Submit");
+                OpenOrder(phone, "Location #1");
+            }, username: "sam@example.com", password: "Propane#Tank2026");
+            phone.Toggle("Dollars");
+            phone.Do("type " + (phone.Number("Label: Amount of sale ($)") + 1) + " 500");
+            var screen = Total(phone, "$534.35");
+            Assert.Contains("Entry (): 116 (disabled)", screen);
+            Assert.Contains("Label: $31.17", screen);
+            phone.Toggle("Gallons");
+            phone.Do("type " + (phone.Number("Label: Gallons to deliver") + 1) + " 120");
+            Assert.Contains("Label: $32.24", Total(phone, "$552.62"));
+            Continue(phone);
+            Assert.Contains("Label: Payment Amount: $552.62", phone.Screen);
         }
 
         static void PayWithSavedCard(Phone phone, string total)
@@ -100,6 +121,7 @@ namespace phoneApp.Tests
             Assert.Contains("\"FIDCustFuel\":701,\"CustomerNumber\":\"1001\",\"Gallons\":\"150\"", log);
             Assert.Contains("[fuelOrderDetails]", log);
             Assert.Contains("fuel order receipt for 1001", log);
+            Assert.Contains("Apply Coupon", OpenOrder(phone, "Location #2"));
         }
     
         static void Continue(Phone phone)

@@ -1155,7 +1155,7 @@ namespace phoneApp.ViewModels
             }
         }
 
-        private bool _priceEnabled;
+        private bool _priceEnabled = true;
         public bool PriceEnabled
         {
             get
@@ -1514,7 +1514,6 @@ namespace phoneApp.ViewModels
                             else
                                 CouponDetails = _couponsList[0].Amount + " Gallons Off This Order";
                             CouponsVisible = true;
-                            _coupon = _couponsList[0];
                         }
                         else
                         {
@@ -2394,9 +2393,7 @@ namespace phoneApp.ViewModels
                 {
                     AmountOfSale = (decimal.Parse(GallonsToDeliver) * (temp.PricePerGallon)).ToString("C");
                     PricePerGallon = String.Format("${0:#,0.000}", temp.PricePerGallon);
-                    // This branch adds SubTotal and the additional charges but not TaxTotal,
-                    // unlike the other branches.
-                    Total = (temp.SubTotal + decimal.Parse(AdditionalCharges, NumberStyles.Currency)).ToString("C");
+                    Total = (temp.TaxTotal + temp.SubTotal + decimal.Parse(AdditionalCharges, NumberStyles.Currency)).ToString("C");
                     ApplicableTaxesAndFees = (temp.TaxTotal).ToString("C");
                 }
                 else
