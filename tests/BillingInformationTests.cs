@@ -6,7 +6,7 @@ namespace phoneApp.Tests
 {
     public class BillingInformationTests
     {
-        /// <summary>Jane's saved payment methods, listed.</summary>
+        /// <summary>Jane's saved payment methods, listed; her account owes nothing.</summary>
         static Phone SavedMethods(Action<JsonObject> change = null) => Phone.Open(phone =>
         {
             phone.WaitFor("==== Home ====");
@@ -16,7 +16,11 @@ namespace phoneApp.Tests
             phone.WaitFor("Button: New Bank Account");
             phone.Tap("Button: Saved Methods");
             phone.WaitFor("Bank account ending in 6789");
-        }, change);
+        }, data =>
+        {
+            foreach (var key in new[] { "Balance", "Balance0", "Balance30", "Balance60" }) data["customers"][0][key] = 0;
+            change?.Invoke(data);
+        });
 
         /// <summary>Accepts the policy, confirms and saves.</summary>
         static void Save(Phone phone, string alert)

@@ -194,7 +194,7 @@ namespace phoneApp.Tests
             phone.Toggle("Fill");
             phone.WaitFor("Label: TBD");
             Continue(phone);
-            phone.Toggle("Bill to my account");
+            phone.Toggle("Leave Payment At House");
             phone.ConfirmPayment();
             phone.WaitFor("ALERT Fuel Order Created: Your fuel order was created successfully.");
             var log = phone.ServerLog;

@@ -28,15 +28,20 @@ namespace phoneApp.Tests
         }
 
         [Fact]
-        public void The_page_shows_balance_aging_and_the_full_balance_as_the_amount()
+        public void The_page_shows_balance_aging_and_discount_and_the_discounted_balance_as_the_amount()
         {
-            using var phone = MakePayment();
+            using var phone = MakePayment(data =>
+            {
+                data["customers"][0]["Discount"] = 10;
+                data["customers"][0]["DiscountedTotal"] = 235.50;
+            });
             var screen = phone.Screen;
             Assert.Contains("Label: Account #1001", screen);
             Assert.Contains("Label: 245.50\n[", screen);
             Assert.Contains("Label: 85.50", screen);
-            Assert.Contains("Entry (): 245.50 (disabled)", screen);
-            Assert.Contains("Label: Payment Amount: $245.50", screen);
+            Assert.Contains("Label: Discount:\n[" + (phone.Number("Label: Discount:") + 1) + "] Label: $10.00", screen);
+            Assert.Contains("Entry (): 235.50 (disabled)", screen);
+            Assert.Contains("Label: Payment Amount: $235.50", screen);
         }
 
         [Fact]
@@ -68,7 +73,7 @@ namespace phoneApp.Tests
             phone.Type("Expiration year (YY)", "20");
             phone.Toggle("Save this card as my default");
             Confirm(phone);
-            phone.WaitFor("Label: Card expired");
+            phone.WaitFor("Label: Invalid year");
             Assert.DoesNotContain("ALERT", phone.Screen);
             phone.Type("Expiration year (YY)", "30");
             Confirm(phone);
