@@ -156,12 +156,14 @@ namespace phoneApp.Tests
         }
 
         /// <summary>The number of the element on the last screen whose line starts with the text, once
-        /// the screen has stopped changing (a redraw renumbers the elements).</summary>
+        /// the screen has stopped changing (a redraw renumbers the elements); a screen whose lines
+        /// are still arriving is read again.</summary>
         public int Number(string line, int nth = 1)
         {
             Settle();
-            var found = Regex.Matches(Screen, @"^\[(\d+)\] " + Regex.Escape(line), RegexOptions.Multiline);
-            if (found.Count < nth) throw new InvalidOperationException("No \"" + line + "\" on the screen:\n" + Screen + "\nprinted:\n" + Output);
+            MatchCollection found = null;
+            try { Until(() => (found = Regex.Matches(Screen, @"^\[(\d+)\] " + Regex.Escape(line), RegexOptions.Multiline)).Count >= nth, "\"" + line + "\"", 5); }
+            catch (TimeoutException) { throw new InvalidOperationException("No \"" + line + "\" on the screen:\n" + Screen + "\nprinted:\n" + Output); }
             return int.Parse(found[nth - 1].Groups[1].Value);
         }
 
