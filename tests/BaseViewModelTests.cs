@@ -11,6 +11,7 @@ namespace phoneApp.Tests
 
         [Theory]
         [InlineData("jane.doe@example.com", true)]
+        [InlineData("jane+oil@example.info", true)]
         [InlineData("a@example.com;b@example.org", true)]
         [InlineData("a@example.com;not-an-address", false)]
         [InlineData("jane.doe@example", false)]
@@ -26,9 +27,20 @@ namespace phoneApp.Tests
         [InlineData("abcdefg1", false)]
         [InlineData("ABCDEFG1", false)]
         [InlineData("Abcdefg1", true)]
+        [InlineData(null, false)]
         public void CheckPassword_needs_length_digit_upper_and_lower(string password, bool valid)
         {
             Assert.Equal(valid, viewModel.CheckPassword(password));
+        }
+
+        [Fact]
+        public void IsNotBusy_follows_IsBusy()
+        {
+            Assert.False(viewModel.IsNotBusy);
+            viewModel.IsBusy = false;
+            Assert.True(viewModel.IsNotBusy);
+            viewModel.IsBusy = true;
+            Assert.False(viewModel.IsNotBusy);
         }
 
         [Fact]

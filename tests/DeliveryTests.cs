@@ -27,7 +27,7 @@ namespace phoneApp.Tests
         [Fact]
         public void Each_tank_shows_its_location_fuel_price_dates_plan_and_monitor_level()
         {
-            using var phone = DeliveryStatus();
+            using var phone = DeliveryStatus(data => data["tanks"][1]["AllowautoInv"] = true);
             var screen = Choose(phone, 0, "Label: 118 Gallons");
             Assert.Contains("Label: 12 Maple Street, Woburn (Basement)", screen);
             Assert.Contains("Label: Heating Oil", screen);

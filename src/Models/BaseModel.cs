@@ -35,6 +35,10 @@ namespace phoneApp.Models
             try
             {
                 List<LoginUserEntity> loginUserList = await GetLoginUserList(userName);
+                if (loginUserList == null)
+                {
+                    return null;
+                }
                 Dictionary<string, string> parameters = new Dictionary<string, string>();
                 string custNum = String.Empty;
                 int counter = 0;
@@ -111,7 +115,7 @@ namespace phoneApp.Models
         {
             foreach (SystemMessageEntity sm in lm.SystemMessages)
             {
-                if (sm.PIDSystemMessage == 13)
+                if (sm.PIDSystemMessage == id)
                 { 
                     return sm;
                 }

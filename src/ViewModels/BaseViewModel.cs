@@ -71,7 +71,7 @@ namespace phoneApp.ViewModels
         /// Starts true, so a screen shows as busy until something clears it.
         /// </summary>
         bool _isBusy = true;
-        public bool IsBusy { get => _isBusy; set { _isBusy = value; InvokePropertyChanged("IsBusy"); } }
+        public bool IsBusy { get => _isBusy; set { _isBusy = value; InvokePropertyChanged("IsBusy"); IsNotBusy = !value; } }
 
         string title = string.Empty;
         public string Title
@@ -97,7 +97,7 @@ namespace phoneApp.ViewModels
         Color _activityColor = Color.Red;
         public Color ActivityColor { get => _activityColor; set { _activityColor = value; InvokePropertyChanged("ActivityColor"); } }
 
-        bool isNotBusy = true;
+        bool isNotBusy = false;
         public bool IsNotBusy
         {
             get { return isNotBusy; }
@@ -178,7 +178,7 @@ namespace phoneApp.ViewModels
             Boolean ValidEmail = true;
             foreach (var Email in EmailArray)
             {
-                var EmailMatch = new System.Text.RegularExpressions.Regex(@"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+                var EmailMatch = new System.Text.RegularExpressions.Regex(@"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$");
                 if (!EmailMatch.Match(Email).Success)
                 {
                     ValidEmail = false;
@@ -193,7 +193,7 @@ namespace phoneApp.ViewModels
         /// </summary>
         public Boolean CheckPassword(String password)
         {
-            if (password.Length < 8)
+            if (password == null || password.Length < 8)
             {
                 return false;
             }

@@ -508,14 +508,13 @@ namespace phoneApp.ViewModels
         }
 
         /// <summary>
-        /// Each call passes a new lambda, so the Messenger sees a different delegate from the one
-        /// used in Register.
+        /// Removes every handler of the three message types that Register added for this instance.
         /// </summary>
         public void Unregister()
         {
-            Messenger.Default.Unregister<LoginModel>(this, (action) => ReceiveMessage(action));
-            Messenger.Default.Unregister<int>(this, async (action) => await ChangeSelectedDelievery());
-            Messenger.Default.Unregister<string>(this, (action) => ReceiveMessage(action));
+            Messenger.Default.Unregister<LoginModel>(this);
+            Messenger.Default.Unregister<int>(this);
+            Messenger.Default.Unregister<string>(this);
         }
 
         /// <summary>
@@ -614,9 +613,7 @@ namespace phoneApp.ViewModels
                 _selectedDelivery = statuses;
 
                 // The request button is shown only when setting 65 is "1", both the inventory and
-                // collection-code flags allow it, and the forecast type is not AUTOMATIC. When
-                // AllowautoInv is true but AllowautoCollectioncode is false, the button keeps its
-                // previous value.
+                // collection-code flags allow it, and the forecast type is not AUTOMATIC.
                 if (_model.GetSystemSettingsValue(_loginModel.SystemSettings, 65) == "1")
                 {
                     if (statuses.AllowautoInv == true)
@@ -631,6 +628,10 @@ namespace phoneApp.ViewModels
                             {
                                 RequestDeliveryButtonVisible = false;
                             }
+                        }
+                        else
+                        {
+                            RequestDeliveryButtonVisible = false;
                         }
                     }
                     else

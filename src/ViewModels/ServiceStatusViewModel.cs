@@ -431,7 +431,7 @@ namespace phoneApp.ViewModels
                 // Only contracts whose equipment type matches the selected equipment can be
                 // offered.
                 List<ServiceContractEntity> serviceContracts = new List<ServiceContractEntity>();
-                foreach (ServiceContractEntity sc in _serviceContractsList2)
+                foreach (ServiceContractEntity sc in _serviceContractsList2 ?? new List<ServiceContractEntity>())
                 {
                     if (value.fidzcustomerequipmenttype == sc.FIDzCustomerEquipmentType)
                     {
@@ -624,8 +624,7 @@ namespace phoneApp.ViewModels
                         }
                     }
                     // _serviceContractsList2 holds every contract. SelectedServiceStatus filters
-                    // it by equipment type and will throw if a status is selected before this list
-                    // is set.
+                    // it by equipment type and finds none while this list is not yet set.
                     _serviceContractsList2 = await _model.GetServiceContracts();
 
                     IsBusy = false;

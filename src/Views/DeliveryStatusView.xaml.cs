@@ -21,9 +21,8 @@ namespace phoneApp.Views
             // On iOS, SelectedIndexChanged fires only when the picker is dismissed, not on every
             // wheel movement.
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Picker.SetUpdateMode(pickDeliveryStatus.On<iOS>(), UpdateMode.WhenFinished);
-            // Width is -1 until the first layout, so this request is negative at construction
-            // time.
-            pickDeliveryStatus.WidthRequest = this.Width * 0.75;
+            // Width is -1 until the first layout, so the request follows the page's size.
+            SizeChanged += (s, e) => pickDeliveryStatus.WidthRequest = this.Width * 0.75;
             // Every string message is handled as a scroll action, including ones meant for other
             // purposes.
             Messenger.Default.Register<string>(this, async (action) => await ScrollAsync(action));
@@ -65,9 +64,9 @@ namespace phoneApp.Views
             }
 
             var height = this.Height;
-            // Scrolls only when the page's visible bottom already lies past the target. The extra
-            // 15 leaves a small margin below the section.
-            if (this.Height + scroll.ScrollY > scrollTo)
+            // Scrolls only when the page's visible bottom lies above the target. The extra 15
+            // leaves a small margin below the section.
+            if (this.Height + scroll.ScrollY < scrollTo)
             {
                 await scroll.ScrollToAsync(scroll.ScrollX, scrollTo - this.Height + 15, true);
             }

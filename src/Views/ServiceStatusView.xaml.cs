@@ -27,7 +27,7 @@ namespace phoneApp.Views
             // On iOS, this makes the picker raise SelectedIndexChanged as the wheel moves rather
             // than when it is dismissed, so equipment reloads straight away.
             pickServiceStatus.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUpdateMode(Xamarin.Forms.PlatformConfiguration.iOSSpecific.UpdateMode.Immediately);
-            pickServiceStatus.WidthRequest = Width * 0.75;
+            SizeChanged += (s, e) => pickServiceStatus.WidthRequest = Width * 0.75;
 
             var pages = Navigation.NavigationStack;
         }
