@@ -6,8 +6,8 @@ namespace phoneApp.Tests
 {
     public class AccountTests
     {
-        static Phone Home(string username = "jane@example.com", string password = "Heating#Oil2026", Action<JsonObject> change = null) =>
-            Phone.Open(phone => phone.WaitFor(username.StartsWith("sam") ? "Account #1003" : "==== Home ===="), change, username, password);
+        static Phone Home(string username = "jane@example.com", string password = "Heating#Oil2026", Action<JsonObject> change = null, string culture = null) =>
+            Phone.Open(phone => phone.WaitFor(username.StartsWith("sam") ? "Account #1003" : "==== Home ===="), change, username, password, culture);
 
         static string AccountInformation(Phone phone)
         {
@@ -66,10 +66,12 @@ namespace phoneApp.Tests
             phone.WaitFor("ticket");
         }
 
-        [Fact]
-        public void Transaction_history_lists_sales_and_payments_and_shows_a_row_in_detail()
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("fr-FR")]
+        public void Transaction_history_lists_sales_and_payments_and_shows_a_row_in_detail(string culture)
         {
-            using var phone = Home();
+            using var phone = Home(culture: culture);
             AccountInformation(phone);
             phone.Tap("Button: Transaction History");
             var screen = phone.WaitFor("Payment - thank you");

@@ -49,17 +49,40 @@ namespace phoneApp.Tests
             phone.WaitFor("Picker (Card company)");
             phone.Do("pick " + phone.Number("Picker (Card company)") + " 1");
             phone.Type("Card number", "5105105105105100");
+            phone.Type("Expiration month (MM)", "1.");
+            phone.WaitFor("Label: Invalid month");
             phone.Type("Expiration month (MM)", "09");
             phone.Type("Expiration year (YY)", "30");
             phone.Toggle("Make this my primary payment method");
             Save(phone, "Label: The card number does not match the card company");
             Assert.DoesNotContain("ALERT", phone.Screen);
             phone.Type("Card number", "4111111111111111");
+            if (DateTime.Now.Month > 1)
+            {
+                phone.Type("Expiration month (MM)", "01");
+                phone.Type("Expiration year (YY)", DateTime.Now.ToString("yy"));
+                phone.WaitFor("Label: Invalid expiration date");
+                phone.Type("Expiration month (MM)", "09");
+                phone.Type("Expiration year (YY)", "30");
+            }
             Save(phone, "ALERT Success: Your info was saved successfully.");
             phone.Do("answer OK");
             phone.Tap("Button: Saved Methods");
             var screen = phone.WaitFor("Visa ending in 1111*");
             Assert.Contains("Visa ending in 4242 | Expires On 08/31/2028", screen);
+        }
+
+        [Fact]
+        public void A_fifteen_digit_American_Express_card_is_saved()
+        {
+            using var phone = SavedMethods();
+            phone.Tap("Button: New Card");
+            phone.WaitFor("Picker (Card company)");
+            phone.Do("pick " + phone.Number("Picker (Card company)") + " 0");
+            phone.Type("Card number", "378282246310005");
+            phone.Type("Expiration month (MM)", "09");
+            phone.Type("Expiration year (YY)", "30");
+            Save(phone, "ALERT Success: Your info was saved successfully.");
         }
 
         [Fact]

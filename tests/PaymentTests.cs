@@ -7,12 +7,20 @@ namespace phoneApp.Tests
     public class PaymentTests
     {
         /// <summary>Jane's payment page, opened from Home.</summary>
-        static Phone MakePayment(Action<JsonObject> change = null) => Phone.Open(phone =>
+        static Phone MakePayment(Action<JsonObject> change = null, string culture = null) => Phone.Open(phone =>
         {
             phone.WaitFor("==== Home ====");
             phone.Tap("Button: Make A Payment");
             phone.WaitFor("Label: No payment method selected");
-        }, change);
+        }, change, culture: culture);
+
+        static void NewCard(Phone phone, int company, string number)
+        {
+            phone.Tap("Button: New Card");
+            phone.WaitFor("Picker (Card company)");
+            phone.Do("pick " + phone.Number("Picker (Card company)") + " " + company);
+            phone.Type("Card number", number);
+        }
 
         static void Confirm(Phone phone)
         {
@@ -50,6 +58,7 @@ namespace phoneApp.Tests
             using var phone = MakePayment();
             phone.Tap("Button: Pay Full Amount");
             phone.Do("type " + phone.Number("Entry ()") + " 100.00");
+            NewCard(phone, 1, "5105105105105100");
             SavedCard(phone, "Visa ending in 4242*");
             phone.WaitFor("Label: Card Ending in 4242");
             Confirm(phone);
@@ -65,11 +74,12 @@ namespace phoneApp.Tests
         public void A_new_card_is_checked_and_saved_as_the_default_method()
         {
             using var phone = MakePayment();
-            phone.Tap("Button: New Card");
-            phone.WaitFor("Picker (Card company)");
-            phone.Do("pick " + phone.Number("Picker (Card company)") + " 1");
-            phone.Type("Card number", "4111111111111111");
+            NewCard(phone, 1, "4111111111111111");
+            phone.Type("Expiration month (MM)", "1.");
+            phone.WaitFor("Label: Invalid month");
             phone.Type("Expiration month (MM)", "12");
+            phone.Type("Expiration year (YY)", "3x");
+            phone.WaitFor("Label: Invalid year");
             phone.Type("Expiration year (YY)", "20");
             phone.Toggle("Save this card as my default");
             Confirm(phone);
@@ -83,6 +93,46 @@ namespace phoneApp.Tests
             phone.WaitFor("Button: New Bank Account");
             phone.Tap("Button: Saved Methods");
             phone.WaitFor("Visa ending in 1111*");
+        }
+
+        [Fact]
+        public void A_fifteen_digit_American_Express_card_pays()
+        {
+            using var phone = MakePayment();
+            NewCard(phone, 0, "378282246310005");
+            phone.Type("Expiration month (MM)", "12");
+            phone.Type("Expiration year (YY)", "30");
+            Confirm(phone);
+            phone.WaitFor("ALERT Payment");
+            Assert.DoesNotContain("Label: Invalid", phone.Screen);
+        }
+
+        [Fact]
+        public void A_phone_set_to_French_pays_the_amount_shown()
+        {
+            using var phone = MakePayment(culture: "fr-FR");
+            SavedCard(phone, "Visa ending in 4242*");
+            phone.WaitFor("Label: Card Ending in 4242");
+            Confirm(phone);
+            phone.WaitFor("ALERT Payment Successful");
+            Assert.Contains("[payment] P1 1001 245.50 fee 0", phone.ServerLog);
+        }
+
+        [Fact]
+        public void A_budget_account_goes_back_to_its_total_due_after_a_custom_amount()
+        {
+            using var phone = Phone.Open(phone =>
+            {
+                phone.WaitFor("Account #1003");
+                phone.Do("select " + phone.Number("List:") + " 0");
+                phone.Tap("Button: Submit");
+                phone.WaitFor("==== Home ====");
+                phone.Tap("Button: Make A Payment");
+                phone.WaitFor("Entry (): 155.00 (disabled)");
+            }, data => data["customers"][1]["TotalDue"] = 155, "sam@example.com", "Propane#Tank2026");
+            phone.Tap("Button: Pay Full Amount");
+            phone.Tap("Button: Pay Full Amount");
+            phone.WaitFor("Entry (): 155.00 (disabled)");
         }
 
         [Fact]

@@ -30,12 +30,15 @@ namespace phoneApp.Tests
         readonly StringBuilder serverLog = new StringBuilder();
         readonly StringBuilder output = new StringBuilder();
         Process server, host;
+        readonly string culture;
         Action<string> send;
         int mark;
 
-        /// <summary>Starts the server on the seed data (changed by <paramref name="change"/>) and the app.</summary>
-        public Phone(Action<JsonObject> change = null, bool start = true)
+        /// <summary>Starts the server on the seed data (changed by <paramref name="change"/>) and the app
+        /// (on a phone set to <paramref name="culture"/>, if given).</summary>
+        public Phone(Action<JsonObject> change = null, bool start = true, string culture = null)
         {
+            this.culture = culture;
             var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "Server", "data.json"))).AsObject();
             change?.Invoke(data);
             File.WriteAllText(Path.Combine(folder, "data.json"), data.ToJsonString());
@@ -55,6 +58,7 @@ namespace phoneApp.Tests
             var process = new Process { StartInfo = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, WorkingDirectory = folder } };
             process.StartInfo.Environment["PHONEAPP_SETTLE_MS"] = "300";
             process.StartInfo.Environment["PHONEAPP_PROPERTIES"] = Path.Combine(folder, "properties.json");
+            if (culture != null) process.StartInfo.Environment["PHONEAPP_CULTURE"] = culture;
             process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
             process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (log) log.AppendLine(e.Data); };
             return process;
@@ -173,9 +177,9 @@ namespace phoneApp.Tests
 
         /// <summary>Starts everything, logs in (as Jane unless told) and takes the steps that open the
         /// page under test; the processes are stopped when a step fails.</summary>
-        public static Phone Open(Action<Phone> steps, Action<JsonObject> change = null, string username = "jane@example.com", string password = "Heating#Oil2026")
+        public static Phone Open(Action<Phone> steps, Action<JsonObject> change = null, string username = "jane@example.com", string password = "Heating#Oil2026", string culture = null)
         {
-            var phone = new Phone(change);
+            var phone = new Phone(change, culture: culture);
             try
             {
                 phone.Login(username, password);

@@ -35,7 +35,7 @@ namespace phoneApp.Models
         public async Task GetCustCreditCards(int custBillingID)
         {
             Dictionary<string, string> parameters = new Dictionary<string, string>();
-            parameters.Add("custbillingid", _bvm.LoginModel.CustBillingQuickLookupList[_bvm.LoginModel.Index].PIDCustBilling.ToString());
+            parameters.Add("custbillingid", custBillingID.ToString());
             HttpResponseMessage response = await DatabaseService.Get("CustCreditCardVault", parameters);
             if (response.IsSuccessStatusCode)
             {

@@ -472,16 +472,13 @@ namespace phoneApp.Models
 
         #region GetMethods
         /// <summary>
-        /// Loads saved cards for the billing account selected in the login model, the entry at
-        /// LoginModel.Index in the quick lookup list, sent under the custbillingid key. On a
+        /// Loads saved cards for the given billing account, sent under the custbillingid key. On a
         /// non-success status the stored list is left unchanged and no error is raised.
         /// </summary>
         public async Task GetCustCreditCards(int custBillingID)
         {
             Dictionary<string, string> parameters = new Dictionary<string, string>();
-            // Index must lie within CustBillingQuickLookupList, or the indexer throws
-            // ArgumentOutOfRangeException before any request is sent.
-            parameters.Add("custbillingid", _ovm.LoginModel.CustBillingQuickLookupList[_ovm.LoginModel.Index].PIDCustBilling.ToString());
+            parameters.Add("custbillingid", custBillingID.ToString());
             HttpResponseMessage response = await DatabaseService.Get("CustCreditCardVault", parameters);
             if (response.IsSuccessStatusCode)
             {

@@ -66,9 +66,8 @@ namespace phoneApp.Models
         public async Task GetCustCreditCards(int custBillingID)
         {
             Dictionary<string, string> parameters = new Dictionary<string, string>();
-            // Index must lie within CustBillingQuickLookupList, or the indexer throws before the
-            // request. On a non-success status the stored list is left unchanged.
-            parameters.Add("custbillingid", _pvm.LoginModel.CustBillingQuickLookupList[_pvm.LoginModel.Index].PIDCustBilling.ToString());
+            // On a non-success status the stored list is left unchanged.
+            parameters.Add("custbillingid", custBillingID.ToString());
             HttpResponseMessage response = await DatabaseService.Get("CustCreditCardVault", parameters);
             if (response.IsSuccessStatusCode)
             {

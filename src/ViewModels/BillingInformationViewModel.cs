@@ -1229,8 +1229,8 @@ namespace phoneApp.ViewModels
 
         /// <summary>
         /// Toggle between the full amount and a user-entered amount. Switching back resets
-        /// PayAmount from Balance, clamped at 0.00. Switching to manual entry sends page 1 to
-        /// PaymentView.
+        /// PayAmount as on load: from TotalDue for a budget account and Balance for the rest,
+        /// clamped at 0.00. Switching to manual entry sends page 1 to PaymentView.
         /// </summary>
         public void PayFullAmount()
         {
@@ -1239,9 +1239,13 @@ namespace phoneApp.ViewModels
                 if (FullAmountBackground == Color.LightGreen)
                 {
                     FullAmountBackground = Color.LightGray;
-                    if (_loginModel.CustBillingQuickLookupList[_index].Balance < 0)
+                    if ((_loginModel.CustBillingQuickLookupList[_index].IsBudget == false && _loginModel.CustBillingQuickLookupList[_index].Balance < 0) || (_loginModel.CustBillingQuickLookupList[_index].IsBudget && _loginModel.CustBillingQuickLookupList[_index].TotalDue < 0))
                     {
                         PayAmount = "0.00";
+                    }
+                    else if (_loginModel.CustBillingQuickLookupList[_index].IsBudget)
+                    {
+                        PayAmount = string.Format("{0:0.00}", _loginModel.CustBillingQuickLookupList[_index].TotalDue);
                     }
                     else
                     {
@@ -1724,8 +1728,8 @@ namespace phoneApp.ViewModels
                         if (_expirationMonth.Length > 0)
                         {
                             // int.Parse throws on non-numeric input. The catch below then reports
-                            // the error and returns false. Values outside 0–12 are flagged.
-                            if (int.Parse(_expirationMonth) < 0 || int.Parse(_expirationMonth) > 12)
+                            // the error and returns false. Values outside 1–12 are flagged.
+                            if (int.Parse(_expirationMonth) < 1 || int.Parse(_expirationMonth) > 12)
                             {
                                 if (!_errorMessageVisible)
                                 {
@@ -1747,10 +1751,9 @@ namespace phoneApp.ViewModels
                         if (_expirationYear.Length > 0)
                         {
                             // Both sides are two-digit years. For example, a current year ending
-                            // in 25 rejects "24" and accepts "25" or later. The month is not
-                            // considered here, so a month already past in the current year still
-                            // passes.
-                            if (int.Parse(_expirationYear) < int.Parse(DateTime.Now.ToString("yy")))
+                            // in 25 rejects "24" and accepts "25" or later; in the current year a
+                            // month already past is rejected too.
+                            if (int.Parse(_expirationYear) < int.Parse(DateTime.Now.ToString("yy")) || int.Parse(_expirationYear) == int.Parse(DateTime.Now.ToString("yy")) && int.TryParse(_expirationMonth, out int expiredMonth) && expiredMonth < DateTime.Now.Month)
                             {
                                 if (!_errorMessageVisible)
                                 {
@@ -1769,9 +1772,10 @@ namespace phoneApp.ViewModels
                             ExpirationYearVisible = true;
                             success = false;
                         }
-                        // A card number must be at least 16 characters to pass. The
-                        // CreditCardNumber setter only shows "Card Ending in" text at exactly 16.
-                        if (_creditCardNumber.Length < 16)
+                        // A card number must be at least 16 characters to pass, or 15 when it starts
+                        // with 34 or 37. The CreditCardNumber setter only shows "Card Ending in"
+                        // text at exactly 16.
+                        if (_creditCardNumber.Length < (_creditCardNumber.StartsWith("34") || _creditCardNumber.StartsWith("37") ? 15 : 16))
                         {
                             if (!_errorMessageVisible)
                             {

@@ -5,6 +5,7 @@ using Microsoft.AppCenter.Crashes;
 using Prism.Commands;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 using GalaSoft.MvvmLight.Messaging;
 
@@ -250,6 +251,7 @@ namespace phoneApp.ViewModels
                     Balance = string.Format("{0:0.00}", action.CustBillingQuickLookupList[_index].Balance);
                     BalanceMessage = "Your Account has a Balance of $" + _balance;
                     BalanceColor = Color.LightGreen;
+                    PaymentVisible = false;
                 }
                 else
                 {
@@ -259,6 +261,7 @@ namespace phoneApp.ViewModels
                     // holds "-12.50".
                     BalanceMessage = "Your Account has a CREDIT Balance of $" + string.Format("{0:0.00}", action.CustBillingQuickLookupList[_index].Balance * -1);
                     BalanceColor = Color.LightGreen;
+                    PaymentVisible = false;
                 }
 
                 // Each aging bucket is shown with two decimals, so 7 becomes "7.00" and 15.456
@@ -277,7 +280,7 @@ namespace phoneApp.ViewModels
                 Application.Current.MainPage.DisplayAlert("Error!", "Something went wrong, if this problem persists please contact support.", "OK");
                 Dictionary<string, string> propcust = new Dictionary<string, string>
                         {
-                            {"CustomerNumber", _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum }
+                            {"CustomerNumber", _loginModel?.CustBillingQuickLookupList?.ElementAtOrDefault(_loginModel.Index)?.CustNum }
                         };
                 Crashes.TrackError(e, propcust);
             }

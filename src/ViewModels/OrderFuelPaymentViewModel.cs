@@ -3473,10 +3473,9 @@ namespace phoneApp.ViewModels
 
                         if (_expirationYear.Length > 0)
                         {
-                            // Compares two-digit years only. For example, "24" against the current
-                            // "25" fails. A card from an earlier month of the current year is not
-                            // caught.
-                            if (int.Parse(_expirationYear) < int.Parse(DateTime.Now.ToString("yy")))
+                            // Compares two-digit years. For example, "24" against the current "25"
+                            // fails, and so does an earlier month of the current year.
+                            if (int.Parse(_expirationYear) < int.Parse(DateTime.Now.ToString("yy")) || int.Parse(_expirationYear) == int.Parse(DateTime.Now.ToString("yy")) && int.TryParse(_expirationMonth, out int expiredMonth) && expiredMonth < DateTime.Now.Month)
                             {
                                 if (_errorMessageVisible == false)
                                     ErrorMessageVisible = true;

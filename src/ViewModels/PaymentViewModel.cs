@@ -9,6 +9,7 @@ using phoneApp.ViewModels.Views;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -1093,6 +1094,8 @@ namespace phoneApp.ViewModels
 
                         Dictionary<string, string> expiredTestCC = new Dictionary<string, string>();
                         Dictionary<string, string> expiredTestBank = new Dictionary<string, string>();
+                        ExistingCCVisible = false;
+                        ExistingBankVisible = false;
                         foreach (CustCreditCardVaultEntity entity in _model.CustCreditCardVault)
                         {
                             if (entity.FIDzBankAccountType == 1)
@@ -1184,8 +1187,7 @@ namespace phoneApp.ViewModels
                                 }
                             }
                             // These flags are re-evaluated on every loop pass, so only the values
-                            // from the last entry count; with an empty vault they keep their
-                            // earlier values.
+                            // from the last entry count; with an empty vault they stay off.
                             if (custCCList.Count > 0)
                             {
                                 ExistingCCVisible = true;
@@ -1768,9 +1770,9 @@ namespace phoneApp.ViewModels
                 if (FullAmountBackground == Color.LightGreen)
                 {
                     FullAmountBackground = Color.LightGray;
-                    // This reset checks only Balance, not TotalDue, for a credit balance, and uses
-                    // DiscountedTotal whenever a discount exists.
-                    if (_loginModel.CustBillingQuickLookupList[_index].Balance < 0)
+                    // As on load, a budget account is reset from TotalDue and any other account
+                    // from Balance; DiscountedTotal is used whenever a discount exists.
+                    if ((!_loginModel.CustBillingQuickLookupList[_index].IsBudget && _loginModel.CustBillingQuickLookupList[_index].Balance < 0) || (_loginModel.CustBillingQuickLookupList[_index].IsBudget && _loginModel.CustBillingQuickLookupList[_index].TotalDue < 0))
                     {
                         PayAmount = "0.00";
                     }
@@ -1778,6 +1780,10 @@ namespace phoneApp.ViewModels
                     {
                         PayAmount = $"{_loginModel.CustBillingQuickLookupList[_index].DiscountedTotal:0.00}";
 
+                    }
+                    else if (_loginModel.CustBillingQuickLookupList[_index].IsBudget)
+                    {
+                        PayAmount = $"{_loginModel.CustBillingQuickLookupList[_index].TotalDue:0.00}";
                     }
                     else
                     {
@@ -1827,9 +1833,10 @@ namespace phoneApp.ViewModels
                     parameters.Add("pidCB", _loginModel.CustBillingQuickLookupList[_index].PIDCustBilling.ToString());
                     parameters.Add("custNum", _loginModel.CustBillingQuickLookupList[_index].CustNum);
                     // Thousands separators are removed before sending, so for example "1,250.00"
-                    // becomes "1250.00"; PayAmount itself is changed too.
-                    PayAmount = PayAmount.Replace(",", "");
-                    parameters.Add("payAmount", (PayAmount));
+                    // becomes "1250.00"; PayAmount itself is changed too. The amount is sent with
+                    // a decimal point whatever the device's culture.
+                    PayAmount = PayAmount.Replace(CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator, "");
+                    parameters.Add("payAmount", decimal.Parse(PayAmount).ToString(CultureInfo.InvariantCulture));
                     if (PickerCardType > -1)
                     {
 
@@ -2006,7 +2013,7 @@ namespace phoneApp.ViewModels
                     {
                         // feeAmount is parsed with double.Parse, so a missing or non-numeric value
                         // throws and is caught by the handler below.
-                        bool response = await App.Current.MainPage.DisplayAlert("Payment Fee", "The selected payment method is subject to a fee of " + double.Parse(entity.feeAmount).ToString("C") + ". Click 'OK' to accept the fee and process your payment. Otherwise, click 'Cancel'.",
+                        bool response = await App.Current.MainPage.DisplayAlert("Payment Fee", "The selected payment method is subject to a fee of " + double.Parse(entity.feeAmount, CultureInfo.InvariantCulture).ToString("C") + ". Click 'OK' to accept the fee and process your payment. Otherwise, click 'Cancel'.",
                             "OK", "Cancel");
                         if (response)
                         {
@@ -2203,10 +2210,10 @@ namespace phoneApp.ViewModels
                         }
                     }
                 }
-                // Type check against the leading digit(s) of the number. checkDigit holds the
-                // FIDccType of the chosen company, or -1 when no type is picked, in which case
-                // every non-empty number fails here.
-                if (CreditCardNumber.Length > 1)
+                // Type check against the leading digit(s) of the number while the new-card form
+                // is open. checkDigit holds the FIDccType of the chosen company, or -1 when no
+                // type is picked, in which case every non-empty number fails here.
+                if (NewColor == Color.LightGreen && CreditCardNumber.Length > 1)
                 {
                     if(CreditCardNumber[0] == '3')
                     {
@@ -2269,7 +2276,7 @@ namespace phoneApp.ViewModels
                         response = false;
                     }
                 }
-                else if (CreditCardNumber.Length > 0)
+                else if (NewColor == Color.LightGreen && CreditCardNumber.Length > 0)
                 {
                     if (CreditCardNumber[0] == '4')
                     {
@@ -2393,8 +2400,9 @@ namespace phoneApp.ViewModels
                         {
                             // The year is compared as two digits against the current two-digit
                             // year; for example 24 entered while "yy" gives 25 fails. A four-digit
-                            // year such as 2025 always passes this test because it is larger.
-                            if (int.Parse(_expirationYear) < int.Parse(DateTime.Now.ToString("yy")))
+                            // year such as 2025 always passes this test because it is larger. In the
+                            // current year a month already past fails.
+                            if (int.Parse(_expirationYear) < int.Parse(DateTime.Now.ToString("yy")) || int.Parse(_expirationYear) == int.Parse(DateTime.Now.ToString("yy")) && int.TryParse(_expirationMonth, out int expiredMonth) && expiredMonth < DateTime.Now.Month)
                             {
                                 if (!ErrorMessageVisible)
                                 {
@@ -2413,8 +2421,9 @@ namespace phoneApp.ViewModels
                             ExpirationYearVisible = true;
                             response = false;
                         }
-                        // Only a minimum of 16 digits is enforced; longer numbers pass this check.
-                        if (_creditCardNumber.Length < 16)
+                        // Only a minimum of 16 digits, or 15 for a number starting with 34 or 37,
+                        // is enforced; longer numbers pass this check.
+                        if (_creditCardNumber.Length < (_creditCardNumber.StartsWith("34") || _creditCardNumber.StartsWith("37") ? 15 : 16))
                         {
                             if (!ErrorMessageVisible)
                             {

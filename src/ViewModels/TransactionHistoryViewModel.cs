@@ -279,6 +279,13 @@ namespace phoneApp.ViewModels
                 
                 await _model.GetTransactionHistory(custNum);
 
+                // A newer message for another customer has started its own load, which fills the
+                // list.
+                if (custNum != _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum)
+                {
+                    return;
+                }
+
                 List<TransactionHistoryTemplate> tempHistoryList = new List<TransactionHistoryTemplate>();
 
                 // counter becomes each row's Index and sets its stripe. Rows 0, 1, 2 come out
@@ -292,7 +299,7 @@ namespace phoneApp.ViewModels
                     {
                         // A transaction with no TransactionDate throws on .Value, and the whole
                         // load ends in the error alert. PaymentAmt is parsed as currency in the
-                        // current culture. Zero shows the subtotal and anything else shows the
+                        // server's US format. Zero shows the subtotal and anything else shows the
                         // payment, so exactly one is visible. Text that does not parse throws here
                         // as well.
                         tempHistoryList.Add(new TransactionHistoryTemplate
@@ -315,8 +322,8 @@ namespace phoneApp.ViewModels
                             BackgroundColor = Color.White,
                             BackgroundColor2 = Color.White,
                             ForegroundColor = Color.Black,
-                            SubTotalVisible = double.Parse(transaction.PaymentAmt, NumberStyles.Currency) == 0 ? true : false,
-                            PaymentVisible = double.Parse(transaction.PaymentAmt, NumberStyles.Currency) == 0 ? false : true
+                            SubTotalVisible = double.Parse(transaction.PaymentAmt, NumberStyles.Currency, CultureInfo.GetCultureInfo("en-US")) == 0 ? true : false,
+                            PaymentVisible = double.Parse(transaction.PaymentAmt, NumberStyles.Currency, CultureInfo.GetCultureInfo("en-US")) == 0 ? false : true
                         });
                     }
                     else
@@ -341,8 +348,8 @@ namespace phoneApp.ViewModels
                             BackgroundColor = Color.Silver,
                             BackgroundColor2 = Color.Silver,
                             ForegroundColor = Color.Black,
-                            SubTotalVisible = double.Parse(transaction.PaymentAmt, NumberStyles.Currency) == 0 ? true : false,
-                            PaymentVisible = double.Parse(transaction.PaymentAmt, NumberStyles.Currency) == 0 ? false : true
+                            SubTotalVisible = double.Parse(transaction.PaymentAmt, NumberStyles.Currency, CultureInfo.GetCultureInfo("en-US")) == 0 ? true : false,
+                            PaymentVisible = double.Parse(transaction.PaymentAmt, NumberStyles.Currency, CultureInfo.GetCultureInfo("en-US")) == 0 ? false : true
                         });
                     }
                     counter++;

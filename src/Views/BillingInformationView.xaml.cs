@@ -63,10 +63,9 @@ namespace phoneApp.Views
         {
             if (((Entry)sender).Text != "")
             {
-                // Month check runs only on non-empty text; int.Parse throws on any non-numeric
-                // entry, so the field must be limited to digits. The accepted range is 0 to 12
-                // inclusive, so "0" passes.
-                if (int.Parse(((Entry)sender).Text) < 0 || int.Parse(((Entry)sender).Text) > 12)
+                // Month check runs only on non-empty text. Text that is not a whole number from 1
+                // to 12 shows the error labels.
+                if (!int.TryParse(((Entry)sender).Text, out int month) || month < 1 || month > 12)
                 {
                     label1.IsVisible = true;
                     label3.IsVisible = true;
@@ -95,9 +94,9 @@ namespace phoneApp.Views
             if (((Entry)sender).Text != "")
             {
                 // Compares the two-digit year against the current two-digit year, e.g. "24" typed
-                // while the clock's year ends in 25 shows the error labels. An entry equal to the
-                // current year is accepted even if its month has passed.
-                if (int.Parse(((Entry)sender).Text) < int.Parse(DateTime.Now.ToString("yy")))
+                // while the clock's year ends in 25, or text that is not a number, shows the error
+                // labels. A month already past in the current year is checked on validation.
+                if (!int.TryParse(((Entry)sender).Text, out int year) || year < int.Parse(DateTime.Now.ToString("yy")))
                 {
                     label2.IsVisible = true;
                     label4.IsVisible = true;

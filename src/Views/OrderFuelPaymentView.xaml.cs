@@ -62,9 +62,8 @@ namespace phoneApp.Views
             if (((Entry)sender).Text != "")
             {
 
-                // Values from 0 through 12 are accepted. label1 shows only for values outside that
-                // range.
-                if (int.Parse(((Entry)sender).Text) < 0 || int.Parse(((Entry)sender).Text) > 12)
+                // Values from 1 through 12 are accepted. label1 shows for anything else.
+                if (!int.TryParse(((Entry)sender).Text, out int month) || month < 1 || month > 12)
                 {
                     label1.IsVisible = true;
                 }
@@ -87,8 +86,9 @@ namespace phoneApp.Views
             {
 
                 // This compares the two-digit year against the current two-digit year. If the
-                // current year ends in 25, "24" shows label2 and "25" hides it.
-                if (int.Parse(((Entry)sender).Text) < int.Parse(DateTime.Now.ToString("yy")))
+                // current year ends in 25, "24" or text that is not a number shows label2 and "25"
+                // hides it.
+                if (!int.TryParse(((Entry)sender).Text, out int year) || year < int.Parse(DateTime.Now.ToString("yy")))
                 {
                     label2.IsVisible = true;
                 }

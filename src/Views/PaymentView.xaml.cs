@@ -45,10 +45,8 @@ namespace phoneApp.Views
         {
             if (((Entry)sender).Text != "")
             {
-                // This handler assumes digit-only text, since int.Parse throws on anything else.
-                // The value 0 passes this range check, so only values below 0 or above 12 show
-                // label1.
-                if (int.Parse(((Entry)sender).Text) < 0 || int.Parse(((Entry)sender).Text) > 12)
+                // Text that is not a whole number from 1 to 12 shows label1.
+                if (!int.TryParse(((Entry)sender).Text, out int month) || month < 1 || month > 12)
                 {
                     this.label1.IsVisible = true;
                 }
@@ -72,8 +70,9 @@ namespace phoneApp.Views
             if (((Entry)sender).Text != "")
             {
                 // The card year is compared as two digits against the current two-digit year. If
-                // the current year is 25, an entry of 24 shows label2 and an entry of 25 hides it.
-                if (int.Parse(((Entry)sender).Text) < int.Parse(DateTime.Now.ToString("yy")))
+                // the current year is 25, an entry of 24 or one that is not a number shows label2
+                // and an entry of 25 hides it.
+                if (!int.TryParse(((Entry)sender).Text, out int year) || year < int.Parse(DateTime.Now.ToString("yy")))
                 {
                     this.label2.IsVisible = true;
                 }
