@@ -47,6 +47,10 @@ namespace phoneApp.Tests
             Total(phone, "$419.40");
             phone.Do("select " + phone.Number("List:") + " 1");
             Total(phone, "$394.40");
+            phone.Do("type " + (phone.Number("Label: Gallons to deliver") + 1) + " abc");
+            phone.WaitFor("ALERT Error!");
+            phone.Do("answer OK");
+            Assert.Contains("Button: Continue\n", phone.WaitFor("Button: Continue"));
         }
 
         [Fact]
@@ -77,6 +81,21 @@ namespace phoneApp.Tests
         }
 
         [Fact]
+        public void A_dollar_coupon_found_after_a_gallon_coupon_takes_off_dollars_only()
+        {
+            using var phone = OrderFuel(data =>
+            {
+                var gallons = data["coupons"][0].DeepClone();
+                gallons["PIDCustomerCoupon"] = 70;
+                gallons["FIDzCouponType"] = 2;
+                gallons["Amount"] = 10;
+                data["coupons"].AsArray().Insert(0, gallons);
+            });
+            phone.Tap("Button: Apply Coupon");
+            Total(phone, "$564.35");
+        }
+
+        [Fact]
         public void A_taxed_order_totals_sale_taxes_and_charges_by_dollars_or_gallons()
         {
             using var phone = Phone.Open(phone =>
@@ -91,6 +110,8 @@ namespace phoneApp.Tests
             var screen = Total(phone, "$534.35");
             Assert.Contains("Entry (): 116 (disabled)", screen);
             Assert.Contains("Label: $31.17", screen);
+            phone.Do("type " + (phone.Number("Label: Amount of sale ($)") + 1) + " $500.00");
+            Assert.Contains("Entry (): 116 (disabled)", Total(phone, "$534.35"));
             phone.Toggle("Gallons");
             phone.Do("type " + (phone.Number("Label: Gallons to deliver") + 1) + " 120");
             Assert.Contains("Label: $32.24", Total(phone, "$552.62"));
@@ -194,6 +215,10 @@ namespace phoneApp.Tests
             phone.Toggle("Fill");
             phone.WaitFor("Label: TBD");
             Continue(phone);
+            Assert.Contains("Label: Payment Amount: $954.25", phone.Screen);
+            phone.Toggle("Leave Payment At House");
+            phone.Toggle("Pay now by card or bank account");
+            Assert.Contains("Label: Payment Amount: $954.25", phone.WaitFor("Label: Payment Amount:"));
             phone.Toggle("Leave Payment At House");
             phone.ConfirmPayment();
             phone.WaitFor("ALERT Fuel Order Created: Your fuel order was created successfully.");

@@ -551,9 +551,8 @@ namespace phoneApp.Models
         {
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add("id", billingID.ToString());
-            // decimal.ToString uses the current culture, so on a device with a comma separator
-            // 12.50 is sent as "12,50".
-            parameters.Add("newBalance", newBalance.ToString());
+            // Sent with a decimal point whatever the device's culture, so 12.50 is "12.50".
+            parameters.Add("newBalance", newBalance.ToString(System.Globalization.CultureInfo.InvariantCulture));
             HttpResponseMessage response = await DatabaseService.Put("CustBilling", parameters);
             bool success = await ReadSingleAsync<bool>(response);
 

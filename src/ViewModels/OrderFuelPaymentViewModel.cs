@@ -723,12 +723,12 @@ namespace phoneApp.ViewModels
                     }
                     else if (_model != null)
                     {
-                        // Setting 44 enables netting the account credit against the order. When it
-                        // is off, a FILL order is priced as RealTotal plus additional charges less
-                        // the coupon.
+                        // Setting 44 enables netting the account credit against the order. Either
+                        // way a FILL order is priced as RealTotal plus additional charges less the
+                        // coupon.
                         if (_model.GetSystemSettingsValue(_loginModel.SystemSettings, 44) == "1")
                         {
-                            var tmpTotal = _model.RealTotal - _model.Coupon.Amount;
+                            var tmpTotal = _model.RealTotal + decimal.Parse(AdditionalCharges, System.Globalization.NumberStyles.Currency) - _model.Coupon.Amount;
                             PayAmount = FactorAccountBalance(tmpTotal).ToString("C");
                             if (decimal.Parse(PayAmount, System.Globalization.NumberStyles.Currency) <= 0)
                             {
@@ -2318,8 +2318,7 @@ namespace phoneApp.ViewModels
                 }
                 else if (action == "Unregister")
                 {
-                    // Unregisters every handler of each type for this instance, unlike
-                    // Unregister() below, which passes new lambda instances.
+                    // Unregisters every handler of each type for this instance.
                     Messenger.Default.Unregister<LoginModel>(this);
                     Messenger.Default.Unregister<int>(this);
                     Messenger.Default.Unregister<string>(this);
@@ -3659,8 +3658,8 @@ namespace phoneApp.ViewModels
         }
 
         /// <summary>
-        /// Each handler is a new lambda. The Unregister method below creates different instances,
-        /// so the string "Unregister" command is the path that removes them.
+        /// Each handler is a new lambda. Unregister below and the string "Unregister" command
+        /// remove every handler of each type for this instance.
         /// </summary>
         public void Register()
         {
@@ -3672,10 +3671,10 @@ namespace phoneApp.ViewModels
 
         public void Unregister()
         {
-            Messenger.Default.Unregister<LoginModel>(this, async (action) => await ReceiveMessageAsync(action));
-            Messenger.Default.Unregister<int>(this, (action) => ReceiveMessage(action));
-            Messenger.Default.Unregister<string>(this, async (action) => await ReceiveMessage(action));
-            Messenger.Default.Unregister<OrderFuelPaymentModel>(this, (action) => ReceiveMessageAsync(action));
+            Messenger.Default.Unregister<LoginModel>(this);
+            Messenger.Default.Unregister<int>(this);
+            Messenger.Default.Unregister<string>(this);
+            Messenger.Default.Unregister<OrderFuelPaymentModel>(this);
         }
 
         /// <summary>
@@ -3725,9 +3724,8 @@ namespace phoneApp.ViewModels
                     }
                     else
                     {
-                        // A FILL order is charged RealTotal plus additional charges less the
-                        // coupon. Delivery is not added here, unlike the amount shown on screen.
-                        parameters.Add("payAmount", (_model.RealTotal + decimal.Parse(AdditionalCharges, System.Globalization.NumberStyles.Currency) - _model.Coupon.Amount).ToString());
+                        // A FILL order is charged the amount shown on screen.
+                        parameters.Add("payAmount", decimal.Parse(PayAmount, System.Globalization.NumberStyles.Currency).ToString());
                     }
                 }
                 else
@@ -4275,11 +4273,24 @@ namespace phoneApp.ViewModels
         }
 
         /// <summary>
-        /// Fire-and-forget. Exceptions from the async path are not observed here.
+        /// Fire-and-forget. An exception from the async path ends in the error alert.
         /// </summary>
-        public void ConfirmPayment()
+        public async void ConfirmPayment()
         {
-            ConfirmPaymentAsync();
+            try
+            {
+                await ConfirmPaymentAsync();
+            }
+            catch (Exception ex)
+            {
+                IsBusy = false;
+                ActivityColor = Color.LightGreen;
+                Application.Current.MainPage.DisplayAlert("Error!", "Something went wrong, if this problem persists please contact support.", "OK");
+                EmailService.SendErrorLog(ex.ToString(), false);
+
+                var props = new Dictionary<string, string> { { "CustomerNumber", _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum } };
+                Crashes.TrackError(ex, props);
+            }
         }
 
         /// <summary>
@@ -4537,8 +4548,8 @@ namespace phoneApp.ViewModels
                 else
                 {
                     // Adds the accepted convenience fee so the receipt matches the amount charged.
-                    // For example, 300.00 - 10.00 + 3.50 = 293.50.
-                    parameters.Add("PayAmount", (_model.RealTotal - _model.Coupon.Amount + decimal.Parse(convenienceFee)).ToString());
+                    // For example, 290.00 + 3.50 = 293.50.
+                    parameters.Add("PayAmount", (decimal.Parse(PayAmount, System.Globalization.NumberStyles.Currency) + decimal.Parse(convenienceFee)).ToString());
                 }
             }
             else

@@ -1877,8 +1877,8 @@ namespace phoneApp.ViewModels
                     if (AmountOfSale != "FILL")
                     {
                         double money = 0;
-                        if (double.TryParse(AmountOfSale, out money))
-                            AmountOfSale = Convert.ToDecimal(AmountOfSale).ToString("C");
+                        if (double.TryParse(AmountOfSale, NumberStyles.Currency, CultureInfo.CurrentCulture, out money))
+                            AmountOfSale = Convert.ToDecimal(money).ToString("C");
                         else
                             AmountOfSale = "$0.00";
                         // A negative price per gallon cannot be divided sensibly, so the default
@@ -2030,6 +2030,7 @@ namespace phoneApp.ViewModels
             {
                 App.Current.MainPage.DisplayAlert("Error!", "Something went wrong, if this problem persists please contact support.", "OK");
                 IsBusy = false;
+                ControlsEnabled = true;
                 EmailService.SendErrorLog(ex.ToString());
                 var properties = new Dictionary<string, string> { { "CustomerNumber", _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum } };
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, properties);
@@ -2042,17 +2043,9 @@ namespace phoneApp.ViewModels
         /// </summary>
         public void Unregister()
         {
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister<LoginModel>(this, action =>
-            {
-                ReceiveMessageAsync(action);
-            }
-            );
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister<LoginModel>(this);
 
-            GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister<string>(this, async (action) =>
-            {
-                await ReceiveMessage(action);
-            }
-            );
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister<string>(this);
         }
 
         public void ApplyPromo()
@@ -2076,6 +2069,7 @@ namespace phoneApp.ViewModels
                     if (temp1.FIDzCouponType == 1)
                     {
                         couponTotal = temp1.Amount;
+                        couponPerTotal = 0m;
                         _coupon = temp1;
                         break;
                     }
@@ -2474,7 +2468,10 @@ namespace phoneApp.ViewModels
                     lblOrderOilInfoLineVisible1 = false;
                 }
                 else
+                {
+                    lblOrderOilInfoLineVisible1 = true;
                     lblOrderOilInfoLine1 = RemoveHTML(temp.lblOrderOilInfoLine1.ToString()).Trim();
+                }
                 // The "cannot order online" message replaces the server's first info line and
                 // hides the tank picker.
                 if (SelectedDelivery.InvItemDetails.AllowToOrderOnline == false)
@@ -2496,6 +2493,7 @@ namespace phoneApp.ViewModels
                 }
                 else
                 {
+                    lblOrderOilInfoLineVisible1_a = true;
                     lblOrderOilInfoLine1_a = RemoveHTML(temp.lblOrderOilInfoLine1_a.ToString()).Trim();
                 }
 
@@ -2505,6 +2503,7 @@ namespace phoneApp.ViewModels
                 }
                 else
                 {
+                    lblOrderOilInfoLineVisible1_b = true;
                     lblOrderOilInfoLine1_b = RemoveHTML(temp.lblOrderOilInfoLine1_b.ToString()).Trim();
                 }
 
@@ -2514,6 +2513,7 @@ namespace phoneApp.ViewModels
                 }
                 else
                 {
+                    lblOrderOilInfoLineVisible1_c = true;
                     lblOrderOilInfoLine1_c = RemoveHTML(temp.lblOrderOilInfoLine1_c.ToString()).Trim();
                 }
 
@@ -2523,7 +2523,7 @@ namespace phoneApp.ViewModels
                 }
                 else
                 {
-
+                    lblOrderOilInfoLineVisible2 = true;
                     lblOrderOilInfoLine2 = RemoveHTML(temp.lblOrderOilInfoLine2.ToString()).Trim();
                 }
 
@@ -2651,7 +2651,11 @@ namespace phoneApp.ViewModels
             ActivityColor = Color.Red;
             // A delivery already loaded is not reloaded.
             if (SelectedDelivery.isLoaded)
+            {
+                IsBusy = false;
+                ActivityColor = Color.LightGreen;
                 return;
+            }
             DeliveryLoaded = true;
 
             var temp = await _model.GetDeliveryStatusDetails(SelectedDelivery.custfuelID);

@@ -83,7 +83,7 @@ namespace phoneApp.Views
             else if (s == "pop")
             {
                 Messenger.Default.Send<string, OrderFuelViewModel>("Unregister");
-                Messenger.Default.Unregister<string>(this, (action) => ReceiveMessage(action));
+                Messenger.Default.Unregister<string>(this);
                 ((OrderFuelViewModel)this.BindingContext).unloaded = true;
             }
             else if (s.Split('|').Contains("Discount"))
@@ -176,7 +176,7 @@ namespace phoneApp.Views
             if (Parent == null)
             {
                 Messenger.Default.Send<string, OrderFuelViewModel>("Unregister");
-                Messenger.Default.Unregister<string>(this, (action) => ReceiveMessage(action));
+                Messenger.Default.Unregister<string>(this);
                 ((OrderFuelViewModel)this.BindingContext).unloaded = true;
             }
         }
