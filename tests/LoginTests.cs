@@ -49,6 +49,14 @@ namespace phoneApp.Tests
         }
 
         [Fact]
+        public void A_phone_set_to_German_reads_the_required_build_with_a_decimal_point()
+        {
+            using var phone = new Phone(data => data["PhoneAppVersionInfo"][0]["RequiredAndroidVersion"] = "0.5", culture: "de-DE");
+            phone.Login("jane@example.com", "Heating#Oil2026");
+            phone.WaitFor("==== Home ====");
+        }
+
+        [Fact]
         public void Two_account_login_chooses_the_account_before_home()
         {
             using var phone = new Phone();

@@ -90,7 +90,9 @@ namespace phoneApp.Tests
         [Fact]
         public void Phone_number_and_billing_email_change_requests_are_recorded()
         {
-            using var phone = Profile();
+            using var phone = Phone.Open(phone => Open(phone), data => data["customers"][0]["Phone3"] = null);
+            phone.Type("Phone 3", "78155501112");
+            Assert.Contains("Entry (Phone 3): \n", phone.WaitFor("Entry (Phone 3)"));
             phone.Type("Phone 2 type", "Cell");
             phone.Type("Phone 2", "7815550111");
             phone.Tap("Button: Request Phone Change");

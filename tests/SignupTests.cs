@@ -90,22 +90,22 @@ namespace phoneApp.Tests
         public void Forced_password_change_refuses_a_mismatch_or_a_rule_failure_and_saves_a_good_password()
         {
             using var phone = new Phone();
-            void Change(string password, string confirmation, string alert)
+            phone.Login("pat@example.com", "Temporary#2026");
+            phone.WaitFor("ALERT Change Password");
+            phone.Do("answer OK");
+            phone.WaitFor("Button: Save Password");
+            void Change(string password, string confirmation, string alert, string next)
             {
-                phone.Login("pat@example.com", "Temporary#2026");
-                phone.WaitFor("ALERT Change Password");
-                phone.Do("answer OK");
-                phone.WaitFor("Button: Save Password");
                 phone.Type("New Password", password);
                 phone.Type("Confirm Password", confirmation);
                 phone.Tap("Button: Save Password");
                 phone.WaitFor(alert);
                 phone.Do("answer OK");
-                phone.WaitFor("Button: Sign Up Instead?");
+                phone.WaitFor(next);
             }
-            Change("Harbor#Light2026", "Harbor#Light2027", "ALERT Different Passwords");
-            Change("harborlight", "harborlight", "Password was not 12 characters long.");
-            Change("Harbor#Light2026", "Harbor#Light2026", "ALERT Success: Password changed.");
+            Change("Harbor#Light2026", "Harbor#Light2027", "ALERT Different Passwords", "Button: Save Password");
+            Change("harborlight", "harborlight", "Password was not 12 characters long.", "Button: Save Password");
+            Change("Harbor#Light2026", "Harbor#Light2026", "ALERT Success: Password changed.", "Button: Sign Up Instead?");
             phone.Login("pat@example.com", "Harbor#Light2026");
             phone.WaitFor("==== Home ====");
         }

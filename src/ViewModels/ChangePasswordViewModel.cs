@@ -145,8 +145,9 @@ namespace phoneApp.ViewModels
                     if (fail)
                     {
                         await Application.Current.MainPage.DisplayAlert("Password Error", response, "OK");
-                        // This return still passes through finally, which clears IsBusy and pops
-                        // to the root page. The same happens after the two earlier returns.
+                        // This return still passes through finally, which clears IsBusy; the page
+                        // stays so the password can be corrected. The same happens after the two
+                        // earlier returns.
                         return;
                     }
                 }
@@ -155,9 +156,11 @@ namespace phoneApp.ViewModels
                 await model.SavePassword(NewPasswordText, model.loginModel.UserName);
                 await model.UpdateChangePasswordField(model.loginModel.UserName);
                 await Application.Current.MainPage.DisplayAlert("Success", "Password changed.", "OK");
+                await Application.Current.MainPage.Navigation.PopToRootAsync();
             }
             catch (Exception e)
             {
+                await Application.Current.MainPage.DisplayAlert("Error!", "Something went wrong, if this problem persists please contact support.", "OK");
                 await EmailService.SendErrorLog(e.ToString(), false);
                 Dictionary<string, string> propcust = new Dictionary<string, string>
                 {
@@ -168,9 +171,8 @@ namespace phoneApp.ViewModels
             finally
             {
                 // Runs on every path, including early returns and errors, so the busy indicator is
-                // always cleared and navigation always ends at the root page.
+                // always cleared.
                 IsBusy = false;
-                await Application.Current.MainPage.Navigation.PopToRootAsync();
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using phoneApp.Models;
@@ -276,6 +278,11 @@ namespace phoneApp.ViewModels
         /// </summary>
         private async void LogUserIn()
         {
+            // A login already running, or the version check, keeps a second tap out.
+            if (IsBusy)
+            {
+                return;
+            }
             try
             {
                 try
@@ -332,11 +339,11 @@ namespace phoneApp.ViewModels
                     }
                     _model.PaymentPolicy=await _model.GetPaymentPolicy();
 
-                    // Index 0 is read before the account count checks below. An empty list throws
-                    // here and ends in the outer catch, not in the "No Accounts" alert.
+                    // Index 0 is read before the account count checks below. An empty list gives no
+                    // names here and ends in the "No Accounts" alert.
                     List<String> personalInfo = new List<String>();
-                    personalInfo.Add(_model.CustBillingQuickLookupList[0].FirstName);
-                    personalInfo.Add(_model.CustBillingQuickLookupList[0].LastName);
+                    personalInfo.Add(_model.CustBillingQuickLookupList.FirstOrDefault()?.FirstName);
+                    personalInfo.Add(_model.CustBillingQuickLookupList.FirstOrDefault()?.LastName);
                     personalInfo.Add(_userNameText);
                     bool currentPassWordIssue = false;
                     var response = Ignite.Common.PasswordRestricionsWeb.PasswordRestrictions.CheckPasswordRequirements(_passwordText, personalInfo);
@@ -444,7 +451,7 @@ namespace phoneApp.ViewModels
                                         {
                                             mainProperties.Add("PushRegistered", true);
                                         }
-                                    });
+                                    }, TaskScheduler.FromCurrentSynchronizationContext());
                             }
                         }
                         // Persists the keys written above, including "PushRegistered".
@@ -523,7 +530,7 @@ namespace phoneApp.ViewModels
                                         {
                                             mainProperties.Add("PushRegistered", true);
                                         }
-                                    });
+                                    }, TaskScheduler.FromCurrentSynchronizationContext());
                             }
                         }
                         // Properties are saved before leaving the page. The login is recorded and
@@ -642,10 +649,10 @@ namespace phoneApp.ViewModels
                 }
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    // Builds are compared as numbers using the current culture. For example, build
-                    // "12" against a required "11.5" passes, while "11" fails. A build that is not
-                    // numeric throws and lands in the catch.
-                    if (Double.Parse(VersionTracking.CurrentBuild) < Double.Parse(_model.PhoneAppVersionInfo.RequirediOSVersion))
+                    // Builds are compared as numbers with a decimal point whatever the culture. For
+                    // example, build "12" against a required "11.5" passes, while "11" fails. A
+                    // build that is not numeric throws and lands in the catch.
+                    if (Double.Parse(VersionTracking.CurrentBuild, CultureInfo.InvariantCulture) < Double.Parse(_model.PhoneAppVersionInfo.RequirediOSVersion, CultureInfo.InvariantCulture))
                     {
                         ValidVersion = false;
                         await Application.Current.MainPage.DisplayAlert(_requiredUpdateText, "There is a required update in order to log in to this application. Please update to the latest version.", _okText);
@@ -657,7 +664,7 @@ namespace phoneApp.ViewModels
                 }
                 else
                 {
-                    if (Double.Parse(VersionTracking.CurrentBuild) < Double.Parse(_model.PhoneAppVersionInfo.RequiredAndroidVersion))
+                    if (Double.Parse(VersionTracking.CurrentBuild, CultureInfo.InvariantCulture) < Double.Parse(_model.PhoneAppVersionInfo.RequiredAndroidVersion, CultureInfo.InvariantCulture))
                     {
                         ValidVersion = false;
                         await Application.Current.MainPage.DisplayAlert(_requiredUpdateText, "There is a required update in order to log in to this application. Please update to the latest version.", _okText);

@@ -447,7 +447,7 @@ namespace phoneApp.ViewModels
             set
             {
                 _custNum = value;
-                InvokePropertyChanged("AccountNumber");
+                InvokePropertyChanged("CustNum");
             }
         }
         public string LastName
@@ -1076,7 +1076,7 @@ namespace phoneApp.ViewModels
                             Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Notification Success", "You successfully registered to receive notifications.", "OK");
                         });
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
                 await Xamarin.Forms.Application.Current.SavePropertiesAsync();
                 IsBusy = false;
             }
@@ -1135,7 +1135,8 @@ namespace phoneApp.ViewModels
                             Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Notification Success", "You successfully unregistered from receiving notifications.", "OK");
                         });
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
+                await Xamarin.Forms.Application.Current.SavePropertiesAsync();
                 IsBusy = false;
             }
             catch (Exception e)

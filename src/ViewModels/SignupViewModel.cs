@@ -380,11 +380,11 @@ namespace phoneApp.ViewModels
                     String result = "";
 
                     // The date is sent only when its field is shown, month first. For example, day
-                    // 9 of month 3 gives 03/09 followed by the four-digit year. The '/' in the
-                    // format is the culture's date separator.
+                    // 9 of month 3 gives 03/09 followed by the four-digit year, with slashes
+                    // whatever the culture.
                     if (IsLastDeliveryDateVisible == true)
                     {
-                        result = await _model.SignupNewUser(this.FirstName, this.LastName, this.PhoneNumber, this.AccountNumber, this.Email, this.Password, this.LastDeliveryDate.ToString("MM/dd/yyyy"), sendConfirmation);
+                        result = await _model.SignupNewUser(this.FirstName, this.LastName, this.PhoneNumber, this.AccountNumber, this.Email, this.Password, this.LastDeliveryDate.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), sendConfirmation);
                     }
                     else
                     {

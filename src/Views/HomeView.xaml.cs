@@ -102,7 +102,7 @@ namespace phoneApp.Views
 
             // Starts at index 2 because the first message is already showing at position 0 after
             // the opening 3 second pause. Only even indexes are text labels; spacers are skipped.
-            for (int i = 2; i < stack.Children.Count; i += 2)
+            for (int i = 2; i < stack.Children.Count && Parent == Application.Current.MainPage; i += 2)
             {
                 await scroll2.ScrollToAsync(stack.Children[i], ScrollToPosition.Start, true);
 
@@ -118,8 +118,8 @@ namespace phoneApp.Views
                     await Task.Delay(3000);
 
                 // Wraps after the last message. Setting i to 0 lets the i += 2 step land on 2
-                // again, so the loop never ends while the page exists. The jump back to the start
-                // is not animated.
+                // again, so the loop runs until the page leaves the app's navigation. The jump
+                // back to the start is not animated.
                 if (i + 2 == stack.Children.Count)
                 {
                     i = 0;

@@ -200,8 +200,8 @@ namespace phoneApp.Views
         {
             string justNumbers = "";
             // Non-digit characters are ignored when counting, so formatted text like "(555)
-            // 123-4567" still counts as ten digits.
-            foreach (char c in ((Entry)sender).Text)
+            // 123-4567" still counts as ten digits. An unset text counts as empty.
+            foreach (char c in ((Entry)sender).Text ?? "")
             {
                 if (Char.IsDigit(c))
                 {
