@@ -176,6 +176,10 @@ namespace phoneApp.Tests
             phone.WaitFor("Picker (Card company)");
             phone.Do("pick " + phone.Number("Picker (Card company)") + " 1");
             phone.Type("Card number", "5111111111111111");
+            phone.Type("Expiration month (MM)", "1.");
+            phone.WaitFor("Label: Invalid month");
+            phone.Type("Expiration year (YY)", "3x");
+            phone.WaitFor("Label: Invalid year");
             phone.Type("Expiration month (MM)", "00");
             phone.Type("Expiration year (YY)", "30");
             phone.ConfirmPayment();
