@@ -235,6 +235,16 @@ namespace phoneApp.ViewModels
             }
             return true;
         }
+
+        /// <summary>
+        /// A two-digit card year before the current one, or the current year with a month already
+        /// past, is expired. A year that is not a number throws.
+        /// </summary>
+        public Boolean CheckCardExpired(String year, String month)
+        {
+            int currentYear = int.Parse(DateTime.Now.ToString("yy"));
+            return int.Parse(year) < currentYear || int.Parse(year) == currentYear && int.TryParse(month, out int expiredMonth) && expiredMonth < DateTime.Now.Month;
+        }
         #endregion
         #region RemovesHTML
         public String RemoveHTML(String input)

@@ -1753,7 +1753,7 @@ namespace phoneApp.ViewModels
                             // Both sides are two-digit years. For example, a current year ending
                             // in 25 rejects "24" and accepts "25" or later; in the current year a
                             // month already past is rejected too.
-                            if (int.Parse(_expirationYear) < int.Parse(DateTime.Now.ToString("yy")) || int.Parse(_expirationYear) == int.Parse(DateTime.Now.ToString("yy")) && int.TryParse(_expirationMonth, out int expiredMonth) && expiredMonth < DateTime.Now.Month)
+                            if (CheckCardExpired(_expirationYear, _expirationMonth))
                             {
                                 if (!_errorMessageVisible)
                                 {

@@ -3474,7 +3474,7 @@ namespace phoneApp.ViewModels
                         {
                             // Compares two-digit years. For example, "24" against the current "25"
                             // fails, and so does an earlier month of the current year.
-                            if (int.Parse(_expirationYear) < int.Parse(DateTime.Now.ToString("yy")) || int.Parse(_expirationYear) == int.Parse(DateTime.Now.ToString("yy")) && int.TryParse(_expirationMonth, out int expiredMonth) && expiredMonth < DateTime.Now.Month)
+                            if (CheckCardExpired(_expirationYear, _expirationMonth))
                             {
                                 if (_errorMessageVisible == false)
                                     ErrorMessageVisible = true;

@@ -2402,7 +2402,7 @@ namespace phoneApp.ViewModels
                             // year; for example 24 entered while "yy" gives 25 fails. A four-digit
                             // year such as 2025 always passes this test because it is larger. In the
                             // current year a month already past fails.
-                            if (int.Parse(_expirationYear) < int.Parse(DateTime.Now.ToString("yy")) || int.Parse(_expirationYear) == int.Parse(DateTime.Now.ToString("yy")) && int.TryParse(_expirationMonth, out int expiredMonth) && expiredMonth < DateTime.Now.Month)
+                            if (CheckCardExpired(_expirationYear, _expirationMonth))
                             {
                                 if (!ErrorMessageVisible)
                                 {
