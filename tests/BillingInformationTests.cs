@@ -45,10 +45,7 @@ namespace phoneApp.Tests
         public void A_new_card_must_match_its_company_and_is_saved_as_primary()
         {
             using var phone = SavedMethods();
-            phone.Tap("Button: New Card");
-            phone.WaitFor("Picker (Card company)");
-            phone.Do("pick " + phone.Number("Picker (Card company)") + " 1");
-            phone.Type("Card number", "5105105105105100");
+            phone.NewCard(1, "5105105105105100");
             phone.Type("Expiration month (MM)", "1.");
             phone.WaitFor("Label: Invalid month");
             phone.Type("Expiration month (MM)", "09");
@@ -76,10 +73,7 @@ namespace phoneApp.Tests
         public void A_fifteen_digit_American_Express_card_is_saved()
         {
             using var phone = SavedMethods();
-            phone.Tap("Button: New Card");
-            phone.WaitFor("Picker (Card company)");
-            phone.Do("pick " + phone.Number("Picker (Card company)") + " 0");
-            phone.Type("Card number", "378282246310005");
+            phone.NewCard(0, "378282246310005");
             phone.Type("Expiration month (MM)", "09");
             phone.Type("Expiration year (YY)", "30");
             Save(phone, "ALERT Success: Your info was saved successfully.");

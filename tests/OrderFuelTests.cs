@@ -172,10 +172,7 @@ namespace phoneApp.Tests
         {
             using var phone = OrderFuel();
             Continue(phone);
-            phone.Tap("Button: New Card");
-            phone.WaitFor("Picker (Card company)");
-            phone.Do("pick " + phone.Number("Picker (Card company)") + " 1");
-            phone.Type("Card number", "5111111111111111");
+            phone.NewCard(1, "5111111111111111");
             phone.Type("Expiration month (MM)", "1.");
             phone.WaitFor("Label: Invalid month");
             phone.Type("Expiration year (YY)", "3x");

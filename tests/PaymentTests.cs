@@ -14,14 +14,6 @@ namespace phoneApp.Tests
             phone.WaitFor("Label: No payment method selected");
         }, change, culture: culture);
 
-        static void NewCard(Phone phone, int company, string number)
-        {
-            phone.Tap("Button: New Card");
-            phone.WaitFor("Picker (Card company)");
-            phone.Do("pick " + phone.Number("Picker (Card company)") + " " + company);
-            phone.Type("Card number", number);
-        }
-
         static void Confirm(Phone phone)
         {
             Assert.Contains("Button: Confirm Payment (disabled)", phone.Screen);
@@ -58,7 +50,7 @@ namespace phoneApp.Tests
             using var phone = MakePayment();
             phone.Tap("Button: Pay Full Amount");
             phone.Do("type " + phone.Number("Entry ()") + " 100.00");
-            NewCard(phone, 1, "5105105105105100");
+            phone.NewCard(1, "5105105105105100");
             SavedCard(phone, "Visa ending in 4242*");
             phone.WaitFor("Label: Card Ending in 4242");
             Confirm(phone);
@@ -74,7 +66,7 @@ namespace phoneApp.Tests
         public void A_new_card_is_checked_and_saved_as_the_default_method()
         {
             using var phone = MakePayment();
-            NewCard(phone, 1, "4111111111111111");
+            phone.NewCard(1, "4111111111111111");
             phone.Type("Expiration month (MM)", "1.");
             phone.WaitFor("Label: Invalid month");
             phone.Type("Expiration month (MM)", "12");
@@ -99,7 +91,7 @@ namespace phoneApp.Tests
         public void A_fifteen_digit_American_Express_card_pays()
         {
             using var phone = MakePayment();
-            NewCard(phone, 0, "378282246310005");
+            phone.NewCard(0, "378282246310005");
             phone.Type("Expiration month (MM)", "12");
             phone.Type("Expiration year (YY)", "30");
             Confirm(phone);

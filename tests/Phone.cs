@@ -196,6 +196,15 @@ namespace phoneApp.Tests
         /// <summary>Toggles the switch printed just before the label.</summary>
         public void Toggle(string label) => Do("toggle " + (Number("Label: " + label) - 1));
 
+        /// <summary>On a payment page: opens the new-card form, picks the card company and types the number.</summary>
+        public void NewCard(int company, string number)
+        {
+            Tap("Button: New Card");
+            WaitFor("Picker (Card company)");
+            Do("pick " + Number("Picker (Card company)") + " " + company);
+            Type("Card number", number);
+        }
+
         /// <summary>On a payment page: accepts the policy, confirms and pays.</summary>
         public void ConfirmPayment()
         {
