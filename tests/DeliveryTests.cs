@@ -75,12 +75,25 @@ namespace phoneApp.Tests
             phone.Tap("Button: Request Automatic Delivery");
             phone.WaitFor("Label: I confirm this request");
             Assert.Contains("Button: Submit (disabled)", phone.Screen);
+            CloseRequest(phone);
+            phone.Tap("Button: Request Automatic Delivery");
+            phone.WaitFor("Label: I confirm this request");
             phone.Do("toggle " + phone.Number("Switch: off"));
             phone.Type("Email", "jane@example.com");
             phone.Do("toggle " + phone.Number("Switch: off"));
             phone.Tap("Button: Submit");
             phone.WaitFor("ALERT Success!: You successfully submitted your auto delivery request!");
             Assert.Contains("\"requestType\":\"1\",\"custNum\":\"1001\",\"FIDCustomerFuel\":\"701\"", phone.ServerLog);
+            phone.Do("answer OK");
+            CloseRequest(phone);
+        }
+
+        /// <summary>Close folds the request box and brings the request button back.</summary>
+        static void CloseRequest(Phone phone)
+        {
+            phone.Tap("Button: Close");
+            var screen = phone.WaitFor("Button: Request Automatic Delivery");
+            Assert.DoesNotContain("I confirm this request", screen);
         }
 
         [Fact]

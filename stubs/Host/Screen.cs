@@ -27,6 +27,7 @@ namespace Host
         readonly MainThread main;
         readonly List<object> pending = new List<object>();
         List<object> elements = new List<object>();
+        readonly HashSet<ScrollView> scrollViews = new HashSet<ScrollView>();
         Page shown;
 
         public Screen(MainThread main) { this.main = main; }
@@ -66,8 +67,27 @@ namespace Host
             PlatformEnabled.SetValue(Application.Current.MainPage, true);
             PlatformEnabled.SetValue(page, true);
             page.SetValue(RendererProperty, new object());
+            AnswerScrolling(page);
             page.SendAppearing();
             Render();
+        }
+
+        /// <summary>Answers the scroll requests of the page's scroll views as a phone's scroll renderer
+        /// does: moves to the asked position and finishes the scroll, so that ScrollToAsync returns.</summary>
+        void AnswerScrolling(Element element)
+        {
+            if (element is ScrollView scrollView && scrollViews.Add(scrollView))
+            {
+                var controller = (IScrollViewController)scrollView;
+                controller.ScrollToRequested += (s, e) => main.Invoke(() =>
+                {
+                    var position = e.Mode == ScrollToMode.Element ? controller.GetScrollPositionForElement((VisualElement)e.Element, e.Position) : new Point(e.ScrollX, e.ScrollY);
+                    controller.SetScrolledPosition(position.X, position.Y);
+                    controller.SendScrollFinished();
+                });
+            }
+            foreach (var child in element.LogicalChildren)
+                AnswerScrolling(child);
         }
 
         string printed;
