@@ -39,7 +39,6 @@ namespace phoneApp.Models
                 {
                     return null;
                 }
-                Dictionary<string, string> parameters = new Dictionary<string, string>();
                 string custNum = String.Empty;
                 int counter = 0;
                 foreach (LoginUserEntity user in loginUserList)
@@ -55,7 +54,7 @@ namespace phoneApp.Models
                     counter++;
                 }
 
-                parameters = new Dictionary<string, string>();
+                Dictionary<string, string> parameters = new Dictionary<string, string>();
                 parameters.Add("custNum", custNum);
                 HttpResponseMessage response = await DatabaseService.Get("CustBilling/CustBillingQuickLookup", parameters);
                 List<CustBillingQuickLookupEntity> custBillingQuickLookup = (await ReadListAsync<CustBillingQuickLookupEntity>(response)).ToList();
@@ -81,13 +80,13 @@ namespace phoneApp.Models
             }
         }
 
-        public String GetSystemSettingsValue(List<SystemSettingEntity> systemSettings, int value)
+        public String GetSystemSettingsValue(List<SystemSettingEntity> systemSettings, int settingId)
         {
             foreach (SystemSettingEntity ss in systemSettings)
             {
-                if (ss.PIDSystemSettings == value)
+                if (ss.PIDSystemSettings == settingId)
                 {
-                    if(value == 105 && ss.SettingValue == null)
+                    if(settingId == 105 && ss.SettingValue == null)
                     {
                         return "#FFFFFF";
                     } 
@@ -98,11 +97,11 @@ namespace phoneApp.Models
             return "";
         }
 
-        public int GetSystemSettingFromIgniteValue(List<SystemSettingFromIgniteEntity> systemSettingFromIgnite, int value)
+        public int GetSystemSettingFromIgniteValue(List<SystemSettingFromIgniteEntity> systemSettingFromIgnite, int settingId)
         {
             foreach (SystemSettingFromIgniteEntity ss in systemSettingFromIgnite)
             {
-                if (ss.PIDzSystemSetting == value)
+                if (ss.PIDzSystemSetting == settingId)
                 {
                     return (int)ss.TheValue;
                 }
@@ -157,14 +156,14 @@ namespace phoneApp.Models
             parameters.Add("email", email);
             parameters.Add("requestType", requestType.ToString());
             HttpResponseMessage response = await DatabaseService.Post("PhoneAppTools", parameters);
-            return await ReadSingleAsync<string>(response) as string;
+            return await ReadSingleAsync<string>(response);
         }
 
-        public void SetSystemSettingsValue(List<SystemSettingEntity> systemSettings, int value, String valueToSet)
+        public void SetSystemSettingsValue(List<SystemSettingEntity> systemSettings, int settingId, String valueToSet)
         {
             for (int i = 0; i < systemSettings.Count(); i++)
             {
-                if (systemSettings[i].PIDSystemSettings == value)
+                if (systemSettings[i].PIDSystemSettings == settingId)
                 {
                     systemSettings[i].SettingValue = valueToSet;
                 }

@@ -18,8 +18,7 @@ namespace phoneApp.Models
             // Same endpoint as delivery status, but the result is read as one combined history
             // object rather than a list.
             var response = await DatabaseService.Get("CustomerDeliveryStatus", parameters);
-			var value = await ReadSingleAsync<DeliveryHistoryViewCombined>(response);
-			return value;
+			return await ReadSingleAsync<DeliveryHistoryViewCombined>(response);
             
 
         }

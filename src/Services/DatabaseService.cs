@@ -83,7 +83,6 @@ namespace phoneApp.Services
             ByteArrayContent byteContent = new ByteArrayContent(Encoding.UTF8.GetBytes(json));
             byteContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            HttpContent c = new StringContent(o.ToString(), Encoding.UTF8, "application/json");
             return await client.PostAsync(uriString, byteContent);
 
         }
@@ -121,7 +120,6 @@ namespace phoneApp.Services
             ByteArrayContent byteContent = new ByteArrayContent(Encoding.UTF8.GetBytes(json));
             byteContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-            HttpContent c = new StringContent(o.ToString(), Encoding.UTF8, "application/json");
             return await client.PostAsync(uriString, byteContent);
         }
 

@@ -11,7 +11,6 @@ namespace phoneApp.Services
             try
             {
                 Dictionary<string, string> parameters = new Dictionary<string, string>();
-                parameters = new Dictionary<string, string>();
                 parameters.Add("emailFrom", "app-errors@example.com");
                 parameters.Add("emailTo", "app-logs@example.com");
                 parameters.Add("subject", "Ignite Phone App Error");

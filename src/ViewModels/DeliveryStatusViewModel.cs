@@ -25,7 +25,7 @@ namespace phoneApp.ViewModels
         #region Public Fields
 
         /// <summary>
-        /// When true, SubmitRequestDeliveryAsync and ChangeSelectedDelievery return at once without
+        /// When true, SubmitRequestDeliveryAsync and ChangeSelectedDelivery return at once without
         /// touching the view or the model.
         /// </summary>
         public bool unloaded = false;
@@ -90,7 +90,7 @@ namespace phoneApp.ViewModels
 
             Messenger.Default.Register<LoginModel>(this, (action) => ReceiveMessage(action));
 
-            Messenger.Default.Register<int>(this, async (action) => await ChangeSelectedDelievery());
+            Messenger.Default.Register<int>(this, async (action) => await ChangeSelectedDelivery());
 
             Messenger.Default.Register<string>(this, (action) => ReceiveMessage(action));
         }
@@ -455,7 +455,7 @@ namespace phoneApp.ViewModels
                     }
 
                     // Setting 64 equal to "0" hides the next estimated date no matter what else
-                    // would show it; ChangeSelectedDelievery applies the same override again.
+                    // would show it; ChangeSelectedDelivery applies the same override again.
                     if (_model.GetSystemSettingsValue(_loginModel.SystemSettings, 64) == "0")
                     {
                         NextEstimatedDateVisible = false;
@@ -559,17 +559,17 @@ namespace phoneApp.ViewModels
                 // The last argument, 1, and the null arguments go to SubmitRequest unchanged. The
                 // result string is "email" when the request was saved but the confirmation email
                 // failed, "error" when the request failed, and success otherwise.
-                string modelType = await _model.SubmitRequest(SelectedDelivery.custfuelID, null, _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum, _loginModel.CustBillingQuickLookupList[_loginModel.Index].PIDCustBilling, _loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDLoginUser, null, null, null, EmailAddressDelivery, 1);
+                string result = await _model.SubmitRequest(SelectedDelivery.custfuelID, null, _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum, _loginModel.CustBillingQuickLookupList[_loginModel.Index].PIDCustBilling, _loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDLoginUser, null, null, null, EmailAddressDelivery, 1);
 
                 IsBusy = false;
 
                 ActivityColor = Xamarin.Forms.Color.LightGreen;
 
-                if (modelType == "email")
+                if (result == "email")
                 {
                     Application.Current.MainPage.DisplayAlert("Error!", "We were able to submit the auto delivery request, but could not send the confirmation email.", "OK");
                 }
-                else if (modelType == "error")
+                else if (result == "error")
                 {
                     Application.Current.MainPage.DisplayAlert("Error!", "Something went wrong, if this problem persists please contact support.", "OK");
                 }
@@ -594,7 +594,7 @@ namespace phoneApp.ViewModels
         /// Rebuilds every detail field for SelectedDelivery. It reads SelectedDelivery.custfuelID
         /// before the null check further down, so a null selection ends in the catch block.
         /// </summary>
-        public async Task ChangeSelectedDelievery()
+        public async Task ChangeSelectedDelivery()
         {
             try
             {
@@ -782,15 +782,15 @@ namespace phoneApp.ViewModels
 
                     // Throws if FillPercentageFull is not numeric. A null value converts to 0, so
                     // the visibility checks below still run for it.
-                    double ok = Convert.ToDouble(SelectedDelivery.customerTankMonitor.FillPercentageFull);
+                    double percentFull = Convert.ToDouble(SelectedDelivery.customerTankMonitor.FillPercentageFull);
 
-                    // Ignite setting 651 picks the unit: "0" means gallons and any other value
+                    // The Ignite unit-of-measurement setting picks the unit: "0" means gallons and any other value
                     // means liters.
-                    string tankmonitorunit = _loginModel.GetSystemSettingFromIgniteValue(_loginModel.SystemSettingFromIgnite, 651).ToString();
+                    string tankmonitorunit = _loginModel.GetSystemSettingFromIgniteValue(_loginModel.SystemSettingFromIgnite, (int)SystemSettingsFromIgnite.UnitOfMeasurement).ToString();
 
                     TankSize = SelectedDelivery.customerTankMonitor.TotalCapacity + ((tankmonitorunit == "0") ? " Gallons" : " Liters");
                     FillLevel = SelectedDelivery.customerTankMonitor.FillLevel + ((tankmonitorunit == "0") ? " Gallons" : " Liters");
-                    PercentFull = Math.Round(ok, 2).ToString();
+                    PercentFull = Math.Round(percentFull, 2).ToString();
                     LastReadingDate = SelectedDelivery.customerTankMonitor.LastReadingDate.ToString("MM/dd/yyyy");
 
                     if (SelectedDelivery.customerTankMonitor.FillLevel == null || SelectedDelivery.customerTankMonitor.FillLevel == "")
@@ -830,35 +830,35 @@ namespace phoneApp.ViewModels
                         // Oil images go in steps of about 12.5 percent. Example: 30 percent is
                         // above 25 and at most 38, so oiltank38.png is used. Anything above 88,
                         // including values over 100, shows the full tank.
-                        if (ok <= 12)
+                        if (percentFull <= 12)
                         {
                             OilImage = "oiltank18.png";
                         }
-                        else if (ok <= 25)
+                        else if (percentFull <= 25)
                         {
                             OilImage = "oiltank28.png";
                         }
-                        else if (ok <= 38)
+                        else if (percentFull <= 38)
                         {
                             OilImage = "oiltank38.png";
                         }
-                        else if (ok <= 50)
+                        else if (percentFull <= 50)
                         {
                             OilImage = "oiltank48.png";
                         }
-                        else if (ok <= 62)
+                        else if (percentFull <= 62)
                         {
                             OilImage = "oiltank58.png";
                         }
-                        else if (ok <= 75)
+                        else if (percentFull <= 75)
                         {
                             OilImage = "oiltank68.png";
                         }
-                        else if (ok <= 88)
+                        else if (percentFull <= 88)
                         {
                             OilImage = "oiltank78.png";
                         }
-                        else if (ok <= 100)
+                        else if (percentFull <= 100)
                         {
                             OilImage = "fulloiltank.png";
                         }
@@ -875,43 +875,43 @@ namespace phoneApp.ViewModels
                         // Propane images go in 10 percent steps. Example: 45 percent gives
                         // tallpropane4150.png. Everything above 80, including values over 100,
                         // uses tallpropane8190.png.
-                        if (ok <= 10)
+                        if (percentFull <= 10)
                         {
                             PropaneImage = "tallpropane110.png";
                         }
-                        else if (ok <= 20)
+                        else if (percentFull <= 20)
                         {
                             PropaneImage = "tallpropane1120.png";
                         }
-                        else if (ok <= 30)
+                        else if (percentFull <= 30)
                         {
                             PropaneImage = "tallpropane2130.png";
                         }
-                        else if (ok <= 40)
+                        else if (percentFull <= 40)
                         {
                             PropaneImage = "tallpropane3140.png";
                         }
-                        else if (ok <= 50)
+                        else if (percentFull <= 50)
                         {
                             PropaneImage = "tallpropane4150.png";
                         }
-                        else if (ok <= 60)
+                        else if (percentFull <= 60)
                         {
                             PropaneImage = "tallpropane5160.png";
                         }
-                        else if (ok <= 70)
+                        else if (percentFull <= 70)
                         {
                             PropaneImage = "tallpropane6170.png";
                         }
-                        else if (ok <= 80)
+                        else if (percentFull <= 80)
                         {
                             PropaneImage = "tallpropane7180.png";
                         }
-                        else if (ok <= 90)
+                        else if (percentFull <= 90)
                         {
                             PropaneImage = "tallpropane8190.png";
                         }
-                        else if (ok <= 100)
+                        else if (percentFull <= 100)
                         {
                             PropaneImage = "tallpropane8190.png";
                         }

@@ -1112,21 +1112,19 @@ namespace phoneApp.ViewModels
                             case "3":
                                 {
                                     //date morning/afternoon
-                                    string text1 = "Next Upcoming Appointment:\n";
-                                    string text2 = wo.ScheduleStartDateTime.ToString("MM/dd/yyyy");
-                                    string text3 = " ";
-                                    string text4 = "";
+                                    string date = wo.ScheduleStartDateTime.ToString("MM/dd/yyyy");
+                                    string partOfDay = "";
                                     // Times before noon are shown as Morning and everything from
                                     // 12:00 on as Afternoon.
                                     if (wo.ScheduleStartDateTime.Hour < 12)
                                     {
-                                        text4 = "Morning";
+                                        partOfDay = "Morning";
                                     }
                                     else
                                     {
-                                        text4 = "Afternoon";
+                                        partOfDay = "Afternoon";
                                     }
-                                    WorkOrderText = text1 + text2 + text3 + text4;
+                                    WorkOrderText = "Next Upcoming Appointment:\n" + date + " " + partOfDay;
                                     WorkOrderVisible = true;
                                     break;
                                 }

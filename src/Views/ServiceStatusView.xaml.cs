@@ -28,8 +28,6 @@ namespace phoneApp.Views
             // than when it is dismissed, so equipment reloads straight away.
             pickServiceStatus.On<Xamarin.Forms.PlatformConfiguration.iOS>().SetUpdateMode(Xamarin.Forms.PlatformConfiguration.iOSSpecific.UpdateMode.Immediately);
             SizeChanged += (s, e) => pickServiceStatus.WidthRequest = Width * 0.75;
-
-            var pages = Navigation.NavigationStack;
         }
 
         public void LoadDeliveryPage()
@@ -115,11 +113,10 @@ namespace phoneApp.Views
             // transition type can be set before the push uses it.
             MessagingCenter.Subscribe<BaseViewModel, TransitionType>(this, "DeliveryStatusView", (sender, arg) =>
             {
-                TransitionType transitionType = arg;
                 var parent = this.Parent as TransitionNavigationPage;
                 if (parent != null)
                 {
-                    parent.TransitionType = transitionType;
+                    parent.TransitionType = arg;
                     Navigation.PushAsync(new DeliveryStatusView());
                     // Unsubscribing before the page is removed stops a repeated message from
                     // pushing a second page from this page.
@@ -129,11 +126,10 @@ namespace phoneApp.Views
             });
             MessagingCenter.Subscribe<BaseViewModel, TransitionType>(this, "BillingView", (sender, arg) =>
             {
-                TransitionType transitionType = arg;
                 var parent = this.Parent as TransitionNavigationPage;
                 if (parent != null)
                 {
-                    parent.TransitionType = transitionType;
+                    parent.TransitionType = arg;
                     Navigation.PushAsync(new BillingView());
                     MessagingCenter.Unsubscribe<BaseViewModel, TransitionType>(this, "BillingView");
                     Navigation.RemovePage(this);
@@ -141,11 +137,10 @@ namespace phoneApp.Views
             });
             MessagingCenter.Subscribe<BaseViewModel, TransitionType>(this, "SettingsView", (sender, arg) =>
             {
-                TransitionType transitionType = arg;
                 var parent = this.Parent as TransitionNavigationPage;
                 if (parent != null)
                 {
-                    parent.TransitionType = transitionType;
+                    parent.TransitionType = arg;
                     Navigation.PushAsync(new SettingsView());
                     MessagingCenter.Unsubscribe<BaseViewModel, TransitionType>(this, "SettingsView");
                     Navigation.RemovePage(this);

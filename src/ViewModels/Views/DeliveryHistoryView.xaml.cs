@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 namespace phoneApp.ViewModels.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class DeliveryHistoryView : global::Xamarin.Forms.ContentPage
+	public partial class DeliveryHistoryView : ContentPage
 	{
 		/// <summary>
 		/// The page's namespace gives no view model by convention, so it sets its own and loads the
