@@ -29,14 +29,13 @@ namespace phoneApp.Models
 		/// </summary>
 		public async Task<List<string>> GetVolumeDiscounts(int pidCustFuel, int FIDInvItem)
 		{
-			var paramaters = new Dictionary<string, string>
+			var parameters = new Dictionary<string, string>
 			{
 				{"pidCustfuel", pidCustFuel.ToString()},
 				{"fidInvItem", FIDInvItem.ToString()}
 			};
-			HttpResponseMessage response = await DatabaseService.Get("FuelOrder", paramaters);
-			var value = await ReadListAsync<string>(response);
-			return value.ToList();
+			HttpResponseMessage response = await DatabaseService.Get("FuelOrder", parameters);
+			return (await ReadListAsync<string>(response)).ToList();
 		}
 
 		public async Task<List<CustomerDeliveryStatusEntity>> GetDeliveryStatuses()
@@ -77,34 +76,32 @@ namespace phoneApp.Models
 
 		public async Task<List<CustomerCouponEntity>> GetCustomerCoupons(int pidCustBilling)
 		{
-			var paramaters = new Dictionary<string, string>
+			var parameters = new Dictionary<string, string>
 			{
 				{"custbillingid", pidCustBilling.ToString()}
 			};
-			HttpResponseMessage response = await DatabaseService.Get("CustomerCoupon", paramaters);
-			var value = await ReadListAsync<CustomerCouponEntity>(response);
-			return value.ToList();
+			HttpResponseMessage response = await DatabaseService.Get("CustomerCoupon", parameters);
+			return (await ReadListAsync<CustomerCouponEntity>(response)).ToList();
 		}
 
 		/// <summary>
 		/// Prices are computed on the server; decimal.ToString uses the current culture, and a null
 		/// nullable argument is sent as an empty string.
 		/// </summary>
-		public async Task<FuelOrderPriceCalcEntity> UpdateFuelInfo(int custFuelID, decimal quantity, string custNum, decimal? thePromoDiscountPerGal, decimal theOptionAmt, decimal? theCouponCode, decimal? thePromoTotal)
+		public async Task<FuelOrderPriceCalcEntity> UpdateFuelInfo(int custFuelID, decimal quantity, string custNum, decimal? thePromoDiscountPerGal, decimal theOptionAmt, decimal? theCouponTotal, decimal? thePromoTotal)
 		{
-			var paramaters = new Dictionary<string, string>
+			var parameters = new Dictionary<string, string>
 			{
 				{"custFuelID", custFuelID.ToString()},
 				{"quantity", quantity.ToString()},
 				{"custNum", custNum},
 				{"thePromoDiscountPerGal", thePromoDiscountPerGal.ToString()},
 				{"theOptionAmt", theOptionAmt.ToString()},
-				{"theCouponTotal", theCouponCode.ToString()},
+				{"theCouponTotal", theCouponTotal.ToString()},
 				{"thePromoTotal", thePromoTotal.ToString()}
 			};
-			HttpResponseMessage response = await DatabaseService.Get("FuelOrder", paramaters);
-			var value = await ReadSingleAsync<FuelOrderPriceCalcEntity>(response);
-			return value;
+			HttpResponseMessage response = await DatabaseService.Get("FuelOrder", parameters);
+			return await ReadSingleAsync<FuelOrderPriceCalcEntity>(response);
 		}
 
 
@@ -114,16 +111,15 @@ namespace phoneApp.Models
 		/// </summary>
 		public async Task<List<CustomerPromoCodeDetailsEntity>> GetPromoDetails(string promoCode, int FIDInventoryItem , int qte,string custNum)
 		{
-			var paramaters = new Dictionary<string, string>
+			var parameters = new Dictionary<string, string>
 			{
 				{"promoCode", promoCode},
 				{"FIDInventoryItem", FIDInventoryItem.ToString()},
 				{"qte", qte.ToString()},
 				{"custNum", custNum}
 			};
-			HttpResponseMessage response = await DatabaseService.Get("PhoneAppTools", paramaters);
-			var value = await ReadListAsync<CustomerPromoCodeDetailsEntity>(response);
-			return value.ToList();
+			HttpResponseMessage response = await DatabaseService.Get("PhoneAppTools", parameters);
+			return (await ReadListAsync<CustomerPromoCodeDetailsEntity>(response)).ToList();
 		}
 	}
 }

@@ -2094,7 +2094,7 @@ namespace phoneApp.ViewModels
         /// digits and MM/yy expiry as the entry, or -1. Returns -1 at once when no card type is
         /// picked.
         /// </summary>
-        private int ChecKDuplicateCC()
+        private int CheckDuplicateCC()
         {
             foreach (CustCreditCardVaultEntity cred in _model.CustCreditCardVault)
             {
@@ -2293,7 +2293,7 @@ namespace phoneApp.ViewModels
                     }
                     else if (NewColor == Color.LightGreen)
                     {
-                        var id = ChecKDuplicateCC();
+                        var id = CheckDuplicateCC();
 
                         if (id != -1)
                         {
@@ -3763,7 +3763,7 @@ namespace phoneApp.ViewModels
                 {
                     // Type 1 in the vault means a card. Any other value is treated as a bank
                     // account.
-                    if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == 1)
+                    if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == (int)OrderFuelCCType.CC)
                     {
                         parameters.Add("isCC", "true");
                     }
@@ -3804,7 +3804,7 @@ namespace phoneApp.ViewModels
                 }
                 else if (ccIndex != -1)
                 {
-                    if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == 1)
+                    if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == (int)OrderFuelCCType.CC)
                     {
                         parameters.Add("payT", "CC");
                     }
@@ -3900,7 +3900,7 @@ namespace phoneApp.ViewModels
                         {
                             if (ccIndex != -1)
                             {
-                                if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == 1)
+                                if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == (int)OrderFuelCCType.CC)
                                 {
                                     parameters.Add("authType", "AUTH_ONLY");
                                 }
@@ -3930,7 +3930,7 @@ namespace phoneApp.ViewModels
                             {
                                 if (ccIndex != -1)
                                 {
-                                    if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == 1) // cc vs bank
+                                    if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == (int)OrderFuelCCType.CC) // cc vs bank
                                     {
                                         parameters.Add("authType", "AUTH_ONLY");
                                     }
@@ -4038,26 +4038,26 @@ namespace phoneApp.ViewModels
                     //create fuel order
 
                     IsBusy = true;
-                    FuelOrderEntity test = new FuelOrderEntity();
-                    test.CustomerNumber = _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum;
-                    test.CustomerPhoneNumber = _model.PhoneNumber;
-                    test.DateAdded = DateTime.Now;
-                    test.FIDCustFuel = _model.FIDCustFuel;
-                    test.FIDUser = _loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDLoginUser;
-                    test.FromMobileApp = true;
-                    test.FuelName = _model.FuelType;
-                    test.FuelPrice = decimal.Parse(_model.PricePerGallon, System.Globalization.NumberStyles.Currency);
-                    test.Gallons = _model.GallonsToDeliver;
-                    test.HowFullIsTank = _model.HowFullIsTank;
+                    FuelOrderEntity fuelOrder = new FuelOrderEntity();
+                    fuelOrder.CustomerNumber = _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum;
+                    fuelOrder.CustomerPhoneNumber = _model.PhoneNumber;
+                    fuelOrder.DateAdded = DateTime.Now;
+                    fuelOrder.FIDCustFuel = _model.FIDCustFuel;
+                    fuelOrder.FIDUser = _loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDLoginUser;
+                    fuelOrder.FromMobileApp = true;
+                    fuelOrder.FuelName = _model.FuelType;
+                    fuelOrder.FuelPrice = decimal.Parse(_model.PricePerGallon, System.Globalization.NumberStyles.Currency);
+                    fuelOrder.Gallons = _model.GallonsToDeliver;
+                    fuelOrder.HowFullIsTank = _model.HowFullIsTank;
                     if (_model.PromosSend != "")
                     {
                         // The promo id is the first field before '|' in the first comma-separated
                         // entry.
-                        test.FIDzFuelOrderPromotionalCode = int.Parse(_model.PromosSend.Split(',')[0].Split('|')[0]);
+                        fuelOrder.FIDzFuelOrderPromotionalCode = int.Parse(_model.PromosSend.Split(',')[0].Split('|')[0]);
                     }
                     else
                     {
-                        test.FIDzFuelOrderPromotionalCode = null;
+                        fuelOrder.FIDzFuelOrderPromotionalCode = null;
                     }
 
                     string tmpNote = _model.Note;
@@ -4077,13 +4077,13 @@ namespace phoneApp.ViewModels
                         tmpNote += " ; " + promo.Split(',')[0];
                     }
 
-                    test.OrderNote = tmpNote;
+                    fuelOrder.OrderNote = tmpNote;
 
-                    test.DateScheduled = _model.DateScheduled;
+                    fuelOrder.DateScheduled = _model.DateScheduled;
                     // The order total is the amount sent for payment, so it matches the charge.
-                    test.TheTotal = decimal.Parse(parameters["payAmount"]);
+                    fuelOrder.TheTotal = decimal.Parse(parameters["payAmount"]);
 
-                    int pidCustFuelOrder = await _model.CreateFuelOrder(test);
+                    int pidCustFuelOrder = await _model.CreateFuelOrder(fuelOrder);
 
                     bool couponResult = await _model.UpdateCoupon(_model.Coupon.PIDCustomerCoupon);
                     if (couponResult == false)
@@ -4505,7 +4505,6 @@ namespace phoneApp.ViewModels
         public async Task<string> SendFuelOrderReceipt(string tmpTransactionID, string taxesAndfees, string deliveryCharge, bool useCC, string convenienceFee = "0")
         {
             Dictionary<string, string> parameters = new Dictionary<string, string>();
-            parameters = new Dictionary<string, string>();
             parameters.Add("pidCustBilling", _loginModel.CustBillingQuickLookupList[_index].PIDCustBilling.ToString());
             parameters.Add("CustNum", _loginModel.CustBillingQuickLookupList[_index].CustNum);
             parameters.Add("FIDCompany", _loginModel.CustBillingQuickLookupList[_index].FIDCompany.ToString());
@@ -4591,7 +4590,7 @@ namespace phoneApp.ViewModels
                 }
                 else if (ccIndex != -1)
                 {
-                    if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == 1)
+                    if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == (int)OrderFuelCCType.CC)
                     {
                         parameters.Add("paymentType", "CC");
                     }

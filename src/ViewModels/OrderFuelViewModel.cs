@@ -57,7 +57,7 @@ namespace phoneApp.ViewModels
             // Any int message reloads the selected delivery. The value itself is not read.
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<int>(this, async (action) =>
             {
-                await ChangeSelectedDelievery();
+                await ChangeSelectedDelivery();
             }
             );
 
@@ -1748,9 +1748,8 @@ namespace phoneApp.ViewModels
         /// </summary>
         public void GetUnitOfMeasurement()
         {
-            var temp = 651;
-            var hello = (UnitOfMeasurement)_loginModel.GetSystemSettingFromIgniteValue(_loginModel.SystemSettingFromIgnite, temp);
-            if(hello == UnitOfMeasurement.Gallons)
+            var unit = (UnitOfMeasurement)_loginModel.GetSystemSettingFromIgniteValue(_loginModel.SystemSettingFromIgnite, (int)SystemSettingsFromIgnite.UnitOfMeasurement);
+            if(unit == UnitOfMeasurement.Gallons)
             {
                 ProvinceListVisible = false;
                 StateListVisible = true;
@@ -1825,8 +1824,8 @@ namespace phoneApp.ViewModels
 
                     IsBusy = false;
                     ActivityColor = Color.LightGreen;
-                    // Payment method 8 is the only one that shows the TBD elements.
-                    if (_loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDzAcceptedPaymentMethod == 8)
+                    // Payment method NONE is the only one that shows the TBD elements.
+                    if (_loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDzAcceptedPaymentMethod == (int)PaymentMethods.NONE)
                         TBDVisible = true;
                     else
                         TBDVisible = false;
@@ -2294,18 +2293,18 @@ namespace phoneApp.ViewModels
             else
                 orderFuelPaymentModel.TotalInitial = 0;
             orderFuelPaymentModel.UsableSize = SelectedDelivery.InvItemDetails.UsableSize;
-            decimal temp1 = 0;
-            decimal temp2 = 0;
+            decimal totalPromoPerGallon = 0;
+            decimal totalPromo = 0;
             foreach (var key in promos.Keys)
             {
-                temp2 += promos[key].Value;
+                totalPromo += promos[key].Value;
             }
             foreach (var key in promosPerGallon.Keys)
             {
-                temp1 += promosPerGallon[key].Value;
+                totalPromoPerGallon += promosPerGallon[key].Value;
             }
-            orderFuelPaymentModel.TotalPromoPer = temp1;
-            orderFuelPaymentModel.TotalPromo = temp2;
+            orderFuelPaymentModel.TotalPromoPer = totalPromoPerGallon;
+            orderFuelPaymentModel.TotalPromo = totalPromo;
             orderFuelPaymentModel.AdditionalChargeList = AdditionalChargeList;
             orderFuelPaymentModel.CouponTotal = couponTotal;
             orderFuelPaymentModel.Coupon = _coupon;
@@ -2564,7 +2563,7 @@ namespace phoneApp.ViewModels
                     DeliveryCharge = 0.ToString("C");
                 }
                 howFar = 3;
-                // Volume discounts are loaded last. ChangeSelectedDelievery sends them to the view
+                // Volume discounts are loaded last. ChangeSelectedDelivery sends them to the view
                 // after this call finishes.
                 tempVolList = await _model.GetVolumeDiscounts(SelectedDelivery.custfuelID, SelectedDelivery.InvItemDetails.PIDInventoryItem);
                 howFar = 4;
@@ -2645,7 +2644,7 @@ namespace phoneApp.ViewModels
             }
         }
 
-        public async System.Threading.Tasks.Task ChangeSelectedDelievery()
+        public async System.Threading.Tasks.Task ChangeSelectedDelivery()
         {
             IsBusy = true;
             ActivityColor = Color.Red;

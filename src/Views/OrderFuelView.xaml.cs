@@ -89,27 +89,27 @@ namespace phoneApp.Views
             else if (s.Split('|').Contains("Discount"))
             {
                 string[] data = s.Split('|');
-                Label l = new Label();
-                Label l2 = new Label();
-                l.Text = data[1] + "-" + data[2];
-                l.VerticalTextAlignment = TextAlignment.Center;
-                l.VerticalOptions = LayoutOptions.Center;
-                l.HorizontalOptions = LayoutOptions.Center;
+                Label rangeLabel = new Label();
+                Label priceLabel = new Label();
+                rangeLabel.Text = data[1] + "-" + data[2];
+                rangeLabel.VerticalTextAlignment = TextAlignment.Center;
+                rangeLabel.VerticalOptions = LayoutOptions.Center;
+                rangeLabel.HorizontalOptions = LayoutOptions.Center;
 
                 // Fields split on '|': items 1 and 2 form the range text, item 4 is parsed as a
                 // decimal and shown as currency to three places, and the last item is the row
                 // number.
-                l2.Text = decimal.Parse(data[4]).ToString("C3");
-                l2.VerticalTextAlignment = TextAlignment.Center;
-                l2.VerticalOptions = LayoutOptions.Center;
-                l2.HorizontalOptions = LayoutOptions.Center;
+                priceLabel.Text = decimal.Parse(data[4]).ToString("C3");
+                priceLabel.VerticalTextAlignment = TextAlignment.Center;
+                priceLabel.VerticalOptions = LayoutOptions.Center;
+                priceLabel.HorizontalOptions = LayoutOptions.Center;
 
                 try
                 {
                     // The grid row is the last field plus one, so an index of 0 goes to row 1. A
                     // row index that fails to parse throws here and the labels are never added.
-                    VolDiscountGrid.Children.Add(l, 0, int.Parse(data[data.Count() - 1]) + 1);
-                    VolDiscountGrid.Children.Add(l2, 1, int.Parse(data[data.Count() - 1]) + 1);
+                    VolDiscountGrid.Children.Add(rangeLabel, 0, int.Parse(data[data.Count() - 1]) + 1);
+                    VolDiscountGrid.Children.Add(priceLabel, 1, int.Parse(data[data.Count() - 1]) + 1);
                 }
                 catch (Exception e) { }
             }else
@@ -117,23 +117,23 @@ namespace phoneApp.Views
                 // Any message that is not a known command and has no "Discount" field is read as a
                 // comma-separated promotion: name, value, row number.
                 string[] data = s.Split(',');
-                Label l = new Label();
-                Entry e = new Entry();
-                l.Text = data[0] + ":";
-                l.VerticalTextAlignment = TextAlignment.Center;
-                l.VerticalOptions = LayoutOptions.Center;
+                Label promoLabel = new Label();
+                Entry promoEntry = new Entry();
+                promoLabel.Text = data[0] + ":";
+                promoLabel.VerticalTextAlignment = TextAlignment.Center;
+                promoLabel.VerticalOptions = LayoutOptions.Center;
 
-                e.Text = data[1];
-                e.HorizontalTextAlignment = TextAlignment.Center;
-                e.HorizontalOptions = LayoutOptions.FillAndExpand;
-                e.IsEnabled = false;
+                promoEntry.Text = data[1];
+                promoEntry.HorizontalTextAlignment = TextAlignment.Center;
+                promoEntry.HorizontalOptions = LayoutOptions.FillAndExpand;
+                promoEntry.IsEnabled = false;
 
                 try
                 {
                     // The row is the third field minus one, so a row number of 1 lands in grid row
                     // 0.
-                    PromosGrid.Children.Add(l, 0, int.Parse(data[2])-1);
-                    PromosGrid.Children.Add(e, 1, int.Parse(data[2]) - 1);
+                    PromosGrid.Children.Add(promoLabel, 0, int.Parse(data[2])-1);
+                    PromosGrid.Children.Add(promoEntry, 1, int.Parse(data[2]) - 1);
                 }
                 catch (Exception err) { }
             }
