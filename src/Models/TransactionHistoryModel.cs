@@ -23,8 +23,8 @@ namespace phoneApp.Models
                 {"custNum", custNum}
             };
 
-            var get = await DatabaseService.Get("PhoneAppTools", values);
-            var transactionHistory = await ReadListAsync<TransactionHistoryEntity>(get);
+            var response = await DatabaseService.Get("PhoneAppTools", values);
+            var transactionHistory = await ReadListAsync<TransactionHistoryEntity>(response);
             TransactionHistory = transactionHistory.ToList();
         }
     }

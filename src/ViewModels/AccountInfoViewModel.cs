@@ -367,7 +367,7 @@ namespace phoneApp.ViewModels
                         BalanceColor = Color.Red;
                         BalanceMessage = "Your Account Balance is: " + _balance;
                         // Payment is offered only when system setting 144 is exactly "1".
-                        if (_loginModel.GetSystemSettingsValue(_loginModel.SystemSettings, 144) == "1")
+                        if (_loginModel.GetSystemSettingsValue(_loginModel.SystemSettings, (int)SettingIndex.ManualPaymentByProcessingCenterMode) == "1")
                         {
                             PaymentVisible = true;
                         }

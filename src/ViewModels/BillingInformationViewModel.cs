@@ -373,8 +373,7 @@ namespace phoneApp.ViewModels
         /// </summary>
         public void GetUnitOfMeasurement()
         {
-            var systemSetting = 651;
-            if (_loginModel.GetSystemSettingFromIgniteValue(_loginModel.SystemSettingFromIgnite, systemSetting) == 0)
+            if (_loginModel.GetSystemSettingFromIgniteValue(_loginModel.SystemSettingFromIgnite, (int)SystemSettingsFromIgnite.UnitOfMeasurement) == 0)
             {
                 ProvinceListVisible = false;
                 StateListVisible = true;
@@ -514,20 +513,18 @@ namespace phoneApp.ViewModels
                     {
                         List<CustCCItemTemplate> tempCCList = new List<CustCCItemTemplate>();
                         List<CustCCItemTemplate> tempBankList = new List<CustCCItemTemplate>();
-                        int tempTitleCount = 0;
-                        int goalYCount = 0;
+                        int bankCount = 0;
                         // paymentInfo and checkInfo act as seen-sets to drop duplicate vault rows.
                         // A card is keyed by name, last four and expiration; a bank account by
                         // last four and routing number. The first occurrence wins.
                         Dictionary<string, string> paymentInfo = new Dictionary<string, string>();
                         Dictionary<string, string> checkInfo = new Dictionary<string, string>();
-                        int titleCount = 0;
-                        int goalsSetCount = 0;
+                        int cardCount = 0;
                         foreach (var cust in _model.CustCreditCardVault)
                         {
                             // FIDzBankAccountType 1 marks a card entry. Every other value is
                             // treated as a bank account, both here and in the duplicate checks.
-                            if (cust.FIDzBankAccountType == 1)
+                            if (cust.FIDzBankAccountType == (int)OrderFuelCCType.CC)
                             {
                                 // A card is listed only if it expires after this moment yesterday.
                                 // For example, a card expiring at midnight today is still shown.
@@ -540,14 +537,14 @@ namespace phoneApp.ViewModels
                                         // Index is the row's position in the filtered list, not in
                                         // the vault. The duplicate prompt later uses it to index
                                         // back into CustCCList.
-                                        tempCCList.Add(new CustCCItemTemplate { Text = cust.InventoryItemName + " ending in " + cust.LastFour + "*", Description = "Expires On " + cust.ExpirationDate.ToString("MM/dd/yyyy"), Index = titleCount, ForegroundColor = Color.Black, BackgroundColor = AccountInfoColor, PIDCustomerCreditCard = cust.PIDCustomerCreditCard, PrimaryVisible = true });
-                                        titleCount++;
+                                        tempCCList.Add(new CustCCItemTemplate { Text = cust.InventoryItemName + " ending in " + cust.LastFour + "*", Description = "Expires On " + cust.ExpirationDate.ToString("MM/dd/yyyy"), Index = cardCount, ForegroundColor = Color.Black, BackgroundColor = AccountInfoColor, PIDCustomerCreditCard = cust.PIDCustomerCreditCard, PrimaryVisible = true });
+                                        cardCount++;
                                         paymentInfo.Add(cust.InventoryItemName + cust.LastFour + cust.ExpirationDate, "");
                                     }
                                     else
                                     {
-                                        tempCCList.Add(new CustCCItemTemplate { Text = cust.InventoryItemName + " ending in " + cust.LastFour, Description = "Expires On " + cust.ExpirationDate.ToString("MM/dd/yyyy"), Index = titleCount, ForegroundColor = Color.Black, BackgroundColor = AccountInfoColor, PIDCustomerCreditCard = cust.PIDCustomerCreditCard, PrimaryVisible = false });
-                                        titleCount++;
+                                        tempCCList.Add(new CustCCItemTemplate { Text = cust.InventoryItemName + " ending in " + cust.LastFour, Description = "Expires On " + cust.ExpirationDate.ToString("MM/dd/yyyy"), Index = cardCount, ForegroundColor = Color.Black, BackgroundColor = AccountInfoColor, PIDCustomerCreditCard = cust.PIDCustomerCreditCard, PrimaryVisible = false });
+                                        cardCount++;
                                         paymentInfo.Add(cust.InventoryItemName + cust.LastFour + cust.ExpirationDate, "");
                                     }
 
@@ -559,14 +556,14 @@ namespace phoneApp.ViewModels
                                 {
                                     if (cust.OrderToShow == 1)
                                     {
-                                        tempBankList.Add(new CustCCItemTemplate { Text = "Bank account ending in " + cust.LastFour + "*", Description = cust.BankName, Index = goalYCount, ForegroundColor = Color.Black, BackgroundColor = AccountInfoColor, PIDCustomerCreditCard = cust.PIDCustomerCreditCard, PrimaryVisible = true });
-                                        goalYCount++;
+                                        tempBankList.Add(new CustCCItemTemplate { Text = "Bank account ending in " + cust.LastFour + "*", Description = cust.BankName, Index = bankCount, ForegroundColor = Color.Black, BackgroundColor = AccountInfoColor, PIDCustomerCreditCard = cust.PIDCustomerCreditCard, PrimaryVisible = true });
+                                        bankCount++;
                                         checkInfo.Add(cust.LastFour + cust.RoutingNumber, "");
                                     }
                                     else
                                     {
-                                        tempBankList.Add(new CustCCItemTemplate { Text = "Bank account ending in " + cust.LastFour, Description = cust.BankName, Index = goalYCount, ForegroundColor = Color.Black, BackgroundColor = AccountInfoColor, PIDCustomerCreditCard = cust.PIDCustomerCreditCard, PrimaryVisible = false });
-                                        goalYCount++;
+                                        tempBankList.Add(new CustCCItemTemplate { Text = "Bank account ending in " + cust.LastFour, Description = cust.BankName, Index = bankCount, ForegroundColor = Color.Black, BackgroundColor = AccountInfoColor, PIDCustomerCreditCard = cust.PIDCustomerCreditCard, PrimaryVisible = false });
+                                        bankCount++;
                                         checkInfo.Add(cust.LastFour + cust.RoutingNumber, "");
                                     }
 
@@ -594,10 +591,9 @@ namespace phoneApp.ViewModels
                         }
                         CustCCList = tempCCList;
                         CustBankAccountList = tempBankList;
-                        // Each row takes 50 units. tempTitleCount and goalsSetCount stay 0, so for
-                        // example 3 cards give a height of 150.
-                        HeightRequest = (double)(tempCCList.Count * 50) + tempTitleCount;
-                        HeightRequest2 = (double)(tempBankList.Count * 50) + goalsSetCount;
+                        // Each row takes 50 units, so for example 3 cards give a height of 150.
+                        HeightRequest = tempCCList.Count * 50;
+                        HeightRequest2 = tempBankList.Count * 50;
                     }
                     else
                     {
@@ -649,12 +645,12 @@ namespace phoneApp.ViewModels
                     // These checks can only hide options, never re-show them. A hide from setting
                     // 20 above therefore holds. As on the payment page, accepted methods 4, 7, 9 and 1
                     // allow bank accounts and 5, 6, 9 and 1 cards, so 9 and 1 allow both.
-                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 4 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 7 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1) || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "2")
+                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == (int)PaymentMethods.CREDIT_CARD || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == (int)PaymentMethods.DEBIT_CARD || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1) || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "2")
                     {
                         BankButtonVisible = false;
                         ExistingBankVisible = false;
                     }
-                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 5 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 6 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1) || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "3")
+                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == (int)PaymentMethods.CHECK || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == (int)PaymentMethods.ACH || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1) || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "3")
                     {
                         CreditCardButtonVisible = false;                   
                         ExistingCCVisible = false;
@@ -871,7 +867,7 @@ namespace phoneApp.ViewModels
                     }
                     else if ((_newColor == Color.LightGreen))
                     {
-                        pidcc = ChecKDuplicateCC();
+                        pidcc = CheckDuplicateCC();
                         if (pidcc != -1)
                         {
                             var duplicateResponse = await App.Current.MainPage.DisplayAlert("Duplicate Credit Card", "We detected a possible existing credit card. Do you still wish to continue?", "Yes", "No");
@@ -1298,7 +1294,6 @@ namespace phoneApp.ViewModels
                     return;
                 }
                 Dictionary<string, string> parameters = new Dictionary<string, string>();
-                parameters = new Dictionary<string, string>();
                 // A stored method is submitted by vault ID. Parameters are added only inside the
                 // matching vault entry, so a missing match sends only cardType and pidCustBilling.
                 // A repeated PID would throw on Add.
@@ -1313,7 +1308,7 @@ namespace phoneApp.ViewModels
                             parameters.Add("custNum", _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum);
                             parameters.Add("expMonth", ExpirationMonth.ToString());
                             parameters.Add("expYear", ExpirationYear.ToString());
-                            if (cc.FIDzBankAccountType == 1)
+                            if (cc.FIDzBankAccountType == (int)OrderFuelCCType.CC)
                             {
                                 parameters.Add("isCC", "true");
                             }
@@ -1338,7 +1333,7 @@ namespace phoneApp.ViewModels
                             parameters.Add("custNum", _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum);
                             parameters.Add("expMonth", ExpirationMonth.ToString());
                             parameters.Add("expYear", ExpirationYear.ToString());
-                            if (cc.FIDzBankAccountType == 1)
+                            if (cc.FIDzBankAccountType == (int)OrderFuelCCType.CC)
                             {
                                 parameters.Add("isCC", "true");
                             }
@@ -2036,11 +2031,11 @@ namespace phoneApp.ViewModels
         /// company name, last four, and MM/yy expiration. Numbers of 4 characters or fewer and an
         /// unpicked company never match.
         /// </summary>
-        private int ChecKDuplicateCC()
+        private int CheckDuplicateCC()
         {
             foreach (CustCreditCardVaultEntity vault in _model.CustCreditCardVault)
             {
-                if (vault.FIDzBankAccountType == 1 && CreditCardNumber.Length > 4)
+                if (vault.FIDzBankAccountType == (int)OrderFuelCCType.CC && CreditCardNumber.Length > 4)
                 {
 
                     if (PickerCardType < 0)
@@ -2110,7 +2105,6 @@ namespace phoneApp.ViewModels
                 if (saved)
                 {
                     Dictionary<string, string> parameters = new Dictionary<string, string>();
-                    parameters = new Dictionary<string, string>();
                     IsBusy = true;
                     ActivityColor = Color.Red;
                     parameters.Add("vaultID", vaultSelected.ToString());

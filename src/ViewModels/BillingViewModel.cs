@@ -237,7 +237,7 @@ namespace phoneApp.ViewModels
                     // Payment is offered only when system setting 144 is exactly "1" and the
                     // customer's FIDzAcceptedPaymentMethod is not 1. _loginModel.Index equals
                     // _index here, because both were taken from the same message.
-                    if (_loginModel.GetSystemSettingsValue(_loginModel.SystemSettings, 144) == "1" && _loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDzAcceptedPaymentMethod != 1)
+                    if (_loginModel.GetSystemSettingsValue(_loginModel.SystemSettings, (int)SettingIndex.ManualPaymentByProcessingCenterMode) == "1" && _loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDzAcceptedPaymentMethod != 1)
                     {
                         PaymentVisible = true;
                     }

@@ -946,11 +946,10 @@ namespace phoneApp.ViewModels
         /// </summary>
         public void GetUnitOfMeasurement()
         {
-            int id = 651;
             // Setting 651 decides which address picker is shown: a value equal to Gallons (0)
             // shows the US states, any other value shows the Canadian provinces. The Choose
             // methods and the payment parameters later read _stateListVisible, which is set here.
-            int result = _loginModel.GetSystemSettingFromIgniteValue(_loginModel.SystemSettingFromIgnite, id);
+            int result = _loginModel.GetSystemSettingFromIgniteValue(_loginModel.SystemSettingFromIgnite, (int)SystemSettingsFromIgnite.UnitOfMeasurement);
             if (result == (int)UnitOfMeasurement.Gallons)
             {
                 ProvinceListVisible = false;
@@ -1098,7 +1097,7 @@ namespace phoneApp.ViewModels
                         ExistingBankVisible = false;
                         foreach (CustCreditCardVaultEntity entity in _model.CustCreditCardVault)
                         {
-                            if (entity.FIDzBankAccountType == 1)
+                            if (entity.FIDzBankAccountType == (int)OrderFuelCCType.CC)
                             {
                                 // A card stays listed through the day after its expiration date,
                                 // because the comparison uses now minus one day.
@@ -1274,16 +1273,16 @@ namespace phoneApp.ViewModels
                     // The account's FIDzAcceptedPaymentMethod must be 4, 7, 9 or 1 for bank
                     // payments to be offered, and 5, 6, 9 or 1 for card payments, so 9 and 1 allow
                     // both.
-                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 4 
-                        || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 7 
+                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == (int)PaymentMethods.CREDIT_CARD 
+                        || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == (int)PaymentMethods.DEBIT_CARD 
                         || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 
                         || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1) || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "2")
                     {
                         BankButtonVisible = false;
                         ExistingBankVisible = false;
                     }
-                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 5 
-                        || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 6 
+                    if (!(_loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == (int)PaymentMethods.CHECK 
+                        || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == (int)PaymentMethods.ACH 
                         || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 9 
                         || _loginModel.CustBillingQuickLookupList[_index].FIDzAcceptedPaymentMethod == 1) || _model.GetSystemSettingsValue(_loginModel.SystemSettings, 20) == "3")
                     {
@@ -1442,7 +1441,7 @@ namespace phoneApp.ViewModels
                     }
                     else if (NewColor == Color.LightGreen)
                     {
-                        int duplicateID = ChecKDuplicateCC();
+                        int duplicateID = CheckDuplicateCC();
                         if (duplicateID != -1)
                         {
                             if (await Application.Current.MainPage.DisplayAlert("Duplicate Credit Card", "We detected a possible existing credit card. Would you like to use this instead?", "Yes", "No"))
@@ -1829,7 +1828,6 @@ namespace phoneApp.ViewModels
                 {
                     //Prepare all of the parameters.
                     Dictionary<string, string> parameters = new Dictionary<string, string>();
-                    parameters = new Dictionary<string, string>();
                     parameters.Add("pidCB", _loginModel.CustBillingQuickLookupList[_index].PIDCustBilling.ToString());
                     parameters.Add("custNum", _loginModel.CustBillingQuickLookupList[_index].CustNum);
                     // Thousands separators are removed before sending, so for example "1,250.00"
@@ -1865,7 +1863,7 @@ namespace phoneApp.ViewModels
                         // to bank.
                         if (ccIndex != -1)
                         {
-                            if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == 1)
+                            if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == (int)OrderFuelCCType.CC)
                             {
                                 parameters.Add("isCC", "true");
                             }
@@ -1906,7 +1904,7 @@ namespace phoneApp.ViewModels
                     {
                         if (ccIndex != -1)
                         {
-                            if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == 1)
+                            if (_model.CustCreditCardVault[ccIndex].FIDzBankAccountType == (int)OrderFuelCCType.CC)
                             {
                                 parameters.Add("payT", "CC");
                             }
@@ -2727,12 +2725,12 @@ namespace phoneApp.ViewModels
         /// digits and expiry month and two-digit year as the new card entry, or -1. The expiry must
         /// be entered as two-digit text, for example "03" and "27", to match.
         /// </summary>
-        private int ChecKDuplicateCC()
+        private int CheckDuplicateCC()
         {
             foreach(CustCreditCardVaultEntity entity in _model.CustCreditCardVault)
             {
                 // if new credit card
-                if(entity.FIDzBankAccountType == 1 && CreditCardNumber.Length > 4)
+                if(entity.FIDzBankAccountType == (int)OrderFuelCCType.CC && CreditCardNumber.Length > 4)
                 {
                     if (PickerCardType < 0)
                     {

@@ -37,13 +37,12 @@ namespace phoneApp.Views
             // page never stacks duplicate handlers.
             MessagingCenter.Subscribe<BaseViewModel, TransitionType>(this, "AccountInfoView", (sender, arg) =>
             {
-                var transitionType = arg;
                 var transitionNavigationPage = Parent as TransitionNavigationPage;
                 // When the page is not hosted in a TransitionNavigationPage, the message is
                 // ignored and no navigation happens.
                 if (transitionNavigationPage != null)
                 {
-                    transitionNavigationPage.TransitionType = transitionType;
+                    transitionNavigationPage.TransitionType = arg;
                     Navigation.PushAsync(new AccountInfoView());
                     // Unsubscribe before removing the page, so a repeated message cannot push a
                     // second view from a page that has left the stack.
@@ -56,11 +55,10 @@ namespace phoneApp.Views
             });
             MessagingCenter.Subscribe<BaseViewModel, TransitionType>(this, "ServiceStatusView", (sender, arg) =>
             {
-                var transitionType = arg;
                 var transitionNavigationPage = Parent as TransitionNavigationPage;
                 if (transitionNavigationPage != null)
                 {
-                    transitionNavigationPage.TransitionType = transitionType;
+                    transitionNavigationPage.TransitionType = arg;
                     Navigation.PushAsync(new ServiceStatusView());
                     MessagingCenter.Unsubscribe<BaseViewModel, TransitionType>(this, "ServiceStatusView");
                     Navigation.RemovePage(this);
@@ -78,8 +76,6 @@ namespace phoneApp.Views
         }
         void ContentPage_SizeChanged(object sender, EventArgs e)
         {
-            double height = this.Height;
-            double width = this.Width;
         }
 
         void ToolbarItem_Clicked(object sender, System.EventArgs e)

@@ -123,13 +123,13 @@ namespace phoneApp.Views
             InactivityHandler.Reset();
 
             var text = ((Entry)sender).Text;
-            double q = 0;
-            // If the text cannot be parsed, q stays 0 and the field is rewritten as 0 in n2 form.
+            double amount = 0;
+            // If the text cannot be parsed, amount stays 0 and the field is rewritten as 0 in n2 form.
             // For example, "12.5" becomes "12.50", and "1234" becomes "1,234.00" under a
             // comma-grouping culture.
-            double.TryParse(text, out q);
+            double.TryParse(text, out amount);
 
-            ((Entry)sender).Text = q.ToString("n2");
+            ((Entry)sender).Text = amount.ToString("n2");
 
             Messenger.Default.Send<string, PaymentViewModel>("Validate");
         }
