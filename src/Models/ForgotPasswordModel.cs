@@ -19,8 +19,8 @@ namespace phoneApp.Models
             // A token is fetched first, since the user is not logged in yet when resetting a
             // password.
             await DatabaseService.GetToken();
-            var paramaters = new Dictionary<string, string> { { "useremail", email } };
-            HttpResponseMessage response = await DatabaseService.Get("ResetPassword", paramaters);
+            var parameters = new Dictionary<string, string> { { "useremail", email } };
+            HttpResponseMessage response = await DatabaseService.Get("ResetPassword", parameters);
             // The bool the server returns is passed straight through to report whether the reset
             // request was accepted.
             bool isValid = await ReadSingleAsync<bool>(response);

@@ -123,19 +123,17 @@ namespace phoneApp.Models
 
         public async Task<bool> InsertIntoLoginTable(int FIDLoginUser)
         {
-            var paramaters = new Dictionary<string, string> { { "FIDLoginUser", FIDLoginUser
-                    .ToString() } };
-            HttpResponseMessage response = await DatabaseService.Post("LoginUser", paramaters);
+            var parameters = new Dictionary<string, string> { { "FIDLoginUser", FIDLoginUser.ToString() } };
+            HttpResponseMessage response = await DatabaseService.Post("LoginUser", parameters);
             bool isValid = await ReadSingleAsync<bool>(response);
             return isValid;
         }
 
         public async Task GetPhoneAppVersionInfo(int id)
         {
-            var paramaters = new Dictionary<string, string> { { "ID", id.ToString() } };
-            HttpResponseMessage response = await DatabaseService.Get("PhoneAppVersionInfo", paramaters);
-            var value = await ReadSingleAsync<PhoneAppVersionInfoEntity>(response);
-            PhoneAppVersionInfo = value;
+            var parameters = new Dictionary<string, string> { { "ID", id.ToString() } };
+            HttpResponseMessage response = await DatabaseService.Get("PhoneAppVersionInfo", parameters);
+            PhoneAppVersionInfo = await ReadSingleAsync<PhoneAppVersionInfoEntity>(response);
         }
 
         /// <summary>
@@ -145,7 +143,6 @@ namespace phoneApp.Models
         private async Task<List<CustBillingQuickLookupEntity>> GetCustBillingQuickLookupList(
             List<LoginUserEntity> loginUserList)
         {
-            var parameters = new Dictionary<string, string>();
             var custNum = "";
             var count = 0;
             foreach (var user in loginUserList)
@@ -158,7 +155,7 @@ namespace phoneApp.Models
                 count++;
             }
 
-            parameters = new Dictionary<string, string> { { "custNum", custNum } };
+            var parameters = new Dictionary<string, string> { { "custNum", custNum } };
             HttpResponseMessage response = await DatabaseService.Get("CustBilling/CustBillingQuickLookup", parameters);
             var custList = (await ReadListAsync<CustBillingQuickLookupEntity>(response)).ToList();
             // Copies each login user's ID onto the accounts with a matching customer number;
@@ -179,18 +176,16 @@ namespace phoneApp.Models
 
         public async Task GetSystemSettingFromIgnite()
         {
-            var paramaters = new Dictionary<string, string> { };
-            HttpResponseMessage response = await DatabaseService.Get("SystemSettingFromIgnite", paramaters);
-            var value = await ReadListAsync<SystemSettingFromIgniteEntity>(response);
-            SystemSettingFromIgnite = value.ToList();
+            var parameters = new Dictionary<string, string> { };
+            HttpResponseMessage response = await DatabaseService.Get("SystemSettingFromIgnite", parameters);
+            SystemSettingFromIgnite = (await ReadListAsync<SystemSettingFromIgniteEntity>(response)).ToList();
         }
 
         public async Task GetSystemSettings()
         {
-            var paramaters = new Dictionary<string, string> { };
-            HttpResponseMessage response = await DatabaseService.Get("SystemSetting", paramaters);
-            var value = await ReadListAsync<SystemSettingEntity>(response);
-            SystemSettings = value.ToList();
+            var parameters = new Dictionary<string, string> { };
+            HttpResponseMessage response = await DatabaseService.Get("SystemSetting", parameters);
+            SystemSettings = (await ReadListAsync<SystemSettingEntity>(response)).ToList();
         }
 
         /// <summary>
@@ -213,20 +208,16 @@ namespace phoneApp.Models
         public async Task<SystemMessageEntity> GetPaymentPolicy()
         {
             // Message ID 14 is requested and treated as the payment policy.
-            var paramaters = new Dictionary<string, string> { { "id", "14"} };
-            HttpResponseMessage response = await DatabaseService.Get("SystemMessage", paramaters);
-            var value = await ReadSingleAsync<SystemMessageEntity>(response);
-            return value;
-            
-
+            var parameters = new Dictionary<string, string> { { "id", "14"} };
+            HttpResponseMessage response = await DatabaseService.Get("SystemMessage", parameters);
+            return await ReadSingleAsync<SystemMessageEntity>(response);
         }
 
         public async Task GetSystemMessages()
         {
-            var paramaters = new Dictionary<string, string> { };
-            HttpResponseMessage response = await DatabaseService.Get("SystemMessage", paramaters);
-            var value = await ReadListAsync<SystemMessageEntity>(response);
-            SystemMessages = value.ToList();
+            var parameters = new Dictionary<string, string> { };
+            HttpResponseMessage response = await DatabaseService.Get("SystemMessage", parameters);
+            SystemMessages = (await ReadListAsync<SystemMessageEntity>(response)).ToList();
         }
 
         /// <summary>

@@ -20,8 +20,8 @@ namespace phoneApp.Models
                 {"id", "61"}
             };
 
-            var get = await DatabaseService.Get("SystemMessage", values);
-            return await ReadSingleAsync<SystemMessageEntity>(get);
+            var response = await DatabaseService.Get("SystemMessage", values);
+            return await ReadSingleAsync<SystemMessageEntity>(response);
         }
 
         /// <summary>
@@ -42,8 +42,8 @@ namespace phoneApp.Models
                 {"SendNewCustEmail", SendNewCustEmail.ToString()}
             };
 
-            var post = await DatabaseService.Post("PhoneAppTools", values);
-            return await ReadSingleAsync<string>(post);
+            var response = await DatabaseService.Post("PhoneAppTools", values);
+            return await ReadSingleAsync<string>(response);
         }
     }
 }

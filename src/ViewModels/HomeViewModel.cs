@@ -185,8 +185,8 @@ namespace phoneApp.ViewModels
             }
 
             // This must stay after the block above. It can only hide order fuel, so a visible
-            // result from above is overridden for credit rule 6.
-            if (_loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDzCreditRule == 6
+            // result from above is overridden for the PastDue credit rule.
+            if (_loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDzCreditRule == (int)CreditRules.PastDue
                 && _loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDzAcceptedPaymentMethod != 1)
             {
                 OrderFuelIsVisible = false;
@@ -202,13 +202,13 @@ namespace phoneApp.ViewModels
         }
 
         /// <summary>
-        /// Returns true for credit rule 7 when the balance is above the MinimumPrepayBalance
+        /// Returns true for the PrePaid credit rule when the balance is above the MinimumPrepayBalance
         /// setting. For example, a balance of 150 against a minimum of 100 forces the popup, and a
         /// balance of exactly 100 does not. decimal.Parse throws if that setting is not a number.
         /// </summary>
         private bool ForcePaymentPopup()
         {
-            if (_loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDzCreditRule == 7 && _loginModel.CustBillingQuickLookupList[_loginModel.Index].Balance > decimal.Parse(_loginModel.GetSystemSettingsValue(_loginModel.SystemSettings, (int)SettingIndex.MinimumPrepayBalance)))
+            if (_loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDzCreditRule == (int)CreditRules.PrePaid && _loginModel.CustBillingQuickLookupList[_loginModel.Index].Balance > decimal.Parse(_loginModel.GetSystemSettingsValue(_loginModel.SystemSettings, (int)SettingIndex.MinimumPrepayBalance)))
             {
                 return true;
             }

@@ -363,9 +363,9 @@ namespace phoneApp.ViewModels
                     if (_model.LoginUserList[0].ChangePasswordAtNextLogin || currentPassWordIssue)
                     {                    
                         await Application.Current.MainPage.DisplayAlert("Change Password", "You must change your password prior to logging in.", "OK");          
-                        var auxView = new ChangePasswordView();
-                        await auxView.LoadData(_passwordText, _model);
-                        await Application.Current.MainPage.Navigation.PushAsync(auxView);
+                        var changePasswordView = new ChangePasswordView();
+                        await changePasswordView.LoadData(_passwordText, _model);
+                        await Application.Current.MainPage.Navigation.PushAsync(changePasswordView);
                     }
                     else if (_model.CustBillingQuickLookupList.Count > 1)
                     {

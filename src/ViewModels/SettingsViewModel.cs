@@ -14,7 +14,6 @@ using Prism.Commands;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
-using phoneApp.Models;
 
 namespace phoneApp.ViewModels
 {

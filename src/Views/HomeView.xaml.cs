@@ -97,7 +97,6 @@ namespace phoneApp.Views
         }
         public async Task StartScrolling()
         {
-            var startX = scroll2.ScrollX;
             await Task.Delay(3000);
 
             // Starts at index 2 because the first message is already showing at position 0 after

@@ -42,9 +42,6 @@ namespace phoneApp.Views
 
         public void ShowPasswordToggle(object sender, EventArgs args)
         {
-            var width = igniteImage.Width;
-            var height = igniteImage.Height;
-
             // The visibility of the masked entry decides the direction of the toggle. Both entries
             // bind the same PasswordText, so the typed password carries across the switch.
             bool passwordShow = passwordHidden.IsVisible;
@@ -75,35 +72,32 @@ namespace phoneApp.Views
             // parent before the push so that the push uses it.
             MessagingCenter.Subscribe<phoneApp.ViewModels.BaseViewModel, phoneApp.CustomRenderer.TransitionType>(this, "MultipleAccountsView", (sender, arg) =>
             {
-                var transition = arg;
                 var parent = this.Parent as TransitionNavigationPage;
                 // If the page is not hosted in a TransitionNavigationPage, the request is ignored
                 // and nothing is pushed.
                 if (parent != null)
                 {
-                    parent.TransitionType = transition;
+                    parent.TransitionType = arg;
                     this.Navigation.PushAsync(new MultipleAccountsView());
                 }
             });
 
             MessagingCenter.Subscribe<phoneApp.ViewModels.BaseViewModel, phoneApp.CustomRenderer.TransitionType>(this, "SignupView", (sender, arg) =>
             {
-                var transition = arg;
                 var parent = this.Parent as TransitionNavigationPage;
                 if (parent != null)
                 {
-                    parent.TransitionType = transition;
+                    parent.TransitionType = arg;
                     this.Navigation.PushAsync(new SignupView());
                 }
             });
 
             MessagingCenter.Subscribe<phoneApp.ViewModels.BaseViewModel, phoneApp.CustomRenderer.TransitionType>(this, "ForgotpasswordView", (sender, arg) =>
             {
-                var transition = arg;
                 var parent = this.Parent as TransitionNavigationPage;
                 if (parent != null)
                 {
-                    parent.TransitionType = transition;
+                    parent.TransitionType = arg;
                     this.Navigation.PushAsync(new ForgotpasswordView());
                 }
             });

@@ -53,11 +53,10 @@ namespace phoneApp.Views {
             // The subscription is added on each appearance and removed on disappearance, so only a
             // visible page changes the navigation transition.
             MessagingCenter.Subscribe<BaseViewModel, TransitionType>(this, "HomeView", (sender, arg) => {
-                TransitionType tr = arg;
                 // The transition is applied only when the page sits directly inside a
                 // TransitionNavigationPage.
                 if (this.Parent is TransitionNavigationPage nav) {
-                    nav.TransitionType = tr;
+                    nav.TransitionType = arg;
                 }
             });
         }

@@ -68,18 +68,17 @@ namespace phoneApp.Views
             // page only reacts to navigation messages while it is visible.
             MessagingCenter.Subscribe<ViewModels.BaseViewModel, TransitionType>(this, "ServiceStatusView", (sender, arg) =>
             {
-                var transitionType = arg;
                 // Navigation only happens when the page sits directly inside a
                 // TransitionNavigationPage. Otherwise the message is ignored.
                 TransitionNavigationPage transitionNavigationPage = Parent as TransitionNavigationPage;
                 if (transitionNavigationPage != null)
                 {
-                    transitionNavigationPage.TransitionType = transitionType;
+                    transitionNavigationPage.TransitionType = arg;
                     this.Navigation.PushAsync(new ServiceStatusView());
                     // Unsubscribing before RemovePage means a repeated "ServiceStatusView" message
                     // cannot push a second page from a page that is already leaving.
                     MessagingCenter.Unsubscribe<ViewModels.BaseViewModel, TransitionType>(this, "ServiceStatusView");
-                    Navigation.RemovePage((Page)this);
+                    Navigation.RemovePage(this);
                     // The transition type from the message only applies to this push. Flip is
                     // restored so later navigation uses the default.
                     transitionNavigationPage.TransitionType = TransitionType.Flip;
@@ -91,14 +90,13 @@ namespace phoneApp.Views
 
             MessagingCenter.Subscribe<ViewModels.BaseViewModel, TransitionType>(this, "PaymentView", (sender, arg) =>
             {
-                var transitionType = arg;
                 TransitionNavigationPage transitionNavigationPage = Parent as TransitionNavigationPage;
                 if (transitionNavigationPage != null)
                 {
-                    transitionNavigationPage.TransitionType = transitionType;
+                    transitionNavigationPage.TransitionType = arg;
                     this.Navigation.PushAsync(new PaymentView());
                     MessagingCenter.Unsubscribe<ViewModels.BaseViewModel, TransitionType>(this, "PaymentView");
-                    Navigation.RemovePage((Page)this);
+                    Navigation.RemovePage(this);
                     transitionNavigationPage.TransitionType = TransitionType.Flip;
                 }
 
