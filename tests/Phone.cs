@@ -171,9 +171,17 @@ namespace phoneApp.Tests
             return int.Parse(found[nth - 1].Groups[1].Value);
         }
 
-        public void Type(string placeholder, string text, int nth = 1) => Do("type " + Number("Entry (" + placeholder + ")", nth) + " " + text);
+        public void Type(string placeholder, string text, int nth = 1) => OnElement(() => "type " + Number("Entry (" + placeholder + ")", nth) + " " + text);
 
-        public void Tap(string line, int nth = 1) => Do("tap " + Number(line, nth));
+        public void Tap(string line, int nth = 1) => OnElement(() => "tap " + Number(line, nth));
+
+        /// <summary>Sends a command on an element read from the screen; when the page was redrawn
+        /// between the reading and the command and the Host refuses the element, reads it again once.</summary>
+        void OnElement(Func<string> command)
+        {
+            Do(command());
+            if (Regex.IsMatch(Output, @"^! (No element|Element) \d+", RegexOptions.Multiline)) Do(command());
+        }
 
         /// <summary>Starts everything, logs in (as Jane unless told) and takes the steps that open the
         /// page under test; the processes are stopped when a step fails.</summary>
@@ -194,7 +202,7 @@ namespace phoneApp.Tests
         }
 
         /// <summary>Toggles the switch printed just before the label.</summary>
-        public void Toggle(string label) => Do("toggle " + (Number("Label: " + label) - 1));
+        public void Toggle(string label) => OnElement(() => "toggle " + (Number("Label: " + label) - 1));
 
         /// <summary>On a payment page: opens the new-card form, picks the card company and types the number.</summary>
         public void NewCard(int company, string number)
