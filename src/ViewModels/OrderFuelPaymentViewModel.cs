@@ -4310,10 +4310,10 @@ namespace phoneApp.ViewModels
             //send cap
             if (!BillToAccount && decimal.Parse(PayAmount, System.Globalization.NumberStyles.Currency) > 0)
             {
-                var test = _model.GetSystemSettingsValue(_loginModel.SystemSettings, 26);
+                var captureMode = _model.GetSystemSettingsValue(_loginModel.SystemSettings, 26);
 
                 {
-                    switch (test)
+                    switch (captureMode)
                     {
                         case ("0"):
                             {
@@ -4351,25 +4351,25 @@ namespace phoneApp.ViewModels
                 //create fuel order
 
                 IsBusy = true;
-                FuelOrderEntity test = new FuelOrderEntity();
+                FuelOrderEntity fuelOrder = new FuelOrderEntity();
                 string tmpAdditionalFeeNames = "";
-                test.CustomerNumber = _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum;
-                test.CustomerPhoneNumber = _model.PhoneNumber;
-                test.DateAdded = DateTime.Now;
-                test.FIDCustFuel = _model.FIDCustFuel;
-                test.FIDUser = _loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDLoginUser;
-                test.FromMobileApp = true;
-                test.FuelName = _model.FuelType;
-                test.FuelPrice = decimal.Parse(_model.PricePerGallon, System.Globalization.NumberStyles.Currency);
-                test.Gallons = _model.GallonsToDeliver;
-                test.HowFullIsTank = _model.HowFullIsTank;
+                fuelOrder.CustomerNumber = _loginModel.CustBillingQuickLookupList[_loginModel.Index].CustNum;
+                fuelOrder.CustomerPhoneNumber = _model.PhoneNumber;
+                fuelOrder.DateAdded = DateTime.Now;
+                fuelOrder.FIDCustFuel = _model.FIDCustFuel;
+                fuelOrder.FIDUser = _loginModel.CustBillingQuickLookupList[_loginModel.Index].FIDLoginUser;
+                fuelOrder.FromMobileApp = true;
+                fuelOrder.FuelName = _model.FuelType;
+                fuelOrder.FuelPrice = decimal.Parse(_model.PricePerGallon, System.Globalization.NumberStyles.Currency);
+                fuelOrder.Gallons = _model.GallonsToDeliver;
+                fuelOrder.HowFullIsTank = _model.HowFullIsTank;
                 if (_model.PromosSend != "")
                 {
-                    test.FIDzFuelOrderPromotionalCode = int.Parse(_model.PromosSend.Split(',')[0].Split('|')[0]);
+                    fuelOrder.FIDzFuelOrderPromotionalCode = int.Parse(_model.PromosSend.Split(',')[0].Split('|')[0]);
                 }
                 else
                 {
-                    test.FIDzFuelOrderPromotionalCode = null;
+                    fuelOrder.FIDzFuelOrderPromotionalCode = null;
                 }
 
                 string tmpNote = _model.Note;
@@ -4400,15 +4400,15 @@ namespace phoneApp.ViewModels
                     tmpNote += " ; " + promo.Split(',')[0];
                 }
 
-                test.AdditionalChargeDesc = tmpAdditionalFeeNames;
-                test.OrderNote = tmpNote;
+                fuelOrder.AdditionalChargeDesc = tmpAdditionalFeeNames;
+                fuelOrder.OrderNote = tmpNote;
 
-                test.DateScheduled = _model.DateScheduled;
+                fuelOrder.DateScheduled = _model.DateScheduled;
                 // The order is recorded at the displayed PayAmount, which is 0.00 when credit
                 // covered the order.
-                test.TheTotal = decimal.Parse(PayAmount, System.Globalization.NumberStyles.Currency);
+                fuelOrder.TheTotal = decimal.Parse(PayAmount, System.Globalization.NumberStyles.Currency);
 
-                int pidCustFuelOrder = await _model.CreateFuelOrder(test);
+                int pidCustFuelOrder = await _model.CreateFuelOrder(fuelOrder);
 
                 // Unlike the payment path, coupon and promo updates here are not checked, and
                 // promos are updated even when the list is empty.
